@@ -1,0 +1,11 @@
+public enum CalneliaSystemLanguage {
+    Unknown,
+    EnglishGB,
+    EnglishUS,
+    French,
+    Italian,
+    German,
+    Spanish,
+    PortugueseBR,
+    Japanese
+}

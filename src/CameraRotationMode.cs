@@ -1,0 +1,10 @@
+/// <summary>
+/// Picks one rotation axis, with None as the zero default.
+/// </summary>
+public enum CameraRotationMode
+{
+	None = 0,
+	Roll,
+	Pitch,
+	Yaw,
+}

@@ -1,0 +1,10 @@
+using TMPro;
+using UnityEngine;
+
+// defines parameters for camera shake
+
+[CreateAssetMenu(menuName = "Trails/Effects/Camera Shake")]
+public class CameraShakeConfig : ScriptableObject
+{
+
+}

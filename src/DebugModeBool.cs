@@ -1,0 +1,9 @@
+/// <summary>
+/// A debug toggle that can be False, True or Random.
+/// </summary>
+public enum DebugModeBool
+{
+    False,
+    True,
+    Random,
+}

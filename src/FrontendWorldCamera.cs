@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FrontendWorldCamera : MonoBehaviour
+{
+    public Camera worldCamera;
+}

@@ -1,0 +1,697 @@
+using FluffyUnderware.Curvy;
+using FluffyUnderware.Curvy.Controllers;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.PostProcessing;
+using UnityEngine.Rendering;
+using UnityEngine.SceneManagement;
+using UnityEngine.Serialization;
+using UnityEngine.UI;
+
+public class QualityManager : MonoBehaviour
+{
+  public static QualityManager instance;
+
+  [Header("Standalone")]
+  [FormerlySerializedAs("normalQuality")]
+  public TrailsQualitySettings standaloneLooksTheBestQualityFullscreen;
+  [FormerlySerializedAs("multiplayerQuality")]
+  public TrailsQualitySettings standaloneLooksTheBestQualitySplitscreen;
+  public TrailsQualitySettings standaloneBalancedQualityFullscreen;
+  public TrailsQualitySettings standaloneBalancedQualitySplitscreen;
+  public TrailsQualitySettings standaloneRunsTheBestQualityFullscreen;
+  public TrailsQualitySettings standaloneRunsTheBestQualitySplitscreen;
+
+  [Header("Switch")]
+  [FormerlySerializedAs("switchQuality")]
+  public TrailsQualitySettings switchDockedQualityFullscreen;
+  public TrailsQualitySettings switchDockedQualitySplitscreen;
+  public TrailsQualitySettings switchHandheldQualityFullscreen;
+  public TrailsQualitySettings switchHandheldQualitySplitscreen;
+
+  [Header("PS4")]
+  [FormerlySerializedAs("ps4Quality")]
+  public TrailsQualitySettings ps4QualityFullscreen;
+  public TrailsQualitySettings ps4QualitySplitscreen;
+
+  [Header("Xbox One")]
+  [FormerlySerializedAs("xBoxOneQuality")]
+  public TrailsQualitySettings xboxOneQualityFullscreen;
+  public TrailsQualitySettings xboxOneQualitySplitscreen;
+
+  [Header("Debug")]
+  public TrailsQualitySettings debugOverrideQuality;
+  public bool showFrameRate;
+  private float prevTimeSinceStartup;
+  private float sumFrameTime;
+  private int nextFrameTimeSlot;
+  private float[] frameTimes = new float[30];
+  private static List<BaseQualitySelector> qualitySelectors = new List<BaseQualitySelector>();
+  public static TrailsQualitySettings currentQuality = (TrailsQualitySettings) null;
+  public static UserSelectedQualityLevel selectedStandaloneQualityLevel = UserSelectedQualityLevel.LooksTheBest;
+  private static bool cosmeticsDisabled = false;
+  private static bool uiDisabled = false;
+  private static bool animatorsDisabled = false;
+  private static bool raceCarCosmeticsDisabled = false;
+  private static bool raceCarCosmeticsMagnetsDisabled = false;
+  private static bool raceCarCosmeticsJetsDisabled = false;
+  private static bool allBarriersDisabled = false;
+  private static bool holoBarriersDisabled = false;
+  private static bool smallSceneryObjectsDisabled = false;
+  private static bool bigSceneryObjectsDisabled = false;
+  private static bool paintGatesDisabled = false;
+  private static bool lightsDisabled = false;
+  private static bool terrainDisabled = false;
+  private static bool flagsDisabled = false;
+  private static bool trackSurfaceDisabled = false;
+  private static bool splineControllersDisabled = false;
+
+  public float avMspf
+  {
+    get
+    {
+      return (float) (1000.0 * this.sumFrameTime / (double) this.frameTimes.Length);
+    }
+  }
+
+  public float avFps
+  {
+    get
+    {
+      return (float) this.frameTimes.Length / this.sumFrameTime;
+    }
+  }
+
+  public static void Register(BaseQualitySelector selector)
+  {
+    QualityManager.qualitySelectors.Add(selector);
+    selector.OnQualityRegistered();
+    if (!((Object) QualityManager.currentQuality != (Object) null))
+      return;
+    selector.OnQualityChanged();
+  }
+
+  public static void ForceRefresh()
+  {
+    QualityManager.instance.RefreshQuality(true);
+  }
+
+  public static void SetToFPS15()
+  {
+    Debug.Log((object) "Setting to FPS15");
+    QualitySettings.vSyncCount = 0;
+    Application.targetFrameRate = 15;
+    Time.fixedDeltaTime = 0.0333333351f;
+  }
+
+  public static void SetToFPS30()
+  {
+    Debug.Log((object) "Setting to FPS30");
+    QualitySettings.vSyncCount = 0;
+    Application.targetFrameRate = 30;
+    Time.fixedDeltaTime = 0.0333333351f;
+  }
+
+  public static void SetToFPS60()
+  {
+    Debug.Log((object) "Setting to FPS60");
+    QualitySettings.vSyncCount = 0;
+    Application.targetFrameRate = 60;
+    Time.fixedDeltaTime = 1f / 60f;
+  }
+
+  public static void SetToFPSFree()
+  {
+    Debug.Log((object) "Setting to free FPS");
+    QualitySettings.vSyncCount = 0;
+    Application.targetFrameRate = 0;
+    Time.fixedDeltaTime = 1f / 60f;
+  }
+
+  public static void SetToVSync0()
+  {
+    Debug.Log((object) "Setting to vSync 0");
+    QualitySettings.vSyncCount = 0;
+  }
+
+  public static void SetToVSync1()
+  {
+    Debug.Log((object) "Setting to vSync 1");
+    QualitySettings.vSyncCount = 1;
+  }
+
+  public static void SetToVSync2()
+  {
+    Debug.Log((object) "Setting to vSync 2");
+    QualitySettings.vSyncCount = 2;
+  }
+
+  public static void ForceStandaloneLooksTheBestFullscreenQuality()
+  {
+    Debug.Log((object) "Switching to Standalone Looks The Best Fullscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneLooksTheBestQualityFullscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceStandaloneLooksTheBestSplitscreenQuality()
+  {
+    Debug.Log((object) "Switching to Standalone Looks The Best Splitscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneLooksTheBestQualitySplitscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceStandaloneBalancedFullscreenQuality()
+  {
+    Debug.Log((object) "Switching to Standalone Balanced Fullscreen quality settings");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneBalancedQualityFullscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceStandaloneBalancedSplitscreenQuality()
+  {
+    Debug.Log((object) "Switching to Standalone Balanced Splitscreen quality settings");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneBalancedQualitySplitscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceStandaloneRunsTheBestFullscreenQuality()
+  {
+    Debug.Log((object) "Switching to Standalone Runs The Best Fullscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneRunsTheBestQualityFullscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceStandaloneRunsTheBestSplitscreenQuality()
+  {
+    Debug.Log((object) "Switching to Standalone Runs The Best Splitscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneRunsTheBestQualitySplitscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceSwitchDockedFullscreenSettings()
+  {
+    Debug.Log((object) "Switching to Switch Docked Fullscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.switchDockedQualityFullscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceSwitchDockedSplitscreenSettings()
+  {
+    Debug.Log((object) "Switching to Switch Docked Splitscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.switchDockedQualitySplitscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceSwitchHandheldFullscreenSettings()
+  {
+    Debug.Log((object) "Switching to Switch Handheld Fullscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.switchHandheldQualityFullscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceSwitchHandheldSplitscreenSettings()
+  {
+    Debug.Log((object) "Switching to Switch Handheld Splitscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.switchHandheldQualitySplitscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForcePS4FullscreenSettings()
+  {
+    Debug.Log((object) "Switching to PS4 Fullscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.ps4QualityFullscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForcePS4SplitscreenSettings()
+  {
+    Debug.Log((object) "Switching to PS4 Splitscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.ps4QualitySplitscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceXboxOneFullscreenSettings()
+  {
+    Debug.Log((object) "Switching to Xbox One Fullscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.xboxOneQualityFullscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceXboxOneSplitscreenSettings()
+  {
+    Debug.Log((object) "Switching to Xbox One Splitscreen quality");
+    QualityManager.instance.debugOverrideQuality = QualityManager.instance.xboxOneQualitySplitscreen;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ForceCustomSettings(TrailsQualitySettings settings)
+  {
+    QualityManager.instance.debugOverrideQuality = settings;
+    QualityManager.ForceRefresh();
+  }
+
+  public static void ToggleFrameRate()
+  {
+    QualityManager.instance.showFrameRate = !QualityManager.instance.showFrameRate;
+  }
+
+  public static void ToggleAntiAliasingType()
+  {
+    foreach (PostProcessingController processingController in Object.FindObjectsOfType<PostProcessingController>())
+    {
+      AntialiasingModel.Settings settings = processingController.sourceProfileAsset.antialiasing.settings;
+      settings.method = settings.method != AntialiasingModel.Method.Fxaa ? AntialiasingModel.Method.Fxaa : AntialiasingModel.Method.Taa;
+      processingController.sourceProfileAsset.antialiasing.settings = settings;
+      Debug.Log((object) ("Changed anti-aliasing method to " + processingController.sourceProfileAsset.antialiasing.settings.method.ToString()));
+    }
+  }
+
+  public static void ToggleCosmeticsScenes()
+  {
+    QualityManager.cosmeticsDisabled = !QualityManager.cosmeticsDisabled;
+    Debug.Log((object) ("Cosmetic scenes disabled: " + (object) QualityManager.cosmeticsDisabled));
+    using (List<string>.Enumerator enumerator1 = TrackContainer.instance.trackSettings.cosmeticScenes.GetEnumerator())
+    {
+      while (enumerator1.MoveNext())
+      {
+        Scene sceneByName = SceneManager.GetSceneByName(enumerator1.Current);
+        using (IEnumerator<GameObject> enumerator2 = sceneByName.GetRootGameObjects().AsEnumerable<GameObject>().GetEnumerator())
+        {
+          while (enumerator2.MoveNext())
+            enumerator2.Current.SetActive(!QualityManager.cosmeticsDisabled);
+        }
+      }
+    }
+  }
+
+  public static void ToggleUI()
+  {
+    QualityManager.uiDisabled = !QualityManager.uiDisabled;
+    Debug.Log((object) ("UI disabled: " + (object) QualityManager.uiDisabled));
+    GameObject gameObject1 = GameObject.Find("FrontendUICanvas");
+    if ((Object) gameObject1)
+      gameObject1.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
+    GameObject gameObject2 = GameObject.Find("InGameUICanvas");
+    if ((Object) gameObject2)
+      gameObject2.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
+    GameObject gameObject3 = GameObject.Find("LoadingUICanvas");
+    if ((Object) gameObject3)
+      gameObject3.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
+    GameObject gameObject4 = GameObject.Find("SharedUICanvas");
+    if ((Object) gameObject4)
+      gameObject4.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
+    foreach (ChaseCameraUI chaseCameraUi in Object.FindObjectsOfType<ChaseCameraUI>())
+      ((Behaviour) chaseCameraUi.canvas).enabled = !QualityManager.uiDisabled;
+  }
+
+  public static void ToggleAllAnimators()
+  {
+    QualityManager.animatorsDisabled = !QualityManager.animatorsDisabled;
+    Debug.Log((object) ("Animators disabled: " + (object) QualityManager.animatorsDisabled));
+    foreach (Behaviour behaviour in Object.FindObjectsOfType<Animator>())
+      behaviour.enabled = !QualityManager.animatorsDisabled;
+  }
+
+  public static void ToggleRaceCarCosmetics()
+  {
+    QualityManager.raceCarCosmeticsDisabled = !QualityManager.raceCarCosmeticsDisabled;
+    Debug.Log((object) ("RaceCar cosmetics disabled: " + (object) QualityManager.raceCarCosmeticsDisabled));
+    foreach (RaceCar raceCar in RaceCarService.Instance.raceCars)
+      raceCar.raceCarCosmetics.gameObject.SetActive(!QualityManager.raceCarCosmeticsDisabled);
+  }
+
+  public static void ToggleRaceCarCosmeticsMagnets()
+  {
+    QualityManager.raceCarCosmeticsMagnetsDisabled = !QualityManager.raceCarCosmeticsMagnetsDisabled;
+    Debug.Log((object) ("RaceCar magnets disabled: " + (object) QualityManager.raceCarCosmeticsMagnetsDisabled));
+    foreach (RaceCar raceCar in RaceCarService.Instance.raceCars)
+      raceCar.raceCarCosmetics.transform.Find("Magnets").gameObject.SetActive(!QualityManager.raceCarCosmeticsMagnetsDisabled);
+  }
+
+  public static void ToggleRaceCarCosmeticsJets()
+  {
+    QualityManager.raceCarCosmeticsJetsDisabled = !QualityManager.raceCarCosmeticsJetsDisabled;
+    Debug.Log((object) ("RaceCar jets disabled: " + (object) QualityManager.raceCarCosmeticsJetsDisabled));
+    foreach (RaceCar raceCar in RaceCarService.Instance.raceCars)
+      raceCar.raceCarCosmetics.transform.Find("RaceCarJets").gameObject.SetActive(!QualityManager.raceCarCosmeticsJetsDisabled);
+  }
+
+  public static void ToggleAllBarriers()
+  {
+    QualityManager.allBarriersDisabled = !QualityManager.allBarriersDisabled;
+    Debug.Log((object) ("Barriers disabled: " + (object) QualityManager.allBarriersDisabled));
+    string[] strArray = new string[5]
+    {
+      "CosmeticsBarriers",
+      "CosmeticBarriers",
+      "CosmeticTrackJoins",
+      "CosmeticDecorations",
+      "CosmeticArrows"
+    };
+    foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
+    {
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
+      {
+        foreach (string str in strArray)
+        {
+          if (resource.gameObject.name.Contains(str))
+          {
+            resource.gameObject.SetActive(!QualityManager.allBarriersDisabled);
+            break;
+          }
+        }
+      }
+    }
+  }
+
+  public static void ToggleHoloBarriers()
+  {
+    QualityManager.holoBarriersDisabled = !QualityManager.holoBarriersDisabled;
+    Debug.Log((object) ("Holo barriers disabled: " + (object) QualityManager.holoBarriersDisabled));
+    string[] strArray = new string[3]
+    {
+      "BarriersHolo",
+      "HoloWall",
+      "TrackHolo"
+    };
+    foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
+    {
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
+      {
+        foreach (string str in strArray)
+        {
+          if (resource.gameObject.name.Contains(str))
+          {
+            resource.gameObject.SetActive(!QualityManager.holoBarriersDisabled);
+            break;
+          }
+        }
+      }
+    }
+  }
+
+  public static void ToggleSmallSceneryObjects()
+  {
+    QualityManager.smallSceneryObjectsDisabled = !QualityManager.smallSceneryObjectsDisabled;
+    Debug.Log((object) ("Small scenery objects disabled: " + (object) QualityManager.smallSceneryObjectsDisabled));
+    string[] strArray = new string[19]
+    {
+      "Rocks",
+      "Boulders",
+      "Foliage",
+      "Waterfall",
+      "Water",
+      "Particles",
+      "Lamps",
+      "Holograms",
+      "HexIsland",
+      "Parasols",
+      "Signs",
+      "Billboard",
+      "Grass",
+      "Splitter",
+      "SidePole",
+      "Decals",
+      "Spotlight",
+      "barrierSplit",
+      "pipes"
+    };
+    foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
+    {
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
+      {
+        foreach (string str in strArray)
+        {
+          if (resource.gameObject.name.Contains(str))
+          {
+            resource.gameObject.SetActive(!QualityManager.smallSceneryObjectsDisabled);
+            break;
+          }
+        }
+      }
+    }
+  }
+
+  public static void ToggleBigSceneryObjects()
+  {
+    QualityManager.bigSceneryObjectsDisabled = !QualityManager.bigSceneryObjectsDisabled;
+    Debug.Log((object) ("Big scenery objects disabled: " + (object) QualityManager.bigSceneryObjectsDisabled));
+    string[] strArray = new string[23]
+    {
+      "Goliath",
+      "Cogs",
+      "Cranes",
+      "Obstruction",
+      "StartLine",
+      "AdvertBlock",
+      "speaker",
+      "Arch",
+      "Trees",
+      "Palms",
+      "Slabs",
+      "Signs",
+      "Pillar",
+      "Colosseum",
+      "Posts",
+      "Building",
+      "Bridge",
+      "SmogLayer",
+      "CityBelow",
+      "SkyRail",
+      "Debris",
+      "Orbs",
+      "HugeDome"
+    };
+    foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
+    {
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
+      {
+        foreach (string str in strArray)
+        {
+          if (resource.gameObject.name.Contains(str))
+          {
+            resource.gameObject.SetActive(!QualityManager.bigSceneryObjectsDisabled);
+            break;
+          }
+        }
+      }
+    }
+  }
+
+  public static void TogglePaintGates()
+  {
+    QualityManager.paintGatesDisabled = !QualityManager.paintGatesDisabled;
+    Debug.Log((object) ("Paint gates disabled: " + (object) QualityManager.paintGatesDisabled));
+    foreach (PaintGate paintGate in Object.FindObjectsOfType<PaintGate>())
+    {
+      foreach (Renderer componentsInChild in paintGate.GetComponentsInChildren<MeshRenderer>())
+        componentsInChild.enabled = !QualityManager.paintGatesDisabled;
+    }
+  }
+
+  public static void ToggleLights()
+  {
+    QualityManager.lightsDisabled = !QualityManager.lightsDisabled;
+    Debug.Log((object) ("Lights disabled: " + (object) QualityManager.lightsDisabled));
+    foreach (Behaviour behaviour in Object.FindObjectsOfType<Light>())
+      behaviour.enabled = !QualityManager.lightsDisabled;
+  }
+
+  public static void ToggleTerrain()
+  {
+    QualityManager.terrainDisabled = !QualityManager.terrainDisabled;
+    Debug.Log((object) ("Terrain disabled: " + (object) QualityManager.terrainDisabled));
+    string[] strArray = new string[1]{ "Terrain" };
+    foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
+    {
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
+      {
+        foreach (string str in strArray)
+        {
+          if (resource.gameObject.name.Contains(str))
+          {
+            resource.gameObject.SetActive(!QualityManager.terrainDisabled);
+            break;
+          }
+        }
+      }
+    }
+  }
+
+  public static void ToggleFlags()
+  {
+    QualityManager.flagsDisabled = !QualityManager.flagsDisabled;
+    Debug.Log((object) ("Flags disabled: " + (object) QualityManager.flagsDisabled));
+    string[] strArray = new string[1]{ "Flags" };
+    foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
+    {
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
+      {
+        foreach (string str in strArray)
+        {
+          if (resource.gameObject.name.Contains(str))
+          {
+            resource.gameObject.SetActive(!QualityManager.flagsDisabled);
+            break;
+          }
+        }
+      }
+    }
+  }
+
+  public static void ToggleTrackSurface()
+  {
+    QualityManager.trackSurfaceDisabled = !QualityManager.trackSurfaceDisabled;
+    foreach (Renderer componentsInChild in Object.FindObjectOfType<TrackSurfaceHexManager>().transform.GetComponentsInChildren<MeshRenderer>())
+      componentsInChild.enabled = !QualityManager.trackSurfaceDisabled;
+  }
+
+  public static void ToggleSplineControllers()
+  {
+    QualityManager.splineControllersDisabled = !QualityManager.splineControllersDisabled;
+    foreach (Behaviour behaviour in Object.FindObjectsOfType<SplineController>())
+      behaviour.enabled = !QualityManager.splineControllersDisabled;
+  }
+
+  public static void ToggleObjectsByName(QualityManager.ToggleByNameArgs args)
+  {
+    if (args == null || string.IsNullOrEmpty(args.objectSearchPattern))
+      return;
+    if (args.isEnabled)
+      Debug.Log((object) ("Enabling all objects with a name that contains: " + args.objectSearchPattern));
+    else
+      Debug.Log((object) ("Disabling all objects with a name that contains: " + args.objectSearchPattern));
+    string lower = args.objectSearchPattern.ToLower();
+    foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
+    {
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded && resource.gameObject.name.ToLower().Contains(lower))
+      {
+        Debug.Log((object) ((args.isEnabled ? "Enabling " : "Disabling ") + resource.gameObject.name));
+        resource.gameObject.SetActive(args.isEnabled);
+      }
+    }
+  }
+
+  public static void ToggleComponentsByName(QualityManager.ToggleByNameArgs args)
+  {
+    if (args == null || string.IsNullOrEmpty(args.componentSearchPattern))
+      return;
+    if (args.isEnabled)
+      Debug.Log((object) ("Enabling all components with a name that contains: " + args.componentSearchPattern));
+    else
+      Debug.Log((object) ("Disabling all components with a name that contains: " + args.componentSearchPattern));
+    foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
+    {
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded && (string.IsNullOrEmpty(args.objectSearchPattern) || resource.gameObject.name.Contains(args.objectSearchPattern)))
+      {
+        foreach (Behaviour component in resource.gameObject.GetComponents<Behaviour>())
+        {
+          string str = component.GetType().ToString();
+          if (str.Contains(args.componentSearchPattern))
+          {
+            Debug.Log((object) ((args.isEnabled ? "Enabling " : "Disabling ") + str + " on " + resource.gameObject.name));
+            component.enabled = args.isEnabled;
+          }
+        }
+      }
+    }
+  }
+
+  private void Start()
+  {
+    QualityManager.instance = this;
+    this.RefreshQuality();
+    this.prevTimeSinceStartup = Time.realtimeSinceStartup;
+  }
+
+  private void UpdateFrameRate()
+  {
+    float realtimeSinceStartup = Time.realtimeSinceStartup;
+    this.sumFrameTime -= this.frameTimes[this.nextFrameTimeSlot];
+    this.frameTimes[this.nextFrameTimeSlot] = realtimeSinceStartup - this.prevTimeSinceStartup;
+    this.prevTimeSinceStartup = Time.realtimeSinceStartup;
+    this.sumFrameTime += this.frameTimes[this.nextFrameTimeSlot];
+    this.nextFrameTimeSlot = (this.nextFrameTimeSlot + 1) % this.frameTimes.Length;
+  }
+
+  private void Update()
+  {
+    this.UpdateFrameRate();
+    this.RefreshQuality();
+    int index1 = 0;
+    int index2 = 0;
+    for (; index1 < QualityManager.qualitySelectors.Count; ++index1)
+    {
+      if ((Object) QualityManager.qualitySelectors[index1] != (Object) null)
+      {
+        QualityManager.qualitySelectors[index2] = QualityManager.qualitySelectors[index1];
+        ++index2;
+      }
+    }
+    if (index2 == QualityManager.qualitySelectors.Count)
+      return;
+    QualityManager.qualitySelectors.RemoveRange(index2, QualityManager.qualitySelectors.Count - index2);
+  }
+
+  private void OnGUI()
+  {
+  }
+
+  private void SetUnityQuality(string name)
+  {
+    for (int qualityLevel = 0; qualityLevel < QualitySettings.names.Length; ++qualityLevel)
+    {
+      if (QualitySettings.names[qualityLevel] == name)
+      {
+        QualitySettings.SetQualityLevel(qualityLevel);
+        return;
+      }
+    }
+    throw new System.Exception("Invalid quality name");
+  }
+
+  private void RefreshQuality(bool force = false)
+  {
+    TrailsQualitySettings qualitySettings;
+    bool flag = ChaseCamera.chaseCameras != null && ChaseCamera.chaseCameras.Count > 1;
+    switch (QualityManager.selectedStandaloneQualityLevel)
+    {
+      case UserSelectedQualityLevel.LooksTheBest:
+      default:
+        qualitySettings = flag ? this.standaloneLooksTheBestQualitySplitscreen : this.standaloneLooksTheBestQualityFullscreen;
+        break;
+      case UserSelectedQualityLevel.Balanced:
+        qualitySettings = flag ? this.standaloneBalancedQualitySplitscreen : this.standaloneBalancedQualityFullscreen;
+        break;
+      case UserSelectedQualityLevel.RunsTheBest:
+        qualitySettings = flag ? this.standaloneRunsTheBestQualitySplitscreen : this.standaloneRunsTheBestQualityFullscreen;
+        break;
+    }
+    if (!((Object) qualitySettings != (Object) QualityManager.currentQuality) && !force)
+      return;
+    QualityManager.currentQuality = qualitySettings;
+    this.ApplyNewQuality();
+  }
+
+  private void ApplyNewQuality()
+  {
+    Debug.LogFormat("Updating quality level to {0} (name={1}, tier={2}, lod={3})", (object) QualityManager.currentQuality.name, (object) QualitySettings.names[QualitySettings.GetQualityLevel()], (object) Graphics.activeTier, (object) Shader.globalMaximumLOD);
+    Graphics.activeTier = QualityManager.currentQuality.graphicsTier;
+    Shader.globalMaximumLOD = QualityManager.currentQuality.shaderLod;
+    this.SetUnityQuality(QualityManager.currentQuality.qualityName);
+    for (int index = 0; index < QualityManager.qualitySelectors.Count; ++index)
+    {
+      if ((Object) QualityManager.qualitySelectors[index] != (Object) null)
+        QualityManager.qualitySelectors[index].OnQualityChanged();
+    }
+  }
+
+  [System.Serializable]
+  public class ToggleByNameArgs
+  {
+    public string objectSearchPattern;
+    public string componentSearchPattern;
+    public bool isEnabled;
+  }
+}

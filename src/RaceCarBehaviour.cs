@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public abstract class RaceCarBehaviour : MonoBehaviour
+{
+    [ReadOnly]
+    public RaceCar owner;
+}

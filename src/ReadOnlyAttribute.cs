@@ -1,0 +1,7 @@
+/*
+ * Empty PropertyAttribute; tagging a field with it carries no data.
+ */
+using UnityEngine;
+
+public class ReadOnlyAttribute : PropertyAttribute
+{}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(CanvasGroup))]
+public class RearIndicatorIcon : MonoBehaviour
+{
+    [ReadOnly]
+    public RectTransform rectTransform;
+    [ReadOnly]
+    public CanvasGroup canvasGroup;
+    [ReadOnly]
+    public Image icon;
+}

@@ -1,0 +1,5 @@
+public enum RemoteInviteState {
+    NoInvitePending,
+    NewInvitePending,
+    JoiningInvite
+}

@@ -1,0 +1,5 @@
+public enum RichPresenceState {
+    NotJoinable,
+    Joinable,
+    NotJoinableInRace
+}

@@ -1,0 +1,5 @@
+public enum SpacialMode {
+    Not3D,
+    OneShot3D,
+    Looping3D
+}

@@ -1,0 +1,5 @@
+public enum TrackConnectionType {
+    Unknown,
+    Normal,
+    Drop
+}

@@ -1,0 +1,6 @@
+public enum TrackEdgeType {
+    Unknown,
+    None,
+    Drop,
+    Barrier
+}

@@ -1,0 +1,5 @@
+public enum TrackProbeType {
+    Empty,
+    Drivable,
+    Barrier
+}

@@ -1,0 +1,6 @@
+public enum TrackSurfaceType {
+    Unknown = 0,
+    Paintable = 1,
+    Unpaintable = 2,
+    Offroad = 3
+}

@@ -1,0 +1,26 @@
+public enum UIScreen {
+    None,
+    TitleScreen,
+    JoinRemoteSessionScreen,
+    MainMenuScreen,
+    CustomRaceSetupScreen,
+    OptionsScreen,
+    CreditsScreen,
+    ConnectingToServerScreen,
+    CharacterSelectScreen,
+    LobbyScreen,
+    AlertScreen,
+    TournamentSelectScreen,
+    TournamentConfirmScreen,
+    LoadingScreen,
+    TournamentTargetScreen,
+    TrackIntroScreen,
+    StoryDialogueScreen,
+    InGameScreen,
+    PauseScreen,
+    RaceResultsScreen,
+    RaceFinishScreen,
+    LevelUpScreen,
+
+    numOfScreens
+}

@@ -1,0 +1,5 @@
+public enum UserSelectedQualityLevel {
+    RunsTheBest,
+    Balanced,
+    LooksTheBest
+}

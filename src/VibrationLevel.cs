@@ -1,0 +1,6 @@
+public enum VibrationLevel {
+    Small,
+    Medium,
+    Big,
+    None
+}

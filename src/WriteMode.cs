@@ -1,0 +1,5 @@
+public enum WriteMode {
+    AlwaysOverwrite,
+    OverwriteIfHigher,
+    OverwriteIfLower
+}
