@@ -98,6 +98,7 @@ namespace InControl
     {
         static readonly List<InputDevice> devices = new List<InputDevice>();
         static InputDevice active;
+        static readonly List<PlayerActionSet> actionSets = new List<PlayerActionSet>();
 
         static InputManager() { Engine.frameStarted += Update; }
 
@@ -123,7 +124,10 @@ namespace InControl
             OnDeviceDetached?.Invoke(device);
         }
 
-        // Once a frame: new control values take effect, and the device last used becomes the active one.
+        internal static void AddActionSet(PlayerActionSet set) { if (!actionSets.Contains(set)) actionSets.Add(set); }
+        internal static void RemoveActionSet(PlayerActionSet set) => actionSets.Remove(set);
+
+        // Once a frame: new control values take effect, the device last used becomes the active one, then the live action sets read their devices.
         static void Update()
         {
             foreach (var d in devices.ToArray())
@@ -135,12 +139,14 @@ namespace InControl
                     OnActiveDeviceChanged?.Invoke(d);
                 }
             }
+            foreach (var set in actionSets.ToArray()) set.Update();
         }
 
         internal static void ResetState()
         {
             foreach (var d in devices.ToArray()) DetachDevice(d);
             active = null;
+            actionSets.Clear();
             OnDeviceAttached = OnDeviceDetached = OnActiveDeviceChanged = null;
         }
     }

@@ -44,6 +44,7 @@ namespace UnityEngine
             Application.ResetState();
             Random.InitState(0);
             InControl.InputManager.ResetState();
+            PhotonClient.ResetState();
         }
 
         static readonly Dictionary<FieldInfo, object> initialStatics = new Dictionary<FieldInfo, object>();
