@@ -75,10 +75,10 @@ public class AlertScreen : UIScreenBase
     yield return new WaitForEndOfFrame();
 
     AlertScreen screen = UIScreenManager.getScreen<AlertScreen>(UIScreen.AlertScreen);
-    bool isBackend = GlobalGameState.current >= GameState.BackendGeneric;
+    bool isBackend = GlobalGameState.current >= GameState.LoadingStartLoadingToBackend;
 
     screen.singleButtonModeEnabled = noButtonPrompt == string.Empty || noButtonPrompt == null || noCallback == null;
-    GlobalGameState.ChangeState(isBackend ? GameState.BackendAlertScreenVisible : GameState.InGameAlertScreenVisible, false);
+    GlobalGameState.ChangeState(isBackend ? GameState.AlertBackend : GameState.AlertFrontend, false);
 
     screen.yesButton.gameObject.SetActive(!screen.singleButtonModeEnabled);
     screen.noButton.gameObject.SetActive(!screen.singleButtonModeEnabled);

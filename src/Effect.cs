@@ -95,7 +95,7 @@ public class Effect : MonoBehaviour
 		audioSource.pitch = basePitch * _pitch;
 		audioSource.loop = looping;
 
-		if (config.spacialMode == SpacialMode.Mono)
+		if (config.spacialMode == SpacialMode.Not3D)
 		{
 			audioSource.spatialBlend = 0;
 			audioSource.volume = baseVolume * _volume;

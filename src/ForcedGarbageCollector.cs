@@ -16,7 +16,7 @@ public class ForcedGarbageCollector : MonoBehaviour
     void Update()
     {
         if(GlobalGameState.current < GameState.RacingPreRaceIntro ||
-           GlobalGameState.current > GameState.RacingResults2 ||
+           GlobalGameState.current > GameState.RaceResults ||
            GlobalGameState.IsInAnyLoadingState)
             return;
 

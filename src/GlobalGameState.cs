@@ -201,15 +201,9 @@ class GlobalGameState
 
     public static bool IsLoadingState(GameState state)
     {
-        return state == GameState.LoadingStartLaunchingRace ||
-            state == GameState.LoadingStartLaunchingMainMenu ||
-            state == GameState.LoadingStartLoadingLevelOnly ||
-            state == GameState.LoadingStartRespawning ||
-            state == GameState.LoadingStartComplete ||
-            state == GameState.LoadingStartUnloadingToMainMenu ||
-            state == GameState.LoadingStartUnloadingToTermsOfService ||
-            (state >= GameState.LoadingStartLoadingScene && state <= GameState.LoadingStartFadeInRace) ||
-            (state >= GameState.LoadingEnd_FadeOutMain && state <= GameState.LoadingEnd_DisplayResultsScreenAgain_Complete_WithText);
+        return (state >= GameState.StartupStartLoadingToFirstScreen && state <= GameState.LoadingToCustomRaceFinished) ||
+            (state >= GameState.LoadingStartLoadingToBackend && state <= GameState.LoadingToBackendFinished) ||
+            (state >= GameState.LoadingToNextTournamentTrack && state <= GameState.LoadingStartUnloadingToTitleScreen);
     }
 
     // ---------------------------------------------------------------
@@ -219,10 +213,10 @@ class GlobalGameState
 
     public static bool IsLobbyState(GameState state)
     {
-        return state == GameState.LoadingStartWaitingForChosenVehicle ||
-            state == GameState.LoadingStartWaitingForAllDataToLoad ||
-            state == GameState.LoadingStartWaitingForAllClientsToLoadScene ||
-            state == GameState.LoadingStartWaitingForTrackSplinesToLoad ||
+        return state == GameState.LobbyWaitingForMinimumPlayers ||
+            state == GameState.LobbyWaitingForFullGame ||
+            state == GameState.LobbyCharacterSelect ||
+            state == GameState.LobbyIntermission ||
             state == GameState.AlertFrontend;
     }
 
@@ -233,7 +227,7 @@ class GlobalGameState
 
     public static bool IsFrontendState(GameState state)
     {
-        return state >= GameState.TitleScreen && state < GameState.LoadingStartLoadingScene;     // before loading is entered
+        return state >= GameState.TitleScreen && state < GameState.LoadingStartLoadingToBackend;     // before loading is entered
     }
 
     // ---------------------------------------------------------------
@@ -243,7 +237,7 @@ class GlobalGameState
 
     public static bool IsBackendState(GameState state)
     {
-        return state >= GameState.Countdown && state <= GameState.HostMigrationError;
+        return state >= GameState.RacingTrackIntro && state <= GameState.LevelUpScreen;
     }
 
     // ---------------------------------------------------------------

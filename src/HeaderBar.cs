@@ -58,7 +58,7 @@ public class HeaderBar : MonoBehaviour
     {
         var isVisible = UIScreenManager.activeScreen >= UIScreen.TitleScreen &&  // Valid screen
                         UIScreenManager.activeScreen != UIScreen.AlertScreen &&  // Not alert screen
-                        UIScreenManager.activeScreen < UIScreen.TournamentStart; // Not any race start screens
+                        UIScreenManager.activeScreen < UIScreen.TournamentTargetScreen; // Not any race start screens
 
         animator.SetBool(isVisibleHash, isVisible);
 

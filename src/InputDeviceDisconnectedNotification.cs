@@ -69,9 +69,9 @@ public class InputDeviceDisconnectedNotification : MonoBehaviour
             footerPromptString = StringUtility.getLocalisedString("MainMenu_ChangeProfile", CalneliaSystemLanguage.Unknown);
             footerPromptString = footerPromptString.Replace("{X}", StringUtility.getStringCodeForInputButton(InputControlType.Action3));
         }
-        else if((int)GlobalGameState.current > (int)GameState.FrontEndAttractMode)
+        else if((int)GlobalGameState.current > (int)GameState.TitleScreen)
 		{
-			// Past the attract mode, Action3 quits to the title screen, so the quit label is shown
+			// Past the title screen, Action3 quits to the title screen, so the quit label is shown
 			// with the button icon in front.
 			footerPromptString = StringUtility.getStringCodeForInputButton(InputControlType.Action3) + " " + StringUtility.getLocalisedString("MainMenu_Quit", CalneliaSystemLanguage.Unknown);
 		}

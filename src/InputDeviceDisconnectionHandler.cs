@@ -177,9 +177,9 @@ public class InputDeviceDisconnectionHandler : MonoBehaviour
         {
             Effect.PlayOneShot(TrailsSettings.ui.buttonBackEffect);
 
-			// Beyond the attract mode, quitting goes through the unloading state to the title
+			// Beyond the title screen, quitting goes through the unloading state to the title
 			// screen; otherwise the title screen is entered directly.
-			if((int)GlobalGameState.current > (int)GameState.FrontEndAttractMode)
+			if((int)GlobalGameState.current > (int)GameState.TitleScreen)
 			{
 
 				GlobalGameState.ChangeState(GameState.LoadingStartUnloadingToTitleScreen, false);

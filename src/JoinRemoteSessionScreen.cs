@@ -41,7 +41,7 @@ public class JoinRemoteSessionScreen : UIScreenBase {
     public override void OnEnable() {
         base.OnEnable();
 
-        if(!PlatformService.networking.IsReceivingRemoteGameInvitesSupported || PlatformService.networking.RemoteInviteState == RemoteInviteState.Disabled) {
+        if(!PlatformService.networking.IsReceivingRemoteGameInvitesSupported || PlatformService.networking.RemoteInviteState == RemoteInviteState.NoInvitePending) {
             GlobalGameState.ChangeState(GameState.TitleScreen);
         }
 

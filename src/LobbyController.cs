@@ -177,13 +177,13 @@ public class LobbyController : MonoBehaviour
                     continue;
                 }
 
-                // Reads the stored preference as a uint, with NotSet as the fallback when the key
+                // Reads the stored preference as a uint, with NoPreferenceSet as the fallback when the key
                 // is missing.
                 CrossPlatformPlayType playType = (CrossPlatformPlayType)playerController.saveData.saveGameData.getSavedDataForKeyAsUInt (
                     TrailsSettings.saveGame.keyForCrossPlatformPlayType,
-                    (uint)CrossPlatformPlayType.NotSet);
+                    (uint)CrossPlatformPlayType.NoPreferenceSet);
 
-                if (playType == CrossPlatformPlayType.NotSet)
+                if (playType == CrossPlatformPlayType.NoPreferenceSet)
                 {
                     Debug.Log ("User has not yet set a cross platform play preference, so assuming disabled: " + playerController.displayName);
                     return true;

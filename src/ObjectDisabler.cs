@@ -58,7 +58,7 @@ public class ObjectDisabler : MonoBehaviour
                 ? PlatformService.hardware.CurrentSystemLanguage
                 : PlatformHardware.GetCalneliaSystemLanguageFromSystemLanguage());
 
-            if (currentSystemLanguage != CalneliaSystemLanguage.NONE)
+            if (currentSystemLanguage != CalneliaSystemLanguage.Unknown)
             {
                 int matrixMask = 1;
 

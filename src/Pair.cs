@@ -43,6 +43,12 @@ public struct Pair<T>
 	}
 }
 
+public struct Pair<T1, T2>
+{
+	public T1 first;
+	public T2 second;
+}
+
 public static class PairHelper
 {
 

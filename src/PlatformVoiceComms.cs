@@ -71,7 +71,7 @@ public class PlatformVoiceComms : MonoBehaviour, IPlatformVoiceComms
         {
             return;
         }
-        bool isOnlineLobbyOrInGame = (int)GlobalGameState.current >= (int)GameState.GameOnlineLobby;
+        bool isOnlineLobbyOrInGame = (int)GlobalGameState.current >= (int)GameState.LobbyWaitingForMinimumPlayers;
         bool isInitialised = (currentState == PlatformVoiceCommsState.Initialised || currentState == PlatformVoiceCommsState.Initialising);
         if (isOnlineLobbyOrInGame && !isInitialised)
         {

@@ -271,7 +271,7 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.cosmeticsDisabled = !QualityManager.cosmeticsDisabled;
     Debug.Log((object) ("Cosmetic scenes disabled: " + (object) QualityManager.cosmeticsDisabled));
-    using (List<string>.Enumerator enumerator1 = TrackContainer.instance.trackSettings.cosmeticScenes.GetEnumerator())
+    using (List<string>.Enumerator enumerator1 = TrackContainer.instance.trackSettings.cosmeticScenes.ToList().GetEnumerator())
     {
       while (enumerator1.MoveNext())
       {

@@ -79,7 +79,7 @@ public class RaceCarAudioManager : RaceCarCosmeticBehaviour, ILoadingEvents
 
     private void Update()
     {
-        if (!GlobalGameState.IsInAnyBackendState || GlobalGameState.current >= GameState.Results || owner.raceCar.playerController.state.hasFinishedRace)
+        if (!GlobalGameState.IsInAnyBackendState || GlobalGameState.current >= GameState.RaceResults || owner.raceCar.playerController.state.hasFinishedRace)
         {
             return;
         }

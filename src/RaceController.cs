@@ -742,7 +742,7 @@ public class RaceController : MonoBehaviour
 
     if (raceMode.raceType == RaceType.TimeTrial)
       return instance.getWinningTeamIndexByTime();
-    else if (raceMode.raceType == RaceType.Score)
+    else if (raceMode.raceType == RaceType.Race)
       return instance.getWinningTeamIndexByScore();
     else
       Debug.LogError("Uncaught race type: " + raceMode.raceType);

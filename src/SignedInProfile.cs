@@ -11,7 +11,7 @@ public class SignedInProfile : MonoBehaviour
     {
         get { return (PlatformService.isInitialized &&
                          TrailsPlayerController.localHumanPlayerControllers.Count > 0 &&
-                         UIScreenManager.activeScreen >= UIScreen.MainMenu); }
+                         UIScreenManager.activeScreen >= UIScreen.MainMenuScreen); }
     }
 
     void Awake()

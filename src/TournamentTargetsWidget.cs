@@ -197,7 +197,7 @@ public class TournamentTargetsWidget : MonoBehaviour {
 	}
 
 	bool isVictoryConditionALapType (RaceEventVictoryCondition target) {
-		return target == RaceEventVictoryCondition.BeatTheTargetLapTime || target == RaceEventVictoryCondition.BeatTheTargetRaceTime || target == RaceEventVictoryCondition.FinishAheadOfTargetRacer || target == RaceEventVictoryCondition.FinishLastPlace || target == RaceEventVictoryCondition.FinishTargetNumOfLapsIn1stPosition;
+		return target == RaceEventVictoryCondition.BeatTheTargetLapTime || target == RaceEventVictoryCondition.BeatTheTargetRaceTime || target == RaceEventVictoryCondition.FinishAheadOfTargetRacer || target == RaceEventVictoryCondition.FinishInTargetRacePosition || target == RaceEventVictoryCondition.FinishTargetNumOfLapsIn1stPosition;
 	}
 
 	IEnumerator PlayEffectWithDelay (EffectConfig effect, float delay) {
@@ -207,7 +207,7 @@ public class TournamentTargetsWidget : MonoBehaviour {
 
 	bool canVictoryConditionBeLostAfterItIsAchieved (RaceEventVictoryCondition condition) {
 
-		return condition == RaceEventVictoryCondition.FinishLastPlace || condition == RaceEventVictoryCondition.FinishAheadOfTargetRacer || condition == RaceEventVictoryCondition.BeOnTheWinningTeam || condition == RaceEventVictoryCondition.BeatTheTargetRaceTime || condition == RaceEventVictoryCondition.ScoreFewerThanTheTargetTotalBankedPoints || condition == RaceEventVictoryCondition.ScoreFewerThanTheTargetRacePoints || condition == RaceEventVictoryCondition.ScoreFewerThanTheTargetPaintPoints || condition == RaceEventVictoryCondition.ScoreFewerThanTheTargetBoostPoints || condition == RaceEventVictoryCondition.BankTheMostPoints || condition == RaceEventVictoryCondition.BankTheMostPointsOnYourTeam;
+		return condition == RaceEventVictoryCondition.FinishInTargetRacePosition || condition == RaceEventVictoryCondition.FinishAheadOfTargetRacer || condition == RaceEventVictoryCondition.BeOnTheWinningTeam || condition == RaceEventVictoryCondition.BeatTheTargetRaceTime || condition == RaceEventVictoryCondition.ScoreFewerThanTheTargetTotalBankedPoints || condition == RaceEventVictoryCondition.ScoreFewerThanTheTargetRacePoints || condition == RaceEventVictoryCondition.ScoreFewerThanTheTargetPaintPoints || condition == RaceEventVictoryCondition.ScoreFewerThanTheTargetBoostPoints || condition == RaceEventVictoryCondition.BankTheMostPoints || condition == RaceEventVictoryCondition.BankTheMostPointsOnYourTeam;
 	}
 
 }

@@ -68,7 +68,7 @@ public class TrailsPlayerInput : MonoBehaviour
 		// Only send move inputs once the repeat delays have passed
 		if(Time.time - firstPressTime < PersistentObjects.inputModule.moveRepeatFirstDuration || Time.time - lastInputTime < PersistentObjects.inputModule.moveRepeatDelayDuration) return;
 
-		if( UIScreenManager.activeScreen == UIScreen.CharacterSelectScreen && UIScreenManager.screens.ContainsKey(UIScreen.CharacterSelectScreen)) {	
+		if( UIScreenManager.activeScreen == UIScreen.CharacterSelectScreen && UIScreenManager.screens.ContainsKey((int)UIScreen.CharacterSelectScreen)) {	
 			CharacterSelectScreen charSelectScreen = UIScreenManager.getScreen<CharacterSelectScreen>(UIScreen.CharacterSelectScreen);
 			charSelectScreen.handleExistingPlayerInput(owner);
 		}

@@ -12,7 +12,7 @@ using SkillzSdkUnity;
 public class TrailsPlayerLinkedResources : MonoBehaviour, TrailsPlayerController.IPlayerSetupRequired
 {
 #pragma warning disable 0649
-	[ReadOnlyInspector]
+	[ReadOnly]
 	public TrailsPlayerController owner;
 #pragma warning restore 0649
 

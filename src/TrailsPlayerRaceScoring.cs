@@ -9,7 +9,7 @@ using UnityEngine.Events;
 public class TrailsPlayerRaceScoring : MonoBehaviour, ILoadingEvents
 {
 	#pragma warning disable 0649
-	[ReadOnlyInspector]
+	[ReadOnly]
 	public TrailsPlayerController owner;
 	#pragma warning restore 0649
 

@@ -209,7 +209,7 @@ namespace UnityEngine
         internal static void EndDefer()
         {
             if (--deferDepth > 0) return;
-            var batch = pending;
+            var batch = pending.OrderBy(ExecutionOrder).ToList();
             pending = new List<MonoBehaviour>();
             foreach (var mb in batch)
                 if (!mb.destroyed && mb.gameObject.activeInHierarchy) Activate(mb);
@@ -218,10 +218,25 @@ namespace UnityEngine
         internal static void ComponentAdded(Component c)
         {
             if (!(c is MonoBehaviour mb)) return;
-            behaviours.Add(mb);
+            int order = ExecutionOrder(mb), at = behaviours.Count;
+            while (at > 0 && ExecutionOrder(behaviours[at - 1]) > order) at--;
+            behaviours.Insert(at, mb);
             if (mb.isAsset) return;
             if (deferDepth > 0) pending.Add(mb);
             else if (mb.gameObject.activeInHierarchy) Activate(mb);
+        }
+
+        static readonly Dictionary<Type, int> executionOrders = new Dictionary<Type, int>();
+
+        // The project's script execution order: a class attribute named ScriptExecutionOrder with an int `order` (default 0).
+        static int ExecutionOrder(MonoBehaviour mb)
+        {
+            var type = mb.GetType();
+            if (executionOrders.TryGetValue(type, out int order)) return order;
+            var attribute = type.GetCustomAttributes(true).FirstOrDefault(a => a.GetType().Name == "ScriptExecutionOrderAttribute");
+            var member = (MemberInfo)attribute?.GetType().GetProperty("order") ?? attribute?.GetType().GetField("order");
+            order = member is PropertyInfo p ? (int)p.GetValue(attribute) : member is FieldInfo f ? (int)f.GetValue(attribute) : 0;
+            return executionOrders[type] = order;
         }
 
         static void Activate(MonoBehaviour mb)

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Calnelia.ImageEffects {
+	[ExecuteInEditMode]
+	[RequireComponent(typeof(Camera))]
+	public class EdgeDetailOutliner : MonoBehaviour {
+	}
+}

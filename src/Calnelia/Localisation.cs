@@ -1,0 +1,3 @@
+// Calnelia's localisation helpers. CharacterSelectScreen imports the namespace; nothing of it is used yet.
+namespace Calnelia.Localisation {
+}

@@ -1,0 +1,3 @@
+// Calnelia's utilities. MainMenuScreen imports the namespace; nothing of it is used yet.
+namespace CalneliaUtilities {
+}

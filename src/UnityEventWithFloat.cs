@@ -1,0 +1,4 @@
+using UnityEngine.Events;
+
+[System.Serializable]
+public class UnityEventWithFloat : UnityEvent<float> { }
