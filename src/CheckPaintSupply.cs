@@ -12,7 +12,7 @@ public class FullPaintSupply : ConditionTask<RaceCar>
     }
 }
 
-[DescriptionAttribute("Has got full paint containers.")]
+[DescriptionAttribute("Has got empty paint containers.")]
 [CategoryAttribute("✫ Trails")]
 public class EmptyPaintSupply : ConditionTask<RaceCar>
 {

@@ -122,7 +122,7 @@ public class DoPaintPuckFiring : ActionTask<RaceCar>
                 // Check if ahead
                 if (directionOfCar.z > 0f)
                 {
-                    var angleOfEffect = Mathf.Atan2(TrailsSettings.raceCarAI.assumedTargetAreaRadius, distanceToCar);
+                    var angleOfEffect = Mathf.Atan2(TrailsSettings.raceCarAI.assumedTargetAreaRadius, distanceToCar) * Mathf.Rad2Deg;
                     var angleBetweenCarNormalAndAhead = Vector3.Angle(new Vector3(directionOfCar.x, 0f, directionOfCar.z), new Vector3(0f, 0f, 1f));
 
                     // Work out angle between direct line and car, compare to threshold

@@ -2,7 +2,7 @@ using UnityEngine;
 using ParadoxNotion.Design;
 using NodeCanvas.Framework;
 
-[DescriptionAttribute("Is on penultimate lap.")]
+[DescriptionAttribute("Is on final lap.")]
 [CategoryAttribute("✫ Trails")]
 public class IsFinalLap : ConditionTask<RaceCar>
 {

@@ -271,6 +271,19 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 		}
 	}
 	/// <summary>
+	/// One wall span of the corridor in the car's local XZ plane: the point is the previous
+	/// segment's left (or right) edge relative to the car, and the direction is the unit step from
+	/// it to the current segment's matching edge. Index and convex are set by
+	/// processAvoidanceBarriers.
+	/// </summary>
+	private void extractAvoidanceBarrier(bool left, CorridorPortalSegment previous, CorridorPortalSegment current, out AvoidanceBarrier barrier)
+	{
+		Vector2 point = Vector2x.swapYZ(transform.InverseTransformPoint(left ? previous.left : previous.right));
+		Vector2 next = Vector2x.swapYZ(transform.InverseTransformPoint(left ? current.left : current.right));
+
+		barrier = new AvoidanceBarrier(point, (next - point).normalized);
+	}
+	/// <summary>
 	/// Assigns each barrier its index and a convex flag by testing the turn made at it from the
 	/// previous barrier. barriers[0] is read unconditionally, so an empty list throws.
 	/// </summary>
@@ -476,6 +489,13 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 				{
 					l2 = b1.relativeDirection;
 				}
+			}
+			// The single endpoint legs above are those of the right wall; the left wall mirrors them
+			if (ccw && result.type != 3)
+			{
+				Vector2 swap = l1;
+				l1 = l2;
+				l2 = swap;
 			}
 
 			AvoidanceBarrier preB1 = b1;
@@ -841,7 +861,7 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 		// Determine RaceCarBarrier to use in calculations
 		float otherProjectColliderHeight = Mathf.Abs(
 			0.5f *
-			(Vector2.Dot((directionOtherLocal * getColliderHeight(other.barrierCollider)), othertargetup))
+			(Vector3.Dot((directionOtherLocal * getColliderHeight(other.barrierCollider)), othertargetup))
 			) + getColliderRadius(other.barrierCollider);
 
 		float otherCombinedRadius = otherProjectColliderHeight * TrailsSettings.raceCarAI.avoidanceRadius;
@@ -968,7 +988,10 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 					// The pivot's direction turned a quarter turn counter-clockwise is passed as
 					// the preferred direction; the solve starts from it at maxSpeed.
 					Vector2 tangent = new Vector2(-currentLine.direction.y, currentLine.direction.x);
-					solveForDirection2(projLines, tangent, maxSpeed, out correctedVelocity);
+					Vector2 previousVelocity = correctedVelocity;
+					// A failure here comes only from floating point error; the previous velocity is kept.
+					if (solveForDirection2(projLines, tangent, maxSpeed, out correctedVelocity) >= 0)
+						correctedVelocity = previousVelocity;
 					// New worst violation; later lines must exceed it before they are reworked.
 					distance = Vector2x.Determinant(currentLine.direction, currentLine.point - correctedVelocity);
 				}
@@ -1035,7 +1058,7 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 			// Each earlier line trims the interval; the sign of the denominator decides which end
 			// it bounds. Parallel lines fail only when numerator < 0.
 			float denominator = Vector2x.Determinant(current.d, previous.d);
-			float numerator = Vector2x.Determinant(current.d, current.p - previous.p);
+			float numerator = Vector2x.Determinant(previous.d, current.p - previous.p);
 			if ((denominator * denominator) <= Mathf.Epsilon)
 			{
 				// Lines are parallel
@@ -1208,9 +1231,9 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 					}
 					Vector3 temp;
 					// The pivot's normal is the preferred direction, so the fallback starts from
-					// normal·maxSpeed; the return code is not checked.
-					solveForDirection3(projPlanes, currentLine.normal, maxSpeed, out temp);
-					correctedVelocity = temp;
+					// normal·maxSpeed; if it fails the previous velocity is kept.
+					if (solveForDirection3(projPlanes, currentLine.normal, maxSpeed, out temp) < 0)
+						correctedVelocity = temp;
 					distance = Vector3.Dot(currentLine.normal, currentLine.point - correctedVelocity);
 				}
 			}
@@ -1514,9 +1537,9 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 			// Clip the line against the plane
 			float distanceAlongLine = numerator / denominator;
 			if (denominator < 0.0f)
-				tLeft = Mathf.Max(tLeft, distanceAlongLine);
-			else
 				tRight = Mathf.Min(tRight, distanceAlongLine);
+			else
+				tLeft = Mathf.Max(tLeft, distanceAlongLine);
 			if (tLeft > tRight)
 			{
 				// Fail
@@ -1596,7 +1619,7 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 		// Calculate self velocity
 		Vector3 velocitySelfLocal = transform.InverseTransformVector(owner.rigidbodyRef.velocity);
 		Vector2 velocitySelfXZ = Vector2x.swapYZ(velocitySelfLocal);
-		Vector3 velocitySelfOptimalLocal = transform.InverseTransformVector(other.avoidance.optimal);
+		Vector3 velocitySelfOptimalLocal = transform.InverseTransformVector(optimal);
 		Vector2 velocitySelfOptimalXZ = Vector2x.swapYZ(velocitySelfOptimalLocal);
 
 		// Calculate RVO

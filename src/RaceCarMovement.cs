@@ -403,7 +403,7 @@ public class RaceCarMovement : RaceCarBehaviour, ILoadingEvents
 	public void moveToStartingGrid ()
 	{
 		bool isReverse = RaceController.instance && RaceController.instance.state.isReverseModeEnabled;
-		StartingGrid grid = !isReverse ? TrackContainer.Instance.startingGrid : TrackContainer.Instance.startingGridReverse;
+		StartingGrid grid = !isReverse ? TrackContainer.instance.startingGrid : TrackContainer.instance.startingGridReverse;
 		Transform desiredStartTransform = grid.startingPositions [owner.playerController.state.startingGridIndex];
 
 		float hoverOffset = TrailsSettings.raceCarMagnetism.hoverHeightAboveTrack - grid.startPositionsHeightAboveTrackSurface;

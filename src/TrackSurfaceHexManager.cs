@@ -101,6 +101,8 @@ public class TrackSurfaceHexManager : MonoBehaviour, ILoadingEvents
         cachedSections = new List<TrackSurfaceHexSection>(registeredSections.Length);
         cachedBrushes = new List<TrackCaptureBrush>(registeredSections.Length);
 
+        textureSize = new Vector2((int)backingTextureWidth, (int)backingTextureHeight);
+
         painterStates = new Vector4[maxNoofBrushItems];
         currPainterPositions = new Vector4[maxNoofBrushItems];
         prevPainterPositions = new Vector4[maxNoofBrushItems];
@@ -354,8 +356,8 @@ public class TrackSurfaceHexManager : MonoBehaviour, ILoadingEvents
 					racer.playerController.state.playerGUID,
                     1f);
 
-                section.writeToNavigationPortals(racer.painting.prevPaintingPosition,
-                    racer.painting.currPaintingPosition,
+                section.writeToNavigationPortals(racer.painting.currPaintingPosition,
+                    racer.painting.prevPaintingPosition,
                     diameter, team);
             }
 

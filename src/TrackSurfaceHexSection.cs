@@ -346,6 +346,17 @@ public class TrackSurfaceHexSection : MonoBehaviour {
                 // Enemy paint only takes the new painter, unless painting over it is allowed
                 bool keepsEnemyColour = paintedTime > 0.0f && currentTeam != teamIndex && !canPaintOverEnemy;
 
+                // The accumulator follows each sample that changes team
+                if (!keepsEnemyColour && currentTeam != teamIndex) {
+                    if (currentTeam >= 0) {
+                        parentHexManager.accumulatorHasChanged();
+                        accumulatedTeamSamples[currentTeam]--;
+                        accumulatedSampleTotal--;
+                    }
+                    if (teamIndex >= 0 && teamIndex < accumulatedTeamSamples.Length)
+                        writeSampleAccumulator(teamIndex);
+                }
+
                 capturedTimeCaches[index] = Time.time;
                 if (!keepsEnemyColour)
                     capturedTeamCaches[index] = teamIndex;

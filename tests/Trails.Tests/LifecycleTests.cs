@@ -1,5 +1,5 @@
 // The engine's message order, activation and deferred destruction, run through the game's decal projectors,
-// which register with DecalService in OnEnable and leave it in OnDisable.
+// which register with DecalService in OnEnable and leave it in OnDisable; coroutine timing through the tick-up switches.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -99,5 +99,38 @@ public class LifecycleTests : GameTest
         projector.enabled = false;
         Assert.Empty(Service.decals);
         Assert.Throws<ArgumentOutOfRangeException>(() => Service.Unregister(projector));
+    }
+
+    [Fact]
+    public void CoroutinesWaitTheirScaledSecondsAndChainThroughNestedStarts()
+    {
+        var parent = new GameObject("Switches");
+        var animator = parent.AddComponent<Animator>();
+        var car = new GameObject("Car").transform;
+        var nodes = Enumerable.Range(0, 3).Select(i =>
+        {
+            var go = new GameObject("Switch" + i, typeof(MeshRenderer), typeof(AudioSource));
+            go.transform.SetParent(parent.transform);
+            var node = go.AddComponent<TickUpSwitchTrigger>();
+            node.targetAnimator = animator;
+            node.failureWipeSpeed = 0.5f;
+            return node;
+        }).ToList();
+        Engine.Step();
+        foreach (var node in nodes) node.setControllingCar(car);
+
+        nodes[2].StartCoroutine(nodes[2].wipeChainBackwards());
+        Assert.Null(nodes[2].controllingCar);
+        Engine.Run(0.45f);
+        Assert.Same(car, nodes[1].controllingCar);
+        Engine.Run(0.1f);
+        Assert.Null(nodes[1].controllingCar);
+        Assert.Same(car, nodes[0].controllingCar);
+
+        Time.timeScale = 0.5f;
+        Engine.Run(0.9f);
+        Assert.Same(car, nodes[0].controllingCar);
+        Engine.Run(0.2f);
+        Assert.Null(nodes[0].controllingCar);
     }
 }

@@ -62,6 +62,7 @@ namespace UnityEngine
                     if (f.IsLiteral) continue;
                     if (!initialStatics.TryGetValue(f, out var initial)) { initialStatics[f] = Copy(f.GetValue(null)); continue; }
                     if (!f.IsInitOnly) f.SetValue(null, Copy(initial));
+                    else if (f.GetValue(null) is Array array && initial is Array first) Array.Copy(first, array, Math.Min(first.Length, array.Length));
                     else if (f.GetValue(null) is IList list && initial is IList items) { list.Clear(); foreach (var e in items) list.Add(e); }
                     else if (f.GetValue(null) is IDictionary dict && initial is IDictionary entries) { dict.Clear(); foreach (DictionaryEntry e in entries) dict.Add(e.Key, e.Value); }
                 }

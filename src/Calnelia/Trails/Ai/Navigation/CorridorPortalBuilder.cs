@@ -126,7 +126,7 @@ namespace Calnelia.Trails.Ai.Navigation {
 			}
 			do {
 				TrackNavigationPortalChoice betterPortal = TrackNavigationPortalChoice.FindBestPortalChoice(
-					TrackContainer.Instance.currentTrackAnalyser.routeFilters, results.targetPolicy,
+					TrackContainer.instance.currentTrackAnalyser.routeFilters, results.targetPolicy,
 					lastChoice.portal, lastChoice.index
 				);
 
@@ -362,7 +362,7 @@ namespace Calnelia.Trails.Ai.Navigation {
         /// <param name="startingPoint">Origin of the search.</param>
         /// <param name="startingIndex">Index for sweeping the corridor list.</param>
         /// <returns>Index within the list, or -1.</returns>
-		private int findLastVisibleApex(Vector2 startingUp, Vector3 startingPoint, int startingIndex) {
+		private int findLastVisibleApex(Vector3 startingUp, Vector3 startingPoint, int startingIndex) {
 			// Base search based on first leftApex and first rightApex I can find
 			int lastLeftApex = -1, lastRightApex = -1;
 			for (int i = startingIndex; i < results.corridor.Count; ++i) {
