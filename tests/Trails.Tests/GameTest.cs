@@ -14,6 +14,7 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         PlayerPrefs.filePath = prefsFile;
+        Resources.assetsPath = null;
         Engine.Reset();
         Engine.ResetStatics(typeof(DecalProjector).Assembly);
         Scenes.Register();

@@ -1,11 +1,13 @@
 // The package stand-ins as the game's scripts use them: menu input through the persistent EventSystem, refill boxes
-// placed on a generated track surface, and UI texts converted to TextMeshPro.
+// placed on a generated track surface, UI texts converted to TextMeshPro, and the AI's tasks run by the tree runner.
 using System.Linq;
 using FluffyUnderware.Curvy;
 using FluffyUnderware.Curvy.Controllers;
 using FluffyUnderware.Curvy.Generator;
 using FluffyUnderware.Curvy.Generator.Modules;
+using Calnelia.Trails.Ai.Navigation;
 using InControl;
+using NodeCanvas.BehaviourTrees;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -118,5 +120,29 @@ public class PackageTests : GameTest
         Assert.Equal(Color.green, tmp.color);
         Assert.Equal(TextAlignmentOptions.TopRight, tmp.alignment);
         Assert.Same(font, tmp.font);
+    }
+
+    [Fact]
+    public void TheTreeRunnerTicksTheGamesTasksOnTheCar()
+    {
+        Resources.assetsPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data");
+        var car = new GameObject("Car");
+        car.SetActive(false);
+        car.AddComponent<RaceCar>();
+        var painting = car.AddComponent<RaceCarPainting>();
+        painting.enabled = false;
+        var runner = car.AddComponent<BehaviourTreeOwner>();
+        runner.behaviour = Resources.Load<BehaviourTree>("PaintPolicyTree");
+        car.SetActive(true);
+        var corridor = new CorridorPortal();
+        runner.blackboard.SetValue("corridor", corridor);
+
+        painting.currentPaintRemaining = 1f;
+        Engine.Step();
+        Assert.Equal(NavigationPolicy.Route0, corridor.targetPolicy);
+        painting.currentPaintRemaining = 0f;
+        Engine.Step();
+        Assert.Equal(NavigationPolicy.Route1, corridor.targetPolicy);
+        Resources.assetsPath = null;
     }
 }
