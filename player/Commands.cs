@@ -97,11 +97,23 @@ public class Commands
         var texts = new List<string>();
         foreach (var behaviour in UnityEngine.Object.FindObjectsOfType<Behaviour>())
         {
-            if (!behaviour.isActiveAndEnabled) continue;
+            if (!behaviour.isActiveAndEnabled || Hidden(behaviour.transform)) continue;
             var property = behaviour.GetType().GetProperty("text", typeof(string));
             var text = property?.GetValue(behaviour) as string;
             if (!string.IsNullOrEmpty(text)) texts.Add(behaviour.gameObject.name + ": " + text);
         }
         return texts;
+    }
+
+    // Text under a switched-off Canvas or a transparent CanvasGroup is not on screen.
+    static bool Hidden(Transform t)
+    {
+        for (; t != null; t = t.parent)
+        {
+            var canvas = t.GetComponent<Canvas>();
+            var group = t.GetComponent<CanvasGroup>();
+            if (canvas != null && !canvas.enabled || group != null && group.alpha <= 0f) return true;
+        }
+        return false;
     }
 }
