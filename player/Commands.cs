@@ -112,7 +112,7 @@ public class Commands
         {
             var canvas = t.GetComponent<Canvas>();
             var group = t.GetComponent<CanvasGroup>();
-            if (canvas != null && !canvas.enabled || group != null && group.alpha <= 0f) return true;
+            if (canvas != null && !canvas.enabled || group != null && group.alpha < 0.01f) return true;
         }
         return false;
     }

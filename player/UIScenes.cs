@@ -1,7 +1,9 @@
 // The UI scenes: "LoadingUI" (the screen manager, the loading screen and the camera shown while loading) and "FrontendUI"
-// (the frontend screens on their canvas).
+// (the frontend screens on their canvas: title, main menu, options, credits, custom race setup).
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -70,6 +72,11 @@ public static partial class Scenes
         alert.okButtonLabel = alert.okButton.GetComponentInChildren<TextMeshProUGUI>();
         alert.footerSelectPrompt = FooterPrompt(alert.gameObject, "FooterSelectPrompt");
         alert.footerBackPrompt = FooterPrompt(alert.gameObject, "FooterBackPrompt");
+        alert.isUGUINavigationEnabled = true;
+        alert.yesButton.onClick.AddListener(alert.YesButtonPressed);
+        alert.noButton.onClick.AddListener(alert.NoButtonPressed);
+        alert.okButton.onClick.AddListener(alert.OkButtonPressed);
+        Row(alert.yesButton, alert.noButton);
 
         var saving = UIChild(root, "SavingNotification", typeof(CanvasGroup), typeof(SavingNotification)).GetComponent<SavingNotification>();
         saving.canvasGroup = saving.GetComponent<CanvasGroup>();
@@ -95,5 +102,174 @@ public static partial class Scenes
         title.startButtonWide.gameObject.SetActive(false);
         title.progressIcon = UIChild(title.gameObject, "ProgressIcon", typeof(Image)).GetComponent<Image>();
         title.copyrightLabel = Label(title.gameObject, "CopyrightLabel");
+        title.isUGUINavigationEnabled = true;
+        title.startButton.onClick.AddListener(title.StartButtonPressed);
+
+        BuildMainMenu(root);
+        BuildOptions(root);
+        BuildCustomRaceSetup(root);
+        var credits = Screen<CreditsScreen>(root, "CreditsScreen");
+        credits.creditsViewport = (RectTransform)UIChild(credits.gameObject, "CreditsViewport").transform;
+        credits.creditsContent = (RectTransform)UIChild(credits.creditsViewport.gameObject, "CreditsContent").transform;
+    }
+
+    // Buttons that navigate to each other in the given order: down (Column) or right (Row).
+    static void Column(params Selectable[] items) => Chain(items, false);
+    static void Row(params Selectable[] items) => Chain(items, true);
+
+    static void Chain(Selectable[] items, bool horizontal)
+    {
+        for (int i = 0; i < items.Length; i++)
+        {
+            var navigation = items[i].navigation;
+            navigation.mode = Navigation.Mode.Explicit;
+            var previous = i > 0 ? items[i - 1] : null;
+            var next = i < items.Length - 1 ? items[i + 1] : null;
+            if (horizontal) { navigation.selectOnLeft = previous; navigation.selectOnRight = next; }
+            else { navigation.selectOnUp = previous; navigation.selectOnDown = next; }
+            items[i].navigation = navigation;
+        }
+    }
+
+    static Button MenuButton(GameObject parent, string name, UnityAction pressed)
+    {
+        var button = LabelledButton(parent, name);
+        button.gameObject.AddComponent<Animator>();
+        button.onClick.AddListener(pressed);
+        return button;
+    }
+
+    // A fold-out of "Player 1..4" buttons: an animated container whose children are the buttons.
+    static Animator PlayerButtons(GameObject parent, string name, out Button[] buttons, UnityAction<int> pressed)
+    {
+        var container = UIChild(parent, name, typeof(CanvasGroup), typeof(Animator));
+        buttons = new Button[4];
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            int index = i;
+            buttons[i] = LabelledButton(container, "PlayerButton" + (i + 1));
+            buttons[i].onClick.AddListener(() => pressed(index));
+        }
+        Row(buttons);
+        return container.GetComponent<Animator>();
+    }
+
+    static void BuildMainMenu(GameObject root)
+    {
+        var menu = Screen<MainMenuScreen>(root, "MainMenuScreen");
+        menu.isUGUINavigationEnabled = true;
+        var go = menu.gameObject;
+        menu.tournamentModeButton = MenuButton(go, "TournamentModeButton", menu.CareerModeButtonPressed);
+        var tutorial = UIChild(go, "TutorialContainer");
+        menu.tutorialContainer = tutorial.transform;
+        menu.tutorialLabel = Label(tutorial, "TutorialLabel");
+        menu.customRaceButton = MenuButton(go, "CustomRaceButton", menu.CustomRaceButtonPressed);
+        menu.customRacePlayerButtonContainer = PlayerButtons(go, "CustomRacePlayerButtons", out menu.customRacePlayerButtons, menu.CustomRacePlayerButtonPressed);
+        menu.playOnlineButton = MenuButton(go, "PlayOnlineButton", menu.PlayOnlineButtonPressed);
+        menu.playOnlinePlayerButtonContainer = PlayerButtons(go, "PlayOnlinePlayerButtons", out menu.playOnlinePlayerButtons, menu.PlayOnlinePlayerButtonPressed);
+        menu.optionsButton = MenuButton(go, "OptionsButton", menu.OptionsButtonPressed);
+        menu.quitButton = MenuButton(go, "QuitButton", menu.QuitButtonPressed);
+        Column(menu.tournamentModeButton, menu.customRaceButton, menu.playOnlineButton, menu.optionsButton, menu.quitButton);
+        menu.characterIdleImage = UIChild(go, "CharacterIdleImage", typeof(Image)).GetComponent<Image>();
+        menu.footerSelectPrompt = FooterPrompt(go, "FooterSelectPrompt");
+        menu.footerBackPrompt = FooterPrompt(go, "FooterBackPrompt");
+        menu.changeProfilePrompt = FooterPrompt(go, "ChangeProfilePrompt");
+        menu.crossPlatformPlayLabel = Label(go, "CrossPlatformPlayLabel");
+    }
+
+    // An options row: its label and a slider of count items (the row is what the screen hides), selected by its arrow button.
+    static SliderSelectControl OptionSlider(GameObject parent, string name, int count, out TextMeshProUGUI label)
+    {
+        var row = UIChild(parent, name + "Row");
+        label = Label(row, name + "Label");
+        var go = UIChild(row, name);
+        ((RectTransform)go.transform).sizeDelta = new Vector2(400f, 60f);
+        var slider = go.AddComponent<SliderSelectControl>();
+        slider.rectTransform = (RectTransform)go.transform;
+        var strip = UIChild(go, "Slider", typeof(HorizontalLayoutGroup));
+        slider.slider = (RectTransform)strip.transform;
+        slider.horizontalLayoutGroup = strip.GetComponent<HorizontalLayoutGroup>();
+        slider.horizontalLayoutGroup.spacing = 20f;
+        slider.content = new List<RectTransform>();
+        for (int i = 0; i < count; i++)
+        {
+            var item = UIChild(strip, "Item" + i);
+            ((RectTransform)item.transform).sizeDelta = new Vector2(120f, 60f);
+            Label(item, "Label");
+            slider.content.Add((RectTransform)item.transform);
+        }
+        slider.scrollSpeed = 10f;
+        slider.unselectedSizeMultiplier = 0.75f;
+        slider.areArrowsVisible = true;
+        var arrows = UIChild(go, "ArrowButton", typeof(Image), typeof(Button), typeof(CanvasGroup));
+        slider.arrowButton = arrows.GetComponent<Button>();
+        slider.arrowButtonCanvasGroup = arrows.GetComponent<CanvasGroup>();
+        slider.currentSelectionDidChange = new UnityEvent();
+        return slider;
+    }
+
+    static void BuildOptions(GameObject root)
+    {
+        var options = Screen<OptionsScreen>(root, "OptionsScreen");
+        options.isUGUINavigationEnabled = true;
+        // Its animator starts switched off, so the screen manager leaves its children on until it is first shown: the
+        // main menu fills its sliders from the save before that, and finds their labels only while they are active.
+        options.animator.enabled = false;
+        var scroll = UIChild(options.gameObject, "OptionsScrollView", typeof(ScrollRect));
+        options.optionsScrollView = scroll.GetComponent<ScrollRect>();
+        var viewport = UIChild(scroll, "Viewport");
+        options.optionsScrollViewport = (RectTransform)viewport.transform;
+        var buttons = UIChild(viewport, "ButtonContainer");
+        options.buttonContainer = (RectTransform)buttons.transform;
+
+        options.screenResolutionSlider = OptionSlider(buttons, "ScreenResolution", 1, out options.screenResolutionLabel);
+        options.graphicsQualitySlider = OptionSlider(buttons, "GraphicsQuality", 3, out options.graphicsQualityLabel);
+        options.runInWindowedModeSlider = OptionSlider(buttons, "RunInWindowedMode", 2, out options.runInWindowedModeLabel);
+        options.sfxVolumeSlider = OptionSlider(buttons, "SfxVolume", 11, out options.sfxVolumeLabel);
+        options.sfxVolumeSlider.currentSelectionDidChange.AddListener(options.VolumeSliderSelectionChanged);
+        options.musicVolumeSlider = OptionSlider(buttons, "MusicVolume", 11, out options.musicVolumeLabel);
+        options.musicVolumeSlider.currentSelectionDidChange.AddListener(options.VolumeSliderSelectionChanged);
+        options.voiceCommsVolumeSlider = OptionSlider(buttons, "VoiceCommsVolume", 11, out options.voiceCommsVolumeLabel);
+        options.voiceCommsVolumeSlider.currentSelectionDidChange.AddListener(options.VolumeSliderSelectionChanged);
+        options.crossPlatformPlayTypeSlider = OptionSlider(buttons, "CrossPlatformPlayType", 3, out options.crossPlatformPlayTypeLabel);
+        options.matchmakingRegionSlider = OptionSlider(buttons, "MatchmakingRegion", 13, out options.matchmakingRegionLabel);
+
+        options.viewCreditsButton = LabelledButton(buttons, "ViewCreditsButton");
+        options.viewCreditsButton.onClick.AddListener(options.ShowCreditsButtonPressed);
+        options.resetCrossPlatformBlockListButton = LabelledButton(buttons, "ResetCrossPlatformBlockListButton");
+        options.resetCrossPlatformBlockListButton.onClick.AddListener(options.ResetCrossPlatformBlockListButtonPressed);
+        options.resetSaveGameButton = LabelledButton(buttons, "ResetSaveGameButton");
+        options.resetSaveGameButton.onClick.AddListener(options.ResetSaveGameButtonPressed);
+        options.footerBackPrompt = FooterPrompt(options.gameObject, "FooterBackPrompt");
+        options.footerSelectPrompt = FooterPrompt(options.gameObject, "FooterSelectPrompt");
+
+        // Down the page; the voice row is hidden where voice chat is not supported, so the chain passes it by.
+        Column(options.screenResolutionSlider.arrowButton, options.graphicsQualitySlider.arrowButton, options.runInWindowedModeSlider.arrowButton,
+            options.sfxVolumeSlider.arrowButton, options.musicVolumeSlider.arrowButton, options.crossPlatformPlayTypeSlider.arrowButton,
+            options.matchmakingRegionSlider.arrowButton, options.viewCreditsButton, options.resetCrossPlatformBlockListButton, options.resetSaveGameButton);
+    }
+
+    static void BuildCustomRaceSetup(GameObject root)
+    {
+        var setup = Screen<CustomRaceSetupScreen>(root, "CustomRaceSetupScreen");
+        setup.isUGUINavigationEnabled = true;
+        var go = setup.gameObject;
+        setup.footerSelectPrompt = FooterPrompt(go, "FooterSelectPrompt");
+        setup.footerBackPrompt = FooterPrompt(go, "FooterBackPrompt");
+        // A track item shows the track's icon and its name on a backing image.
+        setup.raceTrackSlider = OptionSlider(go, "RaceTrack", 4, out setup.raceTrackLabel);
+        foreach (var item in setup.raceTrackSlider.content)
+        {
+            item.gameObject.AddComponent<Image>();
+            UIChild(item.gameObject, "TextBg", typeof(Image));
+        }
+        setup.raceTrackTypeSlider = OptionSlider(go, "RaceTrackType", 4, out setup.raceTrackTypeLabel);
+        setup.gameModeSlider = OptionSlider(go, "GameMode", 3, out setup.gameModeLabel);
+        // One to nine laps, then endless.
+        setup.numOfLapsSlider = OptionSlider(go, "NumOfLaps", 10, out setup.numOfLapsLabel);
+        setup.aiDriversSlider = OptionSlider(go, "AIDrivers", 4, out setup.aiDriversLabel);
+        setup.numOfLocalPlayersLabel = Label(go, "NumOfLocalPlayersLabel");
+        Column(setup.raceTrackSlider.arrowButton, setup.raceTrackTypeSlider.arrowButton, setup.gameModeSlider.arrowButton,
+            setup.numOfLapsSlider.arrowButton, setup.aiDriversSlider.arrowButton);
     }
 }

@@ -680,6 +680,7 @@ public class LoadingController : MonoBehaviour
         #region Misc
 
         PaintPuck.clearCache();
+        PaintShockwave.clearCache();
 
         #endregion
 

@@ -381,6 +381,7 @@ public class PaintPuck : MonoBehaviour
             if(TrailsSettings.raceCarPainting.puckShouldStaggerEnemyCars && isOnDifferentTeams && !isPenaltyForPainting && !otherCar.stagger.isCurrentlyStaggered){
                 TeamSettings otherTeamSettings = RaceController.instance.getTeamSettingsForTeamIndex(owner.playerController.state.teamIndex);
                 otherCar.stagger.DoStagger(otherTeamSettings.emissionColour);
+                makeImpactShockwave(owner, otherCar);
                 
                 owner.painting.onDidHitEnemyRaceCarWithPaintPuck.Invoke(otherCar);
 
@@ -418,5 +419,11 @@ public class PaintPuck : MonoBehaviour
 
     private void makeImpactShockwave(RaceCar sourceCar, RaceCar targetCar)
     {
+        if (!TrailsSettings.raceCarPainting.shockwaveEnabled)
+            return;
+
+        // An explosion in the firing car's paint where the puck hit, which paints the track but leaves the cars alone
+        PaintShockwave shockwave = PaintShockwave.addNewShockwave(sourceCar, true, TrailsSettings.raceCarPainting.puckCollisionShockwaveRadiusMultiplier);
+        shockwave.transform.position = targetCar.transform.position;
     }
 }

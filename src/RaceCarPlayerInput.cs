@@ -126,7 +126,7 @@ public class RaceCarPlayerInput : RaceCarBehaviour, IRaceCarController
 
             }
             {
-                float strength = Mathf.Clamp01(leftVibrationRemaining[i] / fadeTime);
+                float strength = Mathf.Clamp01(rightVibrationRemaining[i] / fadeTime);
                 rightVibrationRemaining[i] = Mathf.Max(0.0f, rightVibrationRemaining[i] - Time.deltaTime);
                 r += kVibrations[i] * strength;
             }

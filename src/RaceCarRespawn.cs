@@ -11,8 +11,8 @@ public class RaceCarRespawn : RaceCarBehaviour, ILoadingEvents
     public UnityEvent OnDidRespawn;
 
     private float timeOfLastRespawn;
-    private float timeWhenFirstNotInRespawnVolume = 0.0f;
-    private float timeWhenGravityWasSwitchedOn = 0.0f;
+    private float timeWhenFirstNotInRespawnVolume = -1.0f;
+    private float timeWhenGravityWasSwitchedOn = -1.0f;
     private float lastAIProgressCheckTime = 0.0f;
     private float lastAIProgress = 0.0f;
     private float timeEnteredInvalidTrackSpace;
