@@ -77,6 +77,7 @@ public static partial class Scenes
     {
         var cosmetics = go.AddComponent<RaceCarCosmetics>();
         cosmetics.electrifyShell = Child(go, "ElectrifyShell", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+        Child(go, "Audio", typeof(RaceCarAudioManager));
         return cosmetics;
     }
 
@@ -100,5 +101,33 @@ public static partial class Scenes
             Engine.RegisterPrefab("RaceCarCosmetics_" + guid, () => BuildRaceCarCosmeticsPrefab(guid));
             prefabs.raceCarCosmetics[i] = Engine.Prefab("RaceCarCosmetics_" + guid).GetComponent<RaceCarCosmetics>();
         }
+    }
+}
+
+public static partial class Scenes
+{
+    // "PaintPuck" (RaceCarPaintingSettings.puckPrefab): the puck's mesh and its trigger capsule, which meets the body
+    // colliders of the cars; the puck moves itself along the track surface.
+    static GameObject BuildPaintPuckPrefab()
+    {
+        var go = new GameObject("PaintPuck", typeof(MeshRenderer), typeof(CapsuleCollider), typeof(PaintPuck));
+        var puck = go.GetComponent<PaintPuck>();
+        puck.puckCollider = go.GetComponent<CapsuleCollider>();
+        puck.puckCollider.isTrigger = true;
+        puck.raycasters = new Transform[0];
+        return go;
+    }
+
+    // "PaintShockwave" (RaceCarPaintingSettings.shockwavePrefab): the expanding ring's mesh and trigger, and the capture
+    // node that paints the track under it.
+    static GameObject BuildPaintShockwavePrefab()
+    {
+        var go = new GameObject("PaintShockwave", typeof(MeshRenderer), typeof(SphereCollider), typeof(TrackCaptureNode), typeof(PaintShockwave));
+        go.GetComponent<SphereCollider>().isTrigger = true;
+        var shockwave = go.GetComponent<PaintShockwave>();
+        shockwave.trackBrush = go.GetComponent<TrackCaptureNode>();
+        shockwave.trackBrush.layerMask = 1 << LayerMask.NameToLayer("TrackSurface");
+        shockwave.trackBrush.updateContinuously = true;
+        return go;
     }
 }

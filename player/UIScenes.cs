@@ -1,5 +1,5 @@
 // The UI scenes: "LoadingUI" (the screen manager, the loading screen and the camera shown while loading) and "FrontendUI"
-// (the frontend screens on their canvas: title, main menu, options, credits, custom race setup).
+// (the frontend screens on their canvas: title, main menu, options, credits, custom race setup, character select).
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -108,6 +108,7 @@ public static partial class Scenes
         BuildMainMenu(root);
         BuildOptions(root);
         BuildCustomRaceSetup(root);
+        BuildCharacterSelect(root);
         var credits = Screen<CreditsScreen>(root, "CreditsScreen");
         credits.creditsViewport = (RectTransform)UIChild(credits.gameObject, "CreditsViewport").transform;
         credits.creditsContent = (RectTransform)UIChild(credits.creditsViewport.gameObject, "CreditsContent").transform;
@@ -271,5 +272,69 @@ public static partial class Scenes
         setup.numOfLocalPlayersLabel = Label(go, "NumOfLocalPlayersLabel");
         Column(setup.raceTrackSlider.arrowButton, setup.raceTrackTypeSlider.arrowButton, setup.gameModeSlider.arrowButton,
             setup.numOfLapsSlider.arrowButton, setup.aiDriversSlider.arrowButton);
+    }
+
+    // Character select: a slider per local player (the platform's most), each a card per character.
+    static void BuildCharacterSelect(GameObject root)
+    {
+        var select = Screen<CharacterSelectScreen>(root, "CharacterSelectScreen");
+        var go = select.gameObject;
+        select.footerBackPrompt = FooterPrompt(go, "FooterBackPrompt");
+        select.footerSelectPrompt = FooterPrompt(go, "FooterSelectPrompt");
+        select.footerMovePrompt = FooterPrompt(go, "FooterMovePrompt");
+        select.footerChangeGripPrompt = FooterPrompt(go, "FooterChangeGripPrompt");
+        select.footerChangeTeamPrompt = FooterPrompt(go, "FooterChangeTeamPrompt");
+        select.characterSliders = new CharacterSelectSlider[4];
+        for (int i = 0; i < select.characterSliders.Length; i++)
+            select.characterSliders[i] = CharacterSlider(go, "CharacterSlider" + (i + 1));
+    }
+
+    static CharacterSelectSlider CharacterSlider(GameObject parent, string name)
+    {
+        var sliderSelect = OptionSlider(parent, name, TrailsSettings.game.characterProfiles.Length, out var joinLabel);
+        var row = sliderSelect.transform.parent.gameObject;
+        var slider = row.AddComponent<CharacterSelectSlider>();
+        slider.sliderSelectControl = sliderSelect;
+        slider.arrowButton = sliderSelect.arrowButton;
+        slider.joinLabel = joinLabel;
+        slider.divider = UIChild(row, "Divider", typeof(Image)).GetComponent<Image>();
+        slider.teamLabelBg = UIChild(row, "TeamLabelBg", typeof(Image)).GetComponent<Image>();
+        slider.teamLabel = Label(row, "TeamLabel");
+
+        var counter = UIChild(row, "PlayerCounter", typeof(CanvasGroup), typeof(Animator), typeof(PlayerCounter)).GetComponent<PlayerCounter>();
+        counter.canvasGroup = counter.GetComponent<CanvasGroup>();
+        counter.animator = counter.GetComponent<Animator>();
+        counter.profileNameBg = UIChild(counter.gameObject, "ProfileNameBg", typeof(Image)).GetComponent<Image>();
+        counter.profileNameLabel = Label(counter.gameObject, "ProfileNameLabel");
+        counter.profileNameLabelFull = Label(counter.gameObject, "ProfileNameLabelFull");
+        counter.characterIcon = UIChild(counter.gameObject, "CharacterIcon", typeof(Image)).GetComponent<Image>();
+        counter.button = UIChild(counter.gameObject, "Button", typeof(Image), typeof(Button)).GetComponent<Button>();
+        slider.playerCounter = counter;
+
+        // Each item a card: the wrapper the screen slides away, and under it the art, name, descriptor and three rated stats.
+        foreach (var item in sliderSelect.content)
+        {
+            var portrait = item.gameObject.AddComponent<CharacterSelectPortrait>();
+            portrait.offsetContainer = (RectTransform)UIChild(item.gameObject, "OffsetContainer").transform;
+            var card = portrait.offsetContainer.gameObject;
+            portrait.characterInfoCard = UIChild(card, "CharacterInfoCard", typeof(Image)).GetComponent<Image>();
+            portrait.characterNameLabel = Label(card, "CharacterNameLabel");
+            portrait.characterInfoStatsTitle = Label(card, "CharacterInfoStatsTitle");
+            portrait.raceCarStatsLabel0 = Label(card, "RaceCarStatsLabel0");
+            portrait.raceCarStatsLabel1 = Label(card, "RaceCarStatsLabel1");
+            portrait.raceCarStatsLabel2 = Label(card, "RaceCarStatsLabel2");
+            portrait.statsStars0 = Stars(card, "StatsStars0");
+            portrait.statsStars1 = Stars(card, "StatsStars1");
+            portrait.statsStars2 = Stars(card, "StatsStars2");
+        }
+        return slider;
+    }
+
+    static Image[] Stars(GameObject parent, string name)
+    {
+        var row = UIChild(parent, name);
+        var stars = new Image[5];
+        for (int i = 0; i < stars.Length; i++) stars[i] = UIChild(row, "Star" + i, typeof(Image)).GetComponent<Image>();
+        return stars;
     }
 }

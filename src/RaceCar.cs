@@ -63,6 +63,12 @@ public class RaceCar : MonoBehaviour
     void Awake()
     {
         linkComponents();
+
+        // Cars live in the loading flow's dynamic objects scene, which every new load unloads.
+        if (transform.parent == null && LoadingController.dynamicObjectsScene.IsValid())
+        {
+            UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(gameObject, LoadingController.dynamicObjectsScene);
+        }
     }
 
     void OnEnable()

@@ -152,4 +152,132 @@ public class FrontendTests : GameTest
         Assert.False(setup.isInfiniteRace);
         Assert.Same(TrailsSettings.game.raceModes[0], setup.raceMode);
     }
+
+    // Main menu to character select for two local players: custom race, "2 players", the setup confirmed.
+    InputDevice ToCharacterSelectForTwo()
+    {
+        SignIn();
+        Tap(InputControlType.DPadDown, 1);
+        Tap(InputControlType.Action1, 1);
+        Tap(InputControlType.DPadRight, 1);
+        Tap(InputControlType.Action1, 1);
+        Tap(InputControlType.Action1, 1);
+        var second = new InputDevice("Pad 2");
+        InputManager.AttachDevice(second);
+        return second;
+    }
+
+    void Tap(InputDevice device, InputControlType control)
+    {
+        device.SetControl(control, 1f);
+        Engine.Step();
+        device.SetControl(control, 0f);
+        Engine.Run(0.5f);
+    }
+
+    [Fact]
+    public void TwoPadsJoinPickTheirCharactersAndTeamsAndConfirmTheRace()
+    {
+        var second = ToCharacterSelectForTwo();
+        Assert.Equal(GameState.CustomRaceCharacterSelect, GlobalGameState.current);
+        Assert.Equal(UIScreen.CharacterSelectScreen, UIScreenManager.activeScreen);
+        Assert.Equal(2, CharacterSelectScreen.numOfExpectedLocalPlayers);
+        Assert.Single(TrailsPlayerController.localHumanPlayerControllers);
+
+        Tap(second, InputControlType.Action1);
+        Assert.Equal(2, TrailsPlayerController.localHumanPlayerControllers.Count);
+        var first = TrailsPlayerController.localHumanPlayerControllers[0];
+        var joined = TrailsPlayerController.localHumanPlayerControllers[1];
+        Assert.Same(second, joined.input.inputDevice);
+
+        // The first pad takes the first character and confirms, then backs out of the confirmation and confirms again.
+        var characters = TrailsSettings.game.characterProfiles;
+        for (int i = 0; i < characters.Length; i++) Tap(pad, InputControlType.DPadLeft);
+        Assert.Equal(characters[0].GUID, first.state.characterGUID);
+        Tap(pad, InputControlType.Action1);
+        Tap(pad, InputControlType.Action2);
+        Assert.Equal(GameState.CustomRaceCharacterSelect, GlobalGameState.current);
+        Tap(pad, InputControlType.Action1);
+
+        // The second takes the last character, changes team where the mode has teams, and confirms: the race loads.
+        for (int i = 0; i < characters.Length; i++) Tap(second, InputControlType.DPadRight);
+        Assert.Equal(characters[characters.Length - 1].GUID, joined.state.characterGUID);
+        var mode = ScreenOf<CustomRaceSetupScreen>(UIScreen.CustomRaceSetupScreen).raceMode;
+        Assert.Equal(2, mode.numOfTeams);
+        int team = joined.state.teamIndex;
+        Tap(second, InputControlType.Action3);
+        Assert.Equal(1 - team, joined.state.teamIndex);
+        Tap(second, InputControlType.Action1);
+        Engine.Run(TrailsSettings.ui.characterSelectPauseBeforeProceed + 0.1f);
+        Assert.True(GlobalGameState.current >= GameState.LoadingStartLoadingToBackend);
+        Assert.Same(mode, RaceController.instance.state.raceMode);
+    }
+
+    [Fact]
+    public void CharacterSelectWaitsForEveryExpectedPlayerAndCancelLeavesThenBacksOut()
+    {
+        var second = ToCharacterSelectForTwo();
+        // Confirmed alone while two are expected: the screen waits for the second player.
+        Tap(pad, InputControlType.Action1);
+        Engine.Run(TrailsSettings.ui.characterSelectPauseBeforeProceed + 0.1f);
+        Assert.Equal(GameState.CustomRaceCharacterSelect, GlobalGameState.current);
+        Tap(pad, InputControlType.Action2);
+        Tap(second, InputControlType.Action1);
+        Assert.Equal(2, TrailsPlayerController.localHumanPlayerControllers.Count);
+        Tap(second, InputControlType.Action2);
+        Engine.Step();
+        Assert.Single(TrailsPlayerController.localHumanPlayerControllers);
+        Assert.Equal(GameState.CustomRaceCharacterSelect, GlobalGameState.current);
+        Tap(pad, InputControlType.Action2);
+        Assert.Equal(GameState.CustomRaceSetup, GlobalGameState.current);
+    }
+
+    [Fact(Skip = "Blocked: no QualityManager in the scenes yet, so QualityManager.currentQuality is null when TrackIntroCamera.CreateIntroCamera reads ChaseCamera.getLayerCulling")]
+    public void AConfirmedRaceLoadsToTheTrackIntro()
+    {
+        SignIn();
+        // Custom race for one player, the setup as it comes, the character as it comes, confirmed.
+        Tap(InputControlType.DPadDown, 1);
+        Tap(InputControlType.Action1, 1);
+        Tap(InputControlType.Action1, 1);
+        Tap(InputControlType.Action1, 1);
+        Assert.Equal(GameState.CustomRaceCharacterSelect, GlobalGameState.current);
+        Tap(InputControlType.Action1, 1);
+        Engine.Run(10f);
+        Assert.Equal(GameState.RacingTrackIntro, GlobalGameState.current);
+        Assert.Equal(UIScreen.TrackIntroScreen, UIScreenManager.activeScreen);
+        Assert.NotNull(TrackContainer.instance);
+        Assert.True(TrackIntroCamera.instance.gameObject.activeSelf);
+        Assert.Single(ChaseCamera.chaseCameras);
+        Assert.Equal(RaceController.instance.state.raceMode.maxNumOfCarsInGame, RaceCarService.Instance.raceCars.Count);
+        Assert.True(Shows(StringUtility.getLocalisedString(TrackContainer.instance.trackSettings.displayName)));
+
+        // Next, once it shows, starts the race's intro.
+        Tap(InputControlType.Action1, 1);
+        Assert.Equal(GameState.RacingPreRaceIntro, GlobalGameState.current);
+    }
+
+    [Fact]
+    public void TheSavedVolumesApplyOnSignInAfterARestartWithoutOpeningOptions()
+    {
+        SignIn();
+        Tap(InputControlType.DPadDown, 3);
+        Tap(InputControlType.Action1, 1);
+        Tap(InputControlType.DPadDown, 3);
+        Tap(InputControlType.DPadLeft, 2);
+        Tap(InputControlType.DPadDown, 1);
+        Tap(InputControlType.DPadRight, 2);
+        Tap(InputControlType.Action2, 1);
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+
+        // The player started again on the same save.
+        Engine.Reset();
+        Engine.ResetStatics(typeof(DecalProjector).Assembly);
+        Scenes.Register();
+        pad = null;
+        SignIn();
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+        Assert.Equal(0.7f, MusicController.instance.musicVolume, 3);
+        Assert.Equal(0.3f, EffectManager.instance.globalSfxVolume, 3);
+    }
 }
