@@ -94,9 +94,11 @@ public class MusicController : MonoBehaviour
                 trackToPlay = pickRaceTrack();
             }
         }
-        else if (state != GameState.NotSet && state != GameState.AlertBackend)
+        else if (state != GameState.NotSet && state != GameState.AlertBackend &&
+            (state < GameState.LoadingFinishedLoadingLevel || state > GameState.LoadingToBackendFinished))
         {
-            // startup, frontend and unloading back to it
+            // startup, frontend and unloading back to it (the steps every load goes through keep the
+            // track its start picked)
             trackToPlay = frontendTrack;
         }
     }

@@ -232,7 +232,7 @@ public class FrontendTests : GameTest
         Assert.Equal(GameState.CustomRaceSetup, GlobalGameState.current);
     }
 
-    [Fact(Skip = "Blocked: no QualityManager in the scenes yet, so QualityManager.currentQuality is null when TrackIntroCamera.CreateIntroCamera reads ChaseCamera.getLayerCulling")]
+    [Fact]
     public void AConfirmedRaceLoadsToTheTrackIntro()
     {
         SignIn();
