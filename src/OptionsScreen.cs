@@ -359,6 +359,7 @@ public class OptionsScreen : UIScreenBase
 			yield break;
 		}
 		screenResolutionSlider.gatherOriginalObjectScales(); //will set to zero as they haven't loaded the sizes yet
+		screenResolutionSlider.selectContentWithIndex(currentResIndex); //selected now too, so settings applied before the sizes load keep the current resolution
 		//wait for screen resolution content elements to initialise sizes
 		yield return null;
 		while (screenResolutionSlider.content[0].GetSize().x <= 0)

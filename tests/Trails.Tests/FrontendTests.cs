@@ -1,5 +1,5 @@
 // The frontend as a player meets it, driven through a pad: boot to the title, sign in to the main menu, the quit alert,
-// the options with their volumes kept in the save, the credits, and the custom race setup.
+// the options with their volumes, quality and resolution (kept or reverted) in the save, the credits, and the custom race setup.
 using System.Linq;
 using InControl;
 using UnityEngine;
@@ -279,5 +279,111 @@ public class FrontendTests : GameTest
         Assert.Equal(GameState.MainMenu, GlobalGameState.current);
         Assert.Equal(0.7f, MusicController.instance.musicVolume, 3);
         Assert.Equal(0.3f, EffectManager.instance.globalSfxVolume, 3);
+    }
+
+    // Main menu to the options screen, the resolution row selected.
+    OptionsScreen ToOptions()
+    {
+        SignIn();
+        Tap(InputControlType.DPadDown, 3);
+        Tap(InputControlType.Action1, 1);
+        Assert.Equal(GameState.Options, GlobalGameState.current);
+        return ScreenOf<OptionsScreen>(UIScreen.OptionsScreen);
+    }
+
+    static bool ScreenIs(int width, int height) => Screen.currentResolution.width == width && Screen.currentResolution.height == height;
+
+    [Fact]
+    public void SigningInLeavesTheScreenResolutionAsItWas()
+    {
+        SignIn();
+        Assert.True(ScreenIs(1920, 1080));
+        Assert.True(Screen.fullScreen);
+    }
+
+    [Fact]
+    public void ANewResolutionNotConfirmedRevertsAfterTheTimeout()
+    {
+        var options = ToOptions();
+        Assert.Equal(2, options.screenResolutionSlider.currentlySelectedContentIndex);
+        Tap(InputControlType.DPadLeft, 1);
+        Tap(InputControlType.Action2, 1);
+        Assert.True(ScreenIs(1600, 900));
+        Assert.Equal(GameState.AlertFrontend, GlobalGameState.current);
+
+        Engine.Run(10f);
+        Assert.True(ScreenIs(1920, 1080));
+        Assert.Equal(GameState.Options, GlobalGameState.current);
+        Tap(InputControlType.Action2, 1);
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+        var save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
+        Assert.Equal(1920u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionWidth, 0));
+    }
+
+    [Fact]
+    public void ANewResolutionConfirmedIsKeptAndSaved()
+    {
+        ToOptions();
+        Tap(InputControlType.DPadLeft, 1);
+        Tap(InputControlType.Action2, 1);
+        Assert.Equal(GameState.AlertFrontend, GlobalGameState.current);
+        Tap(InputControlType.DPadLeft, 1);
+        Tap(InputControlType.Action1, 1);
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+        Engine.Run(11f);
+        Assert.True(ScreenIs(1600, 900));
+        var save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
+        Assert.Equal(1600u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionWidth, 0));
+        Assert.Equal(900u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionHeight, 0));
+    }
+
+    [Fact]
+    public void OptionsChangeTheGraphicsQualityAndKeepItInTheSave()
+    {
+        var options = ToOptions();
+        Assert.Equal((int)UserSelectedQualityLevel.LooksTheBest, options.graphicsQualitySlider.currentlySelectedContentIndex);
+        Tap(InputControlType.DPadDown, 1);
+        Tap(InputControlType.DPadLeft, 1);
+        Tap(InputControlType.Action2, 1);
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+        Assert.Equal(UserSelectedQualityLevel.Balanced, QualityManager.selectedStandaloneQualityLevel);
+        var save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
+        Assert.Equal((uint)UserSelectedQualityLevel.Balanced, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForGraphicsQuality, 9));
+        Assert.True(ScreenIs(1920, 1080));
+    }
+
+    [Fact]
+    public void TheCustomRaceSetupTakesTrackModeDirectionAndAIDifficultyToTheRace()
+    {
+        SignIn();
+        Tap(InputControlType.DPadDown, 1);
+        Tap(InputControlType.Action1, 1);
+        Tap(InputControlType.Action1, 1);
+        Assert.Equal(GameState.CustomRaceSetup, GlobalGameState.current);
+        var tracks = TrailsSettings.game.allTracks;
+        Assert.True(tracks.Count > 1);
+
+        // The second track, backwards mirrored, the second mode, laps as they come, hard AI.
+        Tap(InputControlType.DPadLeft, tracks.Count);
+        Tap(InputControlType.DPadRight, 1);
+        Tap(InputControlType.DPadDown, 1);
+        Tap(InputControlType.DPadRight, 3);
+        Tap(InputControlType.DPadDown, 1);
+        Tap(InputControlType.DPadRight, 1);
+        Tap(InputControlType.DPadDown, 2);
+        Tap(InputControlType.DPadRight, 1);
+        Tap(InputControlType.Action1, 1);
+        Assert.Equal(GameState.CustomRaceCharacterSelect, GlobalGameState.current);
+        Tap(InputControlType.Action1, 1);
+        Engine.Run(TrailsSettings.ui.characterSelectPauseBeforeProceed + 0.1f);
+
+        var state = RaceController.instance.state;
+        Assert.Same(tracks[1], state.track);
+        Assert.True(state.isMirrorModeEnabled);
+        Assert.True(state.isReverseModeEnabled);
+        Assert.Same(TrailsSettings.game.raceModes[1], state.raceMode);
+        Assert.Equal(TrailsSettings.game.defaultNumOfLaps, state.numOfLaps);
+        Assert.False(state.isAIDisabled);
+        Assert.Equal(RubberBandingSettings.AIDifficulty.Hard, state.aiDifficulty);
     }
 }

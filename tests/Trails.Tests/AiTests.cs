@@ -1,0 +1,80 @@
+// AI cars on the generated track, driven from the grid by the racing behaviour tree alone.
+using System.Collections.Generic;
+using System.Linq;
+using FluffyUnderware.Curvy;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class AiTests : GameTest
+{
+    // The generated track has no respawn volumes yet: spheres on the "TrackRespawnVolume" layer along the track, as in
+    // CarTests, so that a car counts as off the track only where there is no track.
+    static void AddRespawnVolumes(CurvySpline spline)
+    {
+        var root = new GameObject("RespawnVolumes");
+        for (float distance = 0f; distance < spline.Length; distance += 8f)
+        {
+            var volume = new GameObject("RespawnVolume", typeof(SphereCollider), typeof(RespawnVolume));
+            volume.layer = LayerMask.NameToLayer("TrackRespawnVolume");
+            volume.transform.SetParent(root.transform, false);
+            volume.transform.position = spline.Interpolate(spline.DistanceToTF(distance));
+            var sphere = volume.GetComponent<SphereCollider>();
+            sphere.isTrigger = true;
+            sphere.radius = 14f;
+            volume.GetComponent<RespawnVolume>().sphereCollider = sphere;
+        }
+    }
+
+    [Fact]
+    public void AiCarsFromTheGridDriveTwoLapsInOrderWithoutLeavingTheTrack()
+    {
+        SceneManager.LoadScene("Start");
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 30f));
+        Engine.Run(0.5f);
+        var spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
+        AddRespawnVolumes(spline);
+        // Two of the title's AI cars, the team 0 pair at the front of the grid; the others are parked
+        var cars = RaceCarService.Instance.raceCars.Where(car => car.playerController.state.teamIndex == 0).ToArray();
+        foreach (var other in RaceCarService.Instance.raceCars.Except(cars).ToArray()) other.gameObject.SetActive(false);
+        Assert.Equal(2, cars.Length);
+        Assert.All(cars, car => Assert.True(car.ai.enabled, car.name + " is not driven by the AI"));
+
+        var respawns = new int[cars.Length];
+        var laps = cars.Select(car => new List<int> { car.playerController.state.currentLapNum }).ToArray();
+        var furthestFromTrack = new float[cars.Length];
+        for (int i = 0; i < cars.Length; i++)
+        {
+            int index = i;
+            cars[i].respawn.OnDidRespawn.AddListener(() => respawns[index]++);
+        }
+
+        GlobalGameState.ChangeState(GameState.RacingCountdown);
+        Engine.Step();
+        GlobalGameState.ChangeState(GameState.Racing);
+        Engine.Step();
+
+        // Round the loop until every car has started its third lap, that is driven laps 0 and 1 from line to line
+        bool allDone = Engine.RunUntil(() =>
+        {
+            for (int i = 0; i < cars.Length; i++)
+            {
+                int lap = cars[i].playerController.state.currentLapNum;
+                if (lap != laps[i].Last()) laps[i].Add(lap);
+                Vector3 position = cars[i].transform.position;
+                furthestFromTrack[i] = Mathf.Max(furthestFromTrack[i], Vector3.Distance(position, spline.Interpolate(spline.GetNearestPointTF(position))));
+            }
+            return laps.All(l => l.Last() >= 2);
+        }, 60f);
+
+        string report = string.Join("; ", cars.Select((car, i) => car.name + " laps " + string.Join(",", laps[i]) + " respawns " + respawns[i] + " furthest " + furthestFromTrack[i].ToString("F1")));
+        Assert.True(allDone, report);
+        for (int i = 0; i < cars.Length; i++)
+        {
+            Assert.True(laps[i].SequenceEqual(new[] { -1, 0, 1, 2 }), report);
+            Assert.True(respawns[i] == 0, report);
+            // The track is 20 m wide with drops at both edges; a car hovering over it stays within its half width
+            Assert.True(furthestFromTrack[i] < 11.5f, report);
+        }
+    }
+}
