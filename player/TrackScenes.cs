@@ -138,6 +138,7 @@ public static partial class Scenes
 
             track.currentTrackAnalyser = BuildNavigation(root, spline, segments);
             BuildInteractiveElements(root, spline, section);
+            BuildRespawnVolumes(root, spline);
         }
 
         // A jump plate and a speed pad on the back straight, and a paint bomb on the far bend, as trigger volumes on the
@@ -216,6 +217,23 @@ public static partial class Scenes
             box.isTrigger = true;
             box.size = size;
             element.layer = layer;
+        }
+
+        // Trigger spheres on the "TrackRespawnVolume" layer along the track: a car counts as off the track only where
+        // there is no track.
+        static void BuildRespawnVolumes(GameObject root, CurvySpline spline)
+        {
+            var volumes = Child(root, "RespawnVolumes");
+            for (float distance = 0f; distance < spline.Length; distance += 8f)
+            {
+                var volume = Child(volumes, "RespawnVolume", typeof(SphereCollider), typeof(RespawnVolume));
+                volume.layer = LayerMask.NameToLayer("TrackRespawnVolume");
+                volume.transform.position = spline.Interpolate(spline.DistanceToTF(distance));
+                var sphere = volume.GetComponent<SphereCollider>();
+                sphere.isTrigger = true;
+                sphere.radius = 14f;
+                volume.GetComponent<RespawnVolume>().sphereCollider = sphere;
+            }
         }
 
         // Puts a transform on the spline at a distance from the start, facing along it (or against it).

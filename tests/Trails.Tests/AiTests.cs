@@ -8,24 +8,6 @@ using Xunit;
 
 public class AiTests : GameTest
 {
-    // The generated track has no respawn volumes yet: spheres on the "TrackRespawnVolume" layer along the track, as in
-    // CarTests, so that a car counts as off the track only where there is no track.
-    static void AddRespawnVolumes(CurvySpline spline)
-    {
-        var root = new GameObject("RespawnVolumes");
-        for (float distance = 0f; distance < spline.Length; distance += 8f)
-        {
-            var volume = new GameObject("RespawnVolume", typeof(SphereCollider), typeof(RespawnVolume));
-            volume.layer = LayerMask.NameToLayer("TrackRespawnVolume");
-            volume.transform.SetParent(root.transform, false);
-            volume.transform.position = spline.Interpolate(spline.DistanceToTF(distance));
-            var sphere = volume.GetComponent<SphereCollider>();
-            sphere.isTrigger = true;
-            sphere.radius = 14f;
-            volume.GetComponent<RespawnVolume>().sphereCollider = sphere;
-        }
-    }
-
     [Fact]
     public void AiCarsFromTheGridDriveTwoLapsInOrderWithoutLeavingTheTrack()
     {
@@ -33,7 +15,6 @@ public class AiTests : GameTest
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 30f));
         Engine.Run(0.5f);
         var spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
-        AddRespawnVolumes(spline);
         // Two of the title's AI cars, the team 0 pair at the front of the grid; the others are parked
         var cars = RaceCarService.Instance.raceCars.Where(car => car.playerController.state.teamIndex == 0).ToArray();
         foreach (var other in RaceCarService.Instance.raceCars.Except(cars).ToArray()) other.gameObject.SetActive(false);

@@ -20,7 +20,6 @@ public class CarTests : GameTest
         Engine.Run(10f);
         Assert.Equal(GameState.TitleScreen, GlobalGameState.current);
         spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
-        AddRespawnVolumes();
         pad = new InputDevice("Pad 1");
         InputManager.AttachDevice(pad);
         var human = TrailsPlayerController.addNewLocalPlayerControllerForDevice(pad);
@@ -49,24 +48,6 @@ public class CarTests : GameTest
         GlobalGameState.ChangeState(GameState.Racing);
         Engine.Step();
         return car;
-    }
-
-    // The generated track has no respawn volumes yet: spheres on the "TrackRespawnVolume" layer along the track, as a
-    // track scene lays them out, so that a car counts as off the track only where there is no track.
-    void AddRespawnVolumes()
-    {
-        var root = new GameObject("RespawnVolumes");
-        for (float distance = 0f; distance < spline.Length; distance += 8f)
-        {
-            var volume = new GameObject("RespawnVolume", typeof(SphereCollider), typeof(RespawnVolume));
-            volume.layer = LayerMask.NameToLayer("TrackRespawnVolume");
-            volume.transform.SetParent(root.transform, false);
-            volume.transform.position = spline.Interpolate(spline.DistanceToTF(distance));
-            var sphere = volume.GetComponent<SphereCollider>();
-            sphere.isTrigger = true;
-            sphere.radius = 14f;
-            volume.GetComponent<RespawnVolume>().sphereCollider = sphere;
-        }
     }
 
     // Holds the throttle and steers with the stick toward a point on the track ahead, frame by frame, until done says so
