@@ -131,13 +131,12 @@ namespace UnityEngine
                 bool builtIn = f.DeclaringType.Assembly == engine;
                 if (f.DeclaringType == typeof(Object) || f.DeclaringType == typeof(MonoBehaviour) || f.DeclaringType == typeof(Transform) || f.DeclaringType == typeof(Behaviour)) continue;
                 if (!builtIn && !IsSerialized(f)) continue;
-                if (f.IsInitOnly && !builtIn) continue;
-                f.SetValue(dst, CopyValue(f.GetValue(src), f.FieldType, map, !builtIn || f.IsInitOnly, 0));
+                f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
             }
             if (src is Behaviour b) ((Behaviour)dst).enabled = b.enabled;
         }
 
-        static object CopyValue(object v, Type declared, Dictionary<Object, Object> map, bool deep, int depth)
+        static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
         {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
@@ -147,13 +146,13 @@ namespace UnityEngine
             if (v is Array a)
             {
                 var copy = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) copy.SetValue(CopyValue(a.GetValue(i), t.GetElementType(), map, deep, depth + 1), i);
+                for (int i = 0; i < a.Length; i++) copy.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
                 return copy;
             }
             if (v is IList list && t.IsGenericType)
             {
                 var copy = (IList)Activator.CreateInstance(t);
-                foreach (var e in list) copy.Add(CopyValue(e, t.GetGenericArguments()[0], map, deep, depth + 1));
+                foreach (var e in list) copy.Add(CopyValue(e, map, depth + 1));
                 return copy;
             }
             if (v is IDictionary dict) return Activator.CreateInstance(t, dict);
@@ -161,7 +160,7 @@ namespace UnityEngine
             if (t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null && !t.IsValueType) return v;
             var clone = Activator.CreateInstance(t, true);
             foreach (var f in AllFields(t, null))
-                if (IsSerialized(f)) f.SetValue(clone, CopyValue(f.GetValue(v), f.FieldType, map, deep, depth + 1));
+                if (IsSerialized(f)) f.SetValue(clone, CopyValue(f.GetValue(v), map, depth + 1));
             return clone;
         }
     }
