@@ -11,6 +11,7 @@ namespace UnityEngine
     public static class Engine
     {
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        static readonly List<MonoBehaviour> unstarted = new List<MonoBehaviour>();
         static List<MonoBehaviour> pending = new List<MonoBehaviour>();
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly List<(Object obj, float time)> delayedDestroys = new List<(Object, float)>();
@@ -32,7 +33,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Object.ResetState();
-            behaviours.Clear(); pending.Clear(); destroyQueue.Clear(); delayedDestroys.Clear(); invokes.Clear();
+            behaviours.Clear(); unstarted.Clear(); pending.Clear(); destroyQueue.Clear(); delayedDestroys.Clear(); invokes.Clear();
             prefabs.Clear();
             deferDepth = assetDepth = 0;
             Coroutines.running.Clear();
@@ -153,10 +154,11 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            foreach (var mb in behaviours.ToList())
+            foreach (var mb in unstarted.ToList())
             {
                 if (mb.started || !mb.awoken || mb.destroyed || !mb.isActiveAndEnabled) continue;
                 mb.started = true;
+                unstarted.Remove(mb);
                 if (Messages.Call(mb, "Start") is IEnumerator routine) mb.StartCoroutine(routine);
             }
         }
@@ -218,13 +220,18 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
-            if (!(c is MonoBehaviour mb)) return;
-            int order = ExecutionOrder(mb), at = behaviours.Count;
-            while (at > 0 && ExecutionOrder(behaviours[at - 1]) > order) at--;
-            behaviours.Insert(at, mb);
-            if (mb.isAsset) return;
+            if (!(c is MonoBehaviour mb) || mb.isAsset) return;
+            InsertInOrder(behaviours, mb);
+            InsertInOrder(unstarted, mb);
             if (deferDepth > 0) pending.Add(mb);
             else if (mb.gameObject.activeInHierarchy) Activate(mb);
+        }
+
+        static void InsertInOrder(List<MonoBehaviour> list, MonoBehaviour mb)
+        {
+            int order = ExecutionOrder(mb), at = list.Count;
+            while (at > 0 && ExecutionOrder(list[at - 1]) > order) at--;
+            list.Insert(at, mb);
         }
 
         static readonly Dictionary<Type, int> executionOrders = new Dictionary<Type, int>();
@@ -289,6 +296,7 @@ namespace UnityEngine
                 Coroutines.StopAll(mb);
                 CancelInvoke(mb, null);
                 behaviours.Remove(mb);
+                unstarted.Remove(mb);
             }
             c.owner?.components.Remove(c);
             Object.Forget(c);
