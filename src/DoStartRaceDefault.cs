@@ -76,7 +76,11 @@ public class DoStartRaceDefault : ActionTask<RaceCar>
         }
         
 
-        if (RaceController.instance.isRaceCarMovementAllowed)
+        // Hold the throttle for the middle of the start boost's window, off by the mistake
+        var fullDuration = TrailsSettings.ui.preRaceCountdownDuration;
+        var preferredHeldTime = fullDuration - 0.5f * (TrailsSettings.raceCarBoost.startGridBoostTiming.min + TrailsSettings.raceCarBoost.startGridBoostTiming.max) * fullDuration;
+        if (GlobalGameState.current == GameState.RacingCountdown &&
+            fullDuration - GlobalGameState.timeSinceLastStateChange <= preferredHeldTime + mistakeStartBoost)
         {
             controls.throttleInput = 1.0f;
         }

@@ -58,4 +58,22 @@ public class AiTests : GameTest
             Assert.True(furthestFromTrack[i] < 11.5f, report);
         }
     }
+
+    [Fact]
+    public void AiCarsOnTheGridHoldTheThrottleThroughTheCountdownForTheStartBoost()
+    {
+        SceneManager.LoadScene("Start");
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 30f));
+        Random.InitState(7);
+        // Out of the frontend the cars may not move, and their trees start again with the race start
+        GlobalGameState.ChangeState(GameState.RacingPreRaceIntro);
+        var cars = RaceCarService.Instance.raceCars.ToArray();
+        foreach (var car in cars) { car.ai.enabled = false; car.ai.enabled = true; }
+        Engine.Step();
+        GlobalGameState.ChangeState(GameState.RacingCountdown);
+        Engine.Run(TrailsSettings.ui.preRaceCountdownDuration);
+        GlobalGameState.ChangeState(GameState.Racing);
+        Engine.Step();
+        Assert.Contains(cars, car => car.boosting.currentBoostLevel == TrailsSettings.raceCarBoost.startGridBoostLevel);
+    }
 }
