@@ -105,6 +105,7 @@ public static partial class Scenes
             var root = track.gameObject;
             var spline = CurvySpline.Create();
             spline.name = "TrackSpline";
+            spline.tag = "TrackSpline";
             spline.transform.SetParent(root.transform, false);
             spline.Closed = true;
             spline.Add(controlPoints);

@@ -53,7 +53,7 @@ public class TextToTextMesh : MonoBehaviour
 			case FontStyle.Italic:
 				return FontStyles.Italic;
 			case FontStyle.BoldAndItalic:
-				return FontStyles.Italic;
+				return FontStyles.Bold | FontStyles.Italic;
 			default:
 				return FontStyles.Normal;
         }

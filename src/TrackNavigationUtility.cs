@@ -84,20 +84,20 @@ public class TrackNavigationUtility
 
 		CurvySplineSegment NearestTrackSpline = FindClosestCurvySpline ("TrackSpline", SearchStartPoint);
 
+		if (NearestTrackSpline == null ) {
+
+			KindaSafeLocation = SearchStartPoint + Vector3.up * HeightAboveTrack;
+
+			KindaSafeRotation = Quaternion.identity;
+
+			return null;
+		}
+
 		float TFPos = NearestTrackSpline.GetNearestPointF (SearchStartPoint);
 
 		Vector3 orientationUp = NearestTrackSpline.GetOrientationUpFast (TFPos);
 
 		Vector3 position = NearestTrackSpline.InterpolateFast (TFPos);
-
-		if (NearestTrackSpline == null ) {
-
-			KindaSafeLocation = position + orientationUp * HeightAboveTrack;
-
-			KindaSafeRotation = Quaternion.LookRotation (NearestTrackSpline.GetTangentFast (0.0f), orientationUp);
-
-			return null;
-		}
 
 		Vector3 newOrientationUp = NearestTrackSpline.GetOrientationUpFast (TFPos);
 

@@ -638,8 +638,17 @@ public class TrackSplineSector : MonoBehaviour
                 return false;
             }
 
-            visited.Add(open[0]);
-            open.RemoveAt(0);
+            int best = 0;
+            for (int i = 1; i < open.Count; i++)
+            {
+                if (heuristics[open[i]].estimate < heuristics[open[best]].estimate)
+                {
+                    best = i;
+                }
+            }
+
+            visited.Add(open[best]);
+            open.RemoveAt(best);
 
             if (currentIndex == goal)
             {
@@ -782,6 +791,8 @@ public class TrackSplineSector : MonoBehaviour
         {
             open.Clear();
             visited.Clear();
+            dying.Clear();
+            dead.Clear();
 
             if (start == null)
             {
