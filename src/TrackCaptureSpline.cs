@@ -32,6 +32,9 @@ public class TrackCaptureSpline : TrackCaptureBrush
         if(dirty) {
             dirty = false;
             {
+                type = splineType;
+                team = splineTeam;
+                radius = splineRadius;
                 texcoord = splineTexcoordCache[counter];
                 prevPaintingPosition = currPaintingPosition;
                 currPaintingPosition = splinePositionCache[counter];

@@ -110,4 +110,159 @@ public class EditorToolTests : GameTest
         Assert.True(Vector3.Distance(new Vector3(nearest.x, 1f, nearest.z), safe) < 0.5f, "safe " + safe);
         Assert.Equal(Vector3.up, rotation * Vector3.up);
     }
+
+    // A spline segment's metadata on each control point of a spline, linked forwards in order.
+    static TrackSplineSegment[] Metas(CurvySpline spline)
+    {
+        var metas = spline.ControlPoints.Select(cp =>
+        {
+            var meta = cp.gameObject.AddComponent<TrackSplineSegment>();
+            meta.segment = cp;
+            meta.leftBoundary = meta.rightBoundary = cp.position;
+            meta.rotation = Quaternion.identity;
+            return meta;
+        }).ToArray();
+        for (int i = 0; i < metas.Length; i++)
+        {
+            metas[i].forwards = i + 1 < metas.Length ? new[] { metas[i + 1] } : null;
+            metas[i].backwards = i > 0 ? new[] { metas[i - 1] } : null;
+        }
+        return metas;
+    }
+
+    static void Link(TrackSplineSegment from, params TrackSplineSegment[] to)
+    {
+        from.forwards = to;
+        foreach (var next in to) next.backwards = (next.backwards ?? new TrackSplineSegment[0]).Append(from).ToArray();
+    }
+
+    [Fact]
+    public void TheSectorGraphOfTheTrackFindsTheShortcutTheDeadEndAndEveryLap()
+    {
+        var track = OpenTrack();
+        var main = Metas(track.GetComponentInChildren<CurvySpline>());
+        var shortcutSpline = CurvySpline.Create();
+        shortcutSpline.Add(new Vector3(10, 0, 20), new Vector3(0, 0, 0), new Vector3(-10, 0, -20));
+        var shortcut = Metas(shortcutSpline);
+        var spurSpline = CurvySpline.Create();
+        spurSpline.Add(new Vector3(10, 0, -80), new Vector3(20, 0, -90));
+        var spur = Metas(spurSpline);
+
+        // The loop closes; past the second control point a junction forks onto the shortcut, which joins again at the
+        // fifth; past the sixth a spur leads off to a dead end
+        Link(main[6], main[0]);
+        var junction = main[1].gameObject.AddComponent<TrackSplineConnections>();
+        junction.forwardsOnly = new[] { main[2], shortcut[0] };
+        junction.backwardsOnly = new[] { main[0] };
+        main[2].backwards = null;
+        Link(main[1], junction.Forwards);
+        Link(shortcut[2], main[4]);
+        main[6].backwards = null;
+        Link(main[5], spur[0], main[6]);
+
+        // Sectors run from each junction to the next, as the editor makes them
+        var sectors = new[] { main[4], main[6], main[2], shortcut[0], spur[0] }.Select(m => TrackSplineSector.CreateGameObject(m)).ToArray();
+        for (int i = 0; i < sectors.Length; i++)
+        {
+            var sector = sectors[i];
+            sector.index = i;
+            sector.forwards = sector.endMeta.forwards?.Select(m => sectors.First(s => s.startMeta == m)).ToArray();
+            sector.backwards = sectors.Where(s => s.endMeta.forwards != null && s.endMeta.forwards.Contains(sector.startMeta)).ToArray();
+            for (var meta = sector.startMeta; meta != sector.endMeta; meta = meta.forwards[0])
+                sector.length += Vector3.Distance(meta.position, meta.forwards[0].position);
+            sector.length += sector.endMeta.forwards == null ? 0f : Vector3.Distance(sector.endPosition, sector.endMeta.forwards.Last().position);
+        }
+        TrackSplineSector after = sectors[0], lap = sectors[1], around = sectors[2], cut = sectors[3], deadEnd = sectors[4];
+        Assert.Same(main[5], after.endMeta);
+        Assert.Same(main[1], lap.endMeta);
+        Assert.Same(main[3], around.endMeta);
+        Assert.Same(spur[1], deadEnd.endMeta);
+
+        var breadthFirst = new TrackSplineSector.BreadthFirstWalker(lap);
+        var order = new System.Collections.Generic.List<TrackSplineSector>();
+        while (breadthFirst.Walk(s => { order.Add(s); return s.forwards != null; })) { }
+        Assert.Equal(new[] { lap, around, cut, after, deadEnd }, order);
+
+        // From the lap sector back to the one after the join, the shortcut is the cheaper way
+        var finder = new TrackSplineSector.HeuristicPathFinder(sectors, lap.index, after.index);
+        while (finder.Walk((a, b) => b.length, (a, goal) => Vector3.Distance(a.endPosition, goal.startPosition))) { }
+        Assert.Equal(new[] { lap, cut, after }, finder.ConstructPath());
+
+        var deadEnds = new TrackSplineSector.DeadEndFinder(lap);
+        while (deadEnds.Walk()) { }
+        Assert.Equal(new[] { deadEnd }, deadEnds.Dead);
+        deadEnds.Reset(lap);
+        while (deadEnds.Walk()) { }
+        Assert.Equal(new[] { deadEnd }, deadEnds.Dead);
+
+        // Every lap from the lap sector back to it, cheapest first
+        var laps = new TrackSplineSector.ExhaustivePathFinder(sectors, lap.index);
+        while (laps.Walk()) { }
+        var paths = new TrackSplinePaths(laps.Paths);
+        Assert.Equal(2, paths.noofPaths);
+        Assert.Equal(new[] { lap, cut, after }, paths.shortestRoute.sectors);
+        Assert.Equal(new[] { lap, around, after }, paths.longestRoute.sectors);
+    }
+
+    // The share of a team's paint in a small circle at a surface uv.
+    static float Friendly(TrackSurfaceHexSection section, Vector2 uv, int team)
+    {
+        var accum = new TrackSurfaceAccum[RaceController.instance.state.raceMode.numOfTeams];
+        section.updateTrackSurfaceAccumOnTrackSurface(accum, out int searched, out _, uv, 16f, 3, Time.time, 1f);
+        return section.getFriendlyTeamPercentOnTrackSurface(accum, team, searched);
+    }
+
+    [Fact]
+    public void CaptureBrushesPaintTheSurfaceAlongTheirSplineAndUnderTheirNode()
+    {
+        SceneManager.LoadScene("Start");
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 30f));
+        var track = TrackContainer.instance;
+        var spline = track.GetComponentInChildren<CurvySpline>();
+        var section = track.hexManager.registeredSections[0];
+        foreach (var car in RaceCarService.Instance.raceCars.ToArray()) car.gameObject.SetActive(false);
+        GlobalGameState.ChangeState(GameState.Racing);
+
+        // A capture spline baked down the middle of the far straight, registered with the painter
+        var brush = new GameObject("TrackCaptureSpline").AddComponent<TrackCaptureSpline>();
+        const int cacheSize = 10;
+        brush.spline = spline;
+        brush.splineCacheSize = cacheSize;
+        brush.splinePositionCache = new Vector3[cacheSize];
+        brush.splineTexcoordCache = new Vector2[cacheSize];
+        brush.splineSurfaceCache = new MeshRenderer[cacheSize];
+        for (int i = 0; i < cacheSize; i++)
+        {
+            float distance = spline.Length * 0.5f + 2f * i;
+            brush.splinePositionCache[i] = spline.Interpolate(spline.DistanceToTF(distance));
+            brush.splineTexcoordCache[i] = new Vector2(0.5f, distance / spline.Length);
+            brush.splineSurfaceCache[i] = section.meshRenderer;
+        }
+        brush.hasDetectedTrack = true;
+        brush.splineType = TrackCaptureType.Captured;
+        brush.splineTeam = 1;
+        brush.splineRadius = 16f;
+        track.hexManager.registeredBrushes = new TrackCaptureBrush[] { brush };
+        Engine.Step();
+        Assert.False(brush.enabled);
+        Assert.Equal(0f, Friendly(section, brush.splineTexcoordCache[5], 1));
+
+        // Enabled, it paints its way along the cache once
+        brush.enabled = true;
+        Engine.Run(0.5f);
+        Assert.False(brush.enabled);
+        Assert.Equal(1f, Friendly(section, brush.splineTexcoordCache[5], 1));
+
+        // A node above the near straight registers itself and paints the surface under it
+        var node = new GameObject("TrackCaptureNode").AddComponent<TrackCaptureNode>();
+        node.transform.position = spline.Interpolate(spline.DistanceToTF(spline.Length * 0.25f)) + Vector3.up * 2f;
+        node.layerMask = 1 << LayerMask.NameToLayer("TrackSurface");
+        node.updateContinuously = true;
+        node.nodeType = TrackCaptureType.Captured;
+        node.nodeTeam = 0;
+        node.nodeRadius = 16f;
+        Engine.Run(0.1f);
+        Assert.True(node.hasDetectedTrack);
+        Assert.Equal(1f, Friendly(section, node.nodeTexcoordCache, 0));
+    }
 }
