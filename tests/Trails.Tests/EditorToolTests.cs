@@ -2,6 +2,7 @@
 // and corners between the barriers, navigation probe sampling and the safe respawn transform, the spline sector graph
 // and its path finders, the capture brushes painting the surface, and the export of the generated track.
 using System.Linq;
+using Calnelia.Trails;
 using FluffyUnderware.Curvy;
 using FluffyUnderware.Curvy.Generator;
 using FluffyUnderware.Curvy.Generator.Modules;
@@ -264,5 +265,62 @@ public class EditorToolTests : GameTest
         Engine.Run(0.1f);
         Assert.True(node.hasDetectedTrack);
         Assert.Equal(1f, Friendly(section, node.nodeTexcoordCache, 0));
+    }
+
+    [Fact]
+    public void TheGeneratedTrackIsSavedToTheSceneAndExportedWithoutItsGenerators()
+    {
+        var track = OpenTrack();
+        var createTrack = track.GetComponentInChildren<CreateTrack>();
+        var generator = createTrack.Generator;
+        var section = createTrack.TrackSurfaces.Items[0];
+        generator.Refresh(true);
+        Assert.Same(section, createTrack.TrackSurfaces.Items[0]);
+        Assert.Equal(1, createTrack.TrackSurfaceCount);
+
+        // Saved to the scene: a plain copy of the section with a mesh of its own
+        var export = new GameObject("Export");
+        var saved = createTrack.SaveToScene(export.transform);
+        Assert.Null(saved.GetComponent<CGMeshResource>());
+        var savedMesh = saved.GetComponent<MeshFilter>().sharedMesh;
+        Assert.NotSame(section.Filter.sharedMesh, savedMesh);
+        Assert.Equal(createTrack.VertexCount, savedMesh.vertexCount);
+
+        // Generated parts under their generator markers, and an object switched off
+        var barriers = new GameObject("Barriers", typeof(BarrierGenerator));
+        barriers.transform.SetParent(track.transform);
+        new GameObject("Wall", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(barriers.transform);
+        new GameObject("Decorations", typeof(TrackDecorationGenerator)).transform.SetParent(track.transform);
+        var props = new GameObject("Props", typeof(PrefabGenerator), typeof(PrefabCloner));
+        props.transform.SetParent(track.transform);
+        new GameObject("Hidden").transform.SetParent(track.transform);
+        track.transform.Find("Hidden").gameObject.SetActive(false);
+
+        TrackCleanup.RemoveCurvyComponentsUnderTransform(generator.transform);
+        TrackCleanup.RemoveCurvyComponentsUnderTransform(track.transform);
+        TrackCleanup.RemoveGeneratorsUnderTransform(track.transform);
+        TrackCleanup.RemoveInactiveObjects(track.transform);
+        TrackCleanup.RemoveEmptyTransforms(track.transform);
+
+        // The generator, its modules and the splines are gone, and with them the pooled section; the refill surface
+        // the generator made is kept in a container of its own
+        Assert.False(section);
+        Assert.Empty(track.GetComponentsInChildren<CGModule>(true));
+        Assert.Empty(track.GetComponentsInChildren<CurvyGenerator>(true));
+        Assert.Empty(track.GetComponentsInChildren<CurvySpline>(true));
+        Assert.Empty(track.GetComponentsInChildren<CurvySplineSegment>(true));
+        var exported = track.transform.Find("Curvy Generator_Create Mesh_Exported");
+        Assert.Single(exported.GetComponentsInChildren<MeshFilter>());
+        Assert.Null(exported.GetComponentInChildren<CGMeshResource>());
+        // The markers are gone but what they made stays; the emptied and the switched-off objects are gone
+        Assert.Null(barriers.GetComponent<BarrierGenerator>());
+        Assert.NotNull(barriers.transform.Find("Wall"));
+        Assert.Null(track.transform.Find("Decorations"));
+        Assert.Null(props.GetComponent<PrefabGenerator>());
+        Assert.NotNull(props.GetComponent<PrefabCloner>());
+        Assert.Null(track.transform.Find("Hidden"));
+
+        TrackCleanup.RemoveAllChildren(export.transform);
+        Assert.False(saved);
     }
 }
