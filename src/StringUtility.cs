@@ -193,10 +193,12 @@ public class StringUtility : MonoBehaviour
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
+			case InputControlType.MoveX:
 				num = 9;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
+			case InputControlType.DPadY:
 				num = 10;
 				break;
 			default:
@@ -222,10 +224,12 @@ public class StringUtility : MonoBehaviour
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
+			case InputControlType.MoveX:
 				num = 32;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
+			case InputControlType.DPadY:
 				num = 33;
 				break;
 			default:
@@ -251,10 +255,12 @@ public class StringUtility : MonoBehaviour
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
+			case InputControlType.MoveX:
 				num = 3;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
+			case InputControlType.DPadY:
 				num = 4;
 				break;
 			default:

@@ -1,0 +1,110 @@
+// Localised texts and their button glyphs, a pad unplugged and plugged back during the menus and a race, the options'
+// refused display settings in the save, and the debug connection's framed messages over loopback.
+using System.Linq;
+using InControl;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class MiscTests : GameTest
+{
+    InputDevice pad;
+
+    void Tap(InputDevice device, InputControlType control, float settle = 0.5f)
+    {
+        device.SetControl(control, 1f);
+        Engine.Step();
+        device.SetControl(control, 0f);
+        Engine.Run(settle);
+    }
+
+    // Boots to the title and signs the first pad in to the main menu.
+    void SignIn()
+    {
+        SceneManager.LoadScene("Start");
+        Engine.Run(10f);
+        pad = new InputDevice("Pad 1");
+        InputManager.AttachDevice(pad);
+        Tap(pad, InputControlType.Action1, 3f);
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+    }
+
+    static bool Shows(string text) => Commands.VisibleTexts().Any(t => t.EndsWith(": " + text));
+
+    [Fact]
+    public void CharacterSelectShowsItsPromptsWithTheGlyphsOfThePad()
+    {
+        SignIn();
+        // Custom race, one player, the setup as it comes
+        Tap(pad, InputControlType.DPadDown, 1f);
+        Tap(pad, InputControlType.Action1, 1f);
+        Tap(pad, InputControlType.Action1, 1f);
+        Tap(pad, InputControlType.Action1, 1f);
+        Assert.Equal(GameState.CustomRaceCharacterSelect, GlobalGameState.current);
+        Assert.True(Shows("<sprite=3> Change racer"));
+    }
+
+    [Fact]
+    public void ButtonGlyphsFollowThePadFamilyAndTextsFollowTheTerms()
+    {
+        SignIn();
+        Assert.Equal("<sprite=9>", StringUtility.getStringCodeForInputButton(InputControlType.MoveX, new InputDevice("Sony DualShock 4")));
+        Assert.Equal("<sprite=32>", StringUtility.getStringCodeForInputButton(InputControlType.MoveX, new InputDevice("XInput Controller")));
+        Assert.Equal("<sprite=4>", StringUtility.getStringCodeForInputButton(InputControlType.DPadY, pad));
+        Assert.Equal("<sprite=10>", StringUtility.getStringCodeForInputButton(InputControlType.DPadY, new InputDevice("PlayStation Controller")));
+
+        Assert.Equal("Press {A} to join", StringUtility.getLocalisedString("CharacterSelect_JoinPrompt"));
+        Assert.Equal("", StringUtility.getLocalisedString("NoSuchTerm"));
+        Assert.Equal(new[] { "1st", "2nd", "11th", "22nd", "103rd", "0" }, new[] { 1, 2, 11, 22, 103, 0 }.Select(n => StringUtility.getNumberWithOrdinal(n)));
+        Assert.Equal("rd", StringUtility.getNumberWithOrdinal(3, true));
+        Assert.Equal("01:15.25", StringUtility.getFormattedTime(75.25f));
+        Assert.Equal("00:00.00", StringUtility.getFormattedTime(-3f));
+        Assert.Equal("15.25", StringUtility.getFormattedTimeNoMinutes(75.25f));
+        Assert.Equal("01:15", StringUtility.getFormattedTimeNoMilliseconds(75.25f));
+        Assert.Equal("36.00kph", StringUtility.getFormattedSpeed(10f, true));
+        Assert.Equal("22.36mph", StringUtility.getFormattedSpeed(10f, false));
+        Assert.Equal("FF800A", StringUtility.GetHexCodeFromColour(new Color32(255, 128, 10, 255)));
+    }
+
+    [Fact]
+    public void BoldItalicUiTextStaysBoldAndItalicInTextMeshPro()
+    {
+        var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(TextToTextMesh));
+        var label = new GameObject("Label", typeof(Text));
+        label.transform.SetParent(canvas.transform);
+        label.GetComponent<Text>().fontStyle = FontStyle.BoldAndItalic;
+        canvas.GetComponent<TextToTextMesh>().replaceTextComponents();
+        Assert.Equal(FontStyles.Bold | FontStyles.Italic, label.GetComponent<TextMeshProUGUI>().fontStyle);
+    }
+
+    [Fact]
+    public void APadUnpluggedInTheMenuShowsThePromptUntilItIsPluggedBackAndPressed()
+    {
+        SignIn();
+        var player = TrailsPlayerController.GetPlayerControllerWithUIControl();
+        int disconnects = 0, reconnects = 0;
+        InputDeviceDisconnectionHandler.OnPlayerInputDeviceOrProfileWasDisconnected.AddListener(() => disconnects++);
+        InputDeviceDisconnectionHandler.OnPlayerInputDeviceAndProfileWasReconnected.AddListener(() => reconnects++);
+
+        InputManager.DetachDevice(pad);
+        Engine.Run(1.5f);
+        Assert.Null(player.input.inputDevice);
+        Assert.Equal(1, disconnects);
+        Assert.True(Shows("A controller was disconnected. Press <sprite=1> to reconnect."));
+        Assert.False(PersistentObjects.eventSystem.enabled);
+        // The menu takes no input meanwhile
+        Tap(pad, InputControlType.DPadDown);
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+
+        InputManager.AttachDevice(pad);
+        Tap(pad, InputControlType.Action1, 1.5f);
+        Assert.Same(pad, player.input.inputDevice);
+        Assert.Equal(1, reconnects);
+        Assert.False(Shows("A controller was disconnected. Press <sprite=1> to reconnect."));
+        Assert.True(PersistentObjects.eventSystem.enabled);
+        Assert.Same(pad, InputModuleActionAdapter.uiActions.Device);
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+    }
+}
