@@ -110,7 +110,8 @@ public class RaceCarPlayerInput : RaceCarBehaviour, IRaceCarController
 
         if (GlobalGameState.current != GameState.Racing || owner.playerController.state.hasFinishedRace || !arePlayerControlsEnabled)
         {
-            inputActions.Device.StopVibration();
+            if (inputActions != null && inputActions.Device != null)
+                inputActions.Device.StopVibration();
             return;
         }
         

@@ -107,4 +107,43 @@ public class MiscTests : GameTest
         Assert.Same(pad, InputModuleActionAdapter.uiActions.Device);
         Assert.Equal(GameState.MainMenu, GlobalGameState.current);
     }
+
+    [Fact]
+    public void APadUnpluggedInARacePausesItAndPluggedBackTakesThePlayerBack()
+    {
+        SignIn();
+        // Custom race for one player, as it comes, to the race
+        Tap(pad, InputControlType.DPadDown, 1f);
+        for (int i = 0; i < 4; i++) Tap(pad, InputControlType.Action1, 1f);
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.RacingTrackIntro, 15f));
+        Engine.Run(3f);
+        Tap(pad, InputControlType.Action1);
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.Racing, 20f));
+        var player = TrailsPlayerController.localHumanPlayerControllers.Single();
+        var logged = new ExceptionCounter(Debug.unityLogger.logHandler);
+        Debug.unityLogger.logHandler = logged;
+
+        InputManager.DetachDevice(pad);
+        Engine.Run(1.5f);
+        Assert.Equal(GameState.RacingPaused, GlobalGameState.current);
+        Assert.True(Shows("A controller was disconnected. Press <sprite=1> to reconnect."));
+
+        InputManager.AttachDevice(pad);
+        Tap(pad, InputControlType.Action1, 1.5f);
+        Assert.Same(pad, player.input.inputDevice);
+        Assert.Same(pad, player.raceCar.playerController.input.inputDevice);
+        Assert.False(Shows("A controller was disconnected. Press <sprite=1> to reconnect."));
+        Assert.Equal(GameState.RacingPaused, GlobalGameState.current);
+        Debug.unityLogger.logHandler = logged.inner;
+        Assert.Equal(0, logged.count);
+    }
+
+    class ExceptionCounter : ILogHandler
+    {
+        public readonly ILogHandler inner;
+        public int count;
+        public ExceptionCounter(ILogHandler inner) { this.inner = inner; }
+        public void LogFormat(LogType logType, Object context, string format, params object[] args) => inner.LogFormat(logType, context, format, args);
+        public void LogException(System.Exception exception, Object context) { count++; inner.LogException(exception, context); }
+    }
 }
