@@ -642,6 +642,7 @@ public class OptionsScreen : UIScreenBase
 		loadedData.screenRefreshRate = (uint)previousResolution.refreshRate;
 		loadedData.runInWindowedMode = !previousFullscreen;
 		Screen.SetResolution(previousResolution.width, previousResolution.height, previousFullscreen, previousResolution.refreshRate);
+		TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.writeSystemPreferences(loadedData);
 	}
 	
 	void ApplyAudioVolumes()

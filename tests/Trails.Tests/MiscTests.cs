@@ -138,6 +138,29 @@ public class MiscTests : GameTest
         Assert.Equal(0, logged.count);
     }
 
+    [Fact]
+    public void ARefusedResolutionIsRevertedInTheSaveAsWellAsOnScreen()
+    {
+        SignIn();
+        Tap(pad, InputControlType.DPadDown, 1f);
+        Tap(pad, InputControlType.DPadDown, 1f);
+        Tap(pad, InputControlType.DPadDown, 1f);
+        Tap(pad, InputControlType.Action1, 1f);
+        Assert.Equal(GameState.Options, GlobalGameState.current);
+        Tap(pad, InputControlType.DPadLeft, 1f);
+        Tap(pad, InputControlType.Action2, 1f);
+        Assert.Equal(GameState.AlertFrontend, GlobalGameState.current);
+        Assert.Equal(1600, Screen.currentResolution.width);
+
+        // "No" is the alert's first choice
+        Tap(pad, InputControlType.Action1, 1f);
+        Assert.Equal(GameState.Options, GlobalGameState.current);
+        Assert.Equal(1920, Screen.currentResolution.width);
+        var save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
+        Assert.Equal(1920u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionWidth, 0));
+        Assert.Equal(1080u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionHeight, 0));
+    }
+
     class ExceptionCounter : ILogHandler
     {
         public readonly ILogHandler inner;
