@@ -430,6 +430,6 @@ public class BufferedTCP
 	void AsyncLog(string s)
 	{
 		lock (asyncOperations)
-			asyncOperations.Enqueue(()=>{});
+			asyncOperations.Enqueue(()=>{Debug.Log(s);});
 	}
 }

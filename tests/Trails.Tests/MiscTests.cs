@@ -1,6 +1,11 @@
 // Localised texts and their button glyphs, a pad unplugged and plugged back during the menus and a race, the options'
 // refused display settings in the save, and the debug connection's framed messages over loopback.
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using InControl;
 using TMPro;
 using UnityEngine;
@@ -120,7 +125,7 @@ public class MiscTests : GameTest
         Tap(pad, InputControlType.Action1);
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.Racing, 20f));
         var player = TrailsPlayerController.localHumanPlayerControllers.Single();
-        var logged = new ExceptionCounter(Debug.unityLogger.logHandler);
+        var logged = new LogRecorder(Debug.unityLogger.logHandler);
         Debug.unityLogger.logHandler = logged;
 
         InputManager.DetachDevice(pad);
@@ -135,7 +140,7 @@ public class MiscTests : GameTest
         Assert.False(Shows("A controller was disconnected. Press <sprite=1> to reconnect."));
         Assert.Equal(GameState.RacingPaused, GlobalGameState.current);
         Debug.unityLogger.logHandler = logged.inner;
-        Assert.Equal(0, logged.count);
+        Assert.Equal(0, logged.exceptions);
     }
 
     [Fact]
@@ -161,12 +166,86 @@ public class MiscTests : GameTest
         Assert.Equal(1080u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionHeight, 0));
     }
 
-    class ExceptionCounter : ILogHandler
+    [Fact]
+    public void TheDebugConnectionCarriesFramedMessagesBothWaysOverLoopback()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+
+        var server = new BufferedTCP();
+        var client = new BufferedTCP();
+        BufferedTCP.Connection atServer = null, atClient = null;
+        var toServer = new List<(int id, byte[] bytes)>();
+        var toClient = new List<(int id, byte[] bytes)>();
+        bool disconnected = false;
+        server.onConnect = conn => atServer = conn;
+        server.onReceive = (conn, id, bytes) => toServer.Add((id, bytes));
+        server.onDisconnect = conn => disconnected = true;
+        client.onConnect = conn => atClient = conn;
+        client.onReceive = (conn, id, bytes) => toClient.Add((id, bytes));
+        var logged = new LogRecorder(Debug.unityLogger.logHandler);
+        Debug.unityLogger.logHandler = logged;
+
+        try
+        {
+            server.StartListening(port);
+            client.Connect(IPAddress.Loopback, port);
+            Pump(server, client, () => atServer != null && atClient != null);
+            Assert.Equal(port, atClient.remoteEndPoint.Port);
+
+            // Small, empty and large messages one after another, and a reply
+            var large = Enumerable.Range(0, 40000).Select(i => (byte)(i * 7)).ToArray();
+            atClient.Send(1, Encoding.UTF8.GetBytes("hello"));
+            atClient.Send(2, new byte[0]);
+            atClient.Send(3, large);
+            atServer.Send(4, Encoding.UTF8.GetBytes("world"));
+            Pump(server, client, () => toServer.Count == 3 && toClient.Count == 1);
+            Assert.Equal(new[] { 1, 2, 3 }, toServer.Select(m => m.id));
+            Assert.Equal("hello", Encoding.UTF8.GetString(toServer[0].bytes));
+            Assert.Empty(toServer[1].bytes);
+            Assert.Equal(large, toServer[2].bytes);
+            Assert.Equal((4, "world"), (toClient[0].id, Encoding.UTF8.GetString(toClient[0].bytes)));
+
+            // The client hangs up: the server sees it go, and logs why
+            client.Close();
+            Pump(server, client, () => disconnected);
+        }
+        finally
+        {
+            client.Close();
+            server.Close();
+            Debug.unityLogger.logHandler = logged.inner;
+        }
+        Assert.Contains(logged.messages, m => m.StartsWith("Closing socket"));
+    }
+
+    // Runs both ends' queued callbacks until done, for at most five seconds.
+    static void Pump(BufferedTCP a, BufferedTCP b, System.Func<bool> done)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(clock.ElapsedMilliseconds < 5000, "timed out");
+            a.Update();
+            b.Update();
+            Thread.Sleep(5);
+        }
+    }
+
+    // Passes the log on, keeping the messages and counting the exceptions.
+    class LogRecorder : ILogHandler
     {
         public readonly ILogHandler inner;
-        public int count;
-        public ExceptionCounter(ILogHandler inner) { this.inner = inner; }
-        public void LogFormat(LogType logType, Object context, string format, params object[] args) => inner.LogFormat(logType, context, format, args);
-        public void LogException(System.Exception exception, Object context) { count++; inner.LogException(exception, context); }
+        public readonly List<string> messages = new List<string>();
+        public int exceptions;
+        public LogRecorder(ILogHandler inner) { this.inner = inner; }
+        public void LogFormat(LogType logType, Object context, string format, params object[] args)
+        {
+            messages.Add(args == null || args.Length == 0 ? format : string.Format(format, args));
+            inner.LogFormat(logType, context, format, args);
+        }
+        public void LogException(System.Exception exception, Object context) { exceptions++; inner.LogException(exception, context); }
     }
 }
