@@ -1,4 +1,5 @@
-// The player's typed commands: press, hold or release a pad control of device N, wait, print the screen, quit.
+// The player's typed commands: press, hold or release a pad control of device N, unplug or plug it back, wait, print the
+// screen, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -51,6 +52,12 @@ public class Commands
                     var released = Control(words);
                     released.device.SetControl(released.control, 0f);
                     return true;
+                case "unplug":
+                    InputManager.DetachDevice(Device(words.Length > 1 ? int.Parse(words[1]) : 1));
+                    return true;
+                case "plug":
+                    InputManager.AttachDevice(Device(words.Length > 1 ? int.Parse(words[1]) : 1));
+                    return true;
                 case "wait":
                     Engine.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
                     return true;
@@ -63,7 +70,7 @@ public class Commands
                 case "quit":
                     return false;
                 default:
-                    output.WriteLine("Unknown command '" + words[0] + "'. Commands: press|hold|release <control> [device], wait <seconds>, frames <n>, screen, quit");
+                    output.WriteLine("Unknown command '" + words[0] + "'. Commands: press|hold|release <control> [device], unplug|plug [device], wait <seconds>, frames <n>, screen, quit");
                     return true;
             }
         }
