@@ -9,13 +9,9 @@ using FluffyUnderware.Curvy.Generator.Modules;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using Xunit.Abstractions;
 
 public class EditorToolTests : GameTest
 {
-    readonly ITestOutputHelper log;
-    public EditorToolTests(ITestOutputHelper log) { this.log = log; }
-
     // The gameplay scene of the first track, opened in the editor.
     static TrackContainer OpenTrack()
     {
@@ -30,7 +26,7 @@ public class EditorToolTests : GameTest
         var wall = CurvySpline.Create();
         wall.transform.SetParent(barriers.transform, false);
         wall.Interpolation = CurvyInterpolation.Linear;
-        wall.Add(new Vector3(x, -Mathf.Sign(x), 0), new Vector3(x, Mathf.Sign(x), 0));
+        wall.Add(new Vector3(x, -3f * Mathf.Sign(x), 0), new Vector3(x, 3f * Mathf.Sign(x), 0));
         var generator = CurvyGenerator.Create();
         generator.transform.SetParent(barriers.transform, false);
         var input = generator.AddModule<InputSplinePath>();
@@ -72,7 +68,6 @@ public class EditorToolTests : GameTest
         space.distanceReductionThreshold = 10f;
         space.generateSegments();
         space.generateSections();
-        foreach (var s in space.sections) log.WriteLine($"{s.name} {s.type} {s.turnDirection} {s.start.id}-{s.end.id} {s.bounds}");
         // The oval's two bends, both to the left, with a straight between them each way
         Assert.Equal(4, space.sections.Length);
         Assert.Equal(2, space.corners.Length);
@@ -97,7 +92,6 @@ public class EditorToolTests : GameTest
         Assert.True(probe.startValid);
         probe.performLateralSampling();
         var samples = probe.samples;
-        foreach (var s in samples) log.WriteLine($"{s.type} {s.surface} {s.position}");
         Assert.Equal(TrackProbeType.Barrier, samples[0].type);
         Assert.Equal(TrackProbeType.Barrier, samples[samples.Length - 1].type);
         Assert.All(samples.Skip(1).Take(samples.Length - 2), s => Assert.Equal(TrackProbeType.Drivable, s.type));

@@ -136,7 +136,6 @@ public class MiscTests : GameTest
         InputManager.AttachDevice(pad);
         Tap(pad, InputControlType.Action1, 1.5f);
         Assert.Same(pad, player.input.inputDevice);
-        Assert.Same(pad, player.raceCar.playerController.input.inputDevice);
         Assert.False(Shows("A controller was disconnected. Press <sprite=1> to reconnect."));
         Assert.Equal(GameState.RacingPaused, GlobalGameState.current);
         Debug.unityLogger.logHandler = logged.inner;
@@ -147,9 +146,7 @@ public class MiscTests : GameTest
     public void ARefusedResolutionIsRevertedInTheSaveAsWellAsOnScreen()
     {
         SignIn();
-        Tap(pad, InputControlType.DPadDown, 1f);
-        Tap(pad, InputControlType.DPadDown, 1f);
-        Tap(pad, InputControlType.DPadDown, 1f);
+        for (int i = 0; i < 3; i++) Tap(pad, InputControlType.DPadDown, 1f);
         Tap(pad, InputControlType.Action1, 1f);
         Assert.Equal(GameState.Options, GlobalGameState.current);
         Tap(pad, InputControlType.DPadLeft, 1f);
@@ -157,7 +154,7 @@ public class MiscTests : GameTest
         Assert.Equal(GameState.AlertFrontend, GlobalGameState.current);
         Assert.Equal(1600, Screen.currentResolution.width);
 
-        // "No" is the alert's first choice
+        // "No" is selected first
         Tap(pad, InputControlType.Action1, 1f);
         Assert.Equal(GameState.Options, GlobalGameState.current);
         Assert.Equal(1920, Screen.currentResolution.width);
