@@ -118,7 +118,7 @@ public class CalneliaGraph : MonoBehaviour
 				// make them smoothly increase between bars
 				else
 				{
-					float newBarDur = ((float)i / (float)graphData[i].Length) * TrailsSettings.ui.barAnimationDurationRandomExtraDuration;
+					float newBarDur = ((float)i / (float)graphData.Length) * TrailsSettings.ui.barAnimationDurationRandomExtraDuration;
 					barDurationOffsets.Add(TrailsSettings.ui.baseBarAnimationDuration + newBarDur);
 				}
 			}

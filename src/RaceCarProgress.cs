@@ -160,7 +160,7 @@ public class RaceCarProgress : RaceCarBehaviour, ILoadingEvents
                 if(GlobalGameState.previous == GameState.RacingCountdown)
                     resetLapTimer();
                 break;
-            case GameState.RaceFinished:
+            case GameState.RacingHumanPlayersFinished:
                 raceEndTime = Time.time;
                 break;
         }

@@ -786,7 +786,7 @@ public class RaceController : MonoBehaviour
   
   public uint getFinishPositionForRaceCar(RaceCar raceCar)
   {
-    uint racePosition = numOfFinishedRacers - 1;
+    uint racePosition = raceCar.playerController.state.hasFinishedRace ? numOfFinishedRacers - 1 : 0;
     return racePosition;
   }
 

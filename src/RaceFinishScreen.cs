@@ -325,8 +325,8 @@ public class RaceFinishScreen : UIScreenBase
 			
 			// Score.
 			TeamDisplayInfo			teamDisplayInfo = teamDatas[i];
-			this.teamScoresPointsLabels[teamDisplayInfo.teamIndex].color =	teamDisplayInfo.teamColour;
-			this.teamScoresPointsLabels[teamDisplayInfo.teamIndex].text = 	StringUtility.getLocalisedString("InGame_PTS").Replace("{NUMOFPOINTS}", teamDisplayInfo.teamScore.ToString());
+			this.teamScoresPointsLabels[i].color =	teamDisplayInfo.teamColour;
+			this.teamScoresPointsLabels[i].text = 	StringUtility.getLocalisedString("InGame_PTS").Replace("{NUMOFPOINTS}", teamDisplayInfo.teamScore.ToString());
 			
 			this.teamScoresContainers[i].transform.localScale =				teamDisplayInfo.teamIndex == teamIndexToShow ? new Vector3(1.5f, 1.5f, 1.0f) : Vector3.one;
 		}
@@ -341,7 +341,7 @@ public class RaceFinishScreen : UIScreenBase
 		for (int i = 0;  i < TrailsPlayerController.playerControllers.Count;  i++)
 		{
 			TrailsPlayerController		player = TrailsPlayerController.playerControllers[i];
-			if (player.state.totalBankedPoints > topScore)
+			if (topPlayer == null  ||  player.state.totalBankedPoints > topScore)
 			{
 				topPlayer = player;
 				topScore = player.state.totalBankedPoints;
