@@ -166,6 +166,8 @@ public class RaceController : MonoBehaviour
         float remainingTimeBeforeFinishingCurrentLap = (1f - raceCar.progress.currentLapProgress) * averageLapTime;
         float remainingLapsNeeded = state.numOfLaps - (uint)raceCar.playerController.state.currentLapNum - 1;
         float firstLapCrossingFinishTime = Time.time + remainingTimeBeforeFinishingCurrentLap;
+        // define a bonus multiplier that is between 1 to 2x depending on how close vs far the car was from completing the race:
+        float totalRaceProgress = raceCar.progress.currentTotalDistance / (float)state.numOfLaps; // between 0 and 1
         // note, we let the player controller object handle updating their own lap list, so they can track how many points we add during this method execution
         raceCar.progress.setNewLapStarted(firstLapCrossingFinishTime);
         for(int j=0; j<remainingLapsNeeded; j++)
@@ -174,8 +176,6 @@ public class RaceController : MonoBehaviour
           raceCar.progress.setNewLapStarted(firstLapCrossingFinishTime);
         }
 
-        // define a bonus multiplier that is between 1 to 2x depending on how close vs far the car was from completing the race:
-        float totalRaceProgress = raceCar.progress.currentTotalDistance / (float)state.numOfLaps; // between 0 and 1
         float bonusPointAmount = 1f - totalRaceProgress; // .2f when close, .8 when far
         float bonusMultiplier = 1f + bonusPointAmount; // 1.2 => 1.8
         

@@ -169,6 +169,22 @@ public class RaceTests : GameTest
     }
 
     [Fact]
+    public void TheAIsStillRacingWhenTheRaceEndsGetABonusByHowFarTheyHadLeft()
+    {
+        var human = ToRacing(1);
+        var ai = RaceCarService.Instance.raceCars.First(car => !car.playerController.state.isHuman);
+        // Past the start line, a little way into its only lap.
+        Assert.True(Engine.RunUntil(() => ai.progress.currentTotalDistance > 0.05f, 5f));
+        ai.playerController.state.totalBankedPaintPoints = 100;
+        float distance = ai.progress.currentTotalDistance;
+        RaceController.instance.setRaceAsFinished();
+        Assert.Equal(GameState.RacingHumanPlayersFinished, GlobalGameState.current);
+        Assert.False(human.hasFinishedRace);
+        Assert.True(ai.playerController.state.hasFinishedRace);
+        Assert.Equal((uint)(100 * (1f + (1f - distance / 1f))), ai.playerController.state.totalBankedPaintPoints);
+    }
+
+    [Fact]
     public void TheResultsGraphCountsEveryRowUpToItsTotalWhenBarsGrowInTurn()
     {
         SceneManager.LoadScene("TrailsSettings", LoadSceneMode.Additive);
