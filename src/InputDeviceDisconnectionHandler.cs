@@ -245,7 +245,8 @@ public class InputDeviceDisconnectionHandler : MonoBehaviour
         if(allPlayersHaveInputDevicesAssigned && allPlayersHaveProfilesSignedIn)
         {
             TrailsPlayerController playerController = TrailsPlayerController.GetPlayerControllerWithUIControl();
-            InputModuleActionAdapter.uiActions.Device = playerController.input.inputDevice;
+            // With no player holding UI control (a pause the disconnection made), every device keeps it
+            InputModuleActionAdapter.uiActions.Device = playerController ? playerController.input.inputDevice : null;
         }
     }
 
