@@ -272,14 +272,15 @@ public partial class RaceCarAIAvoidance : RaceCarBehaviour
 	}
 	/// <summary>
 	/// One wall span of the corridor in the car's local XZ plane: the point is the previous
-	/// segment's left (or right) edge relative to the car, and the direction is the unit step from
-	/// it to the current segment's matching edge. Index and convex are set by
+	/// segment's left (or right) hard track edge relative to the car, and the direction is the unit
+	/// step from it to the current segment's matching edge. The walls are the track's edges, not the
+	/// chosen lane's, which a paint strip can make narrower than the car. Index and convex are set by
 	/// processAvoidanceBarriers.
 	/// </summary>
 	private void extractAvoidanceBarrier(bool left, CorridorPortalSegment previous, CorridorPortalSegment current, out AvoidanceBarrier barrier)
 	{
-		Vector2 point = Vector2x.swapYZ(transform.InverseTransformPoint(left ? previous.left : previous.right));
-		Vector2 next = Vector2x.swapYZ(transform.InverseTransformPoint(left ? current.left : current.right));
+		Vector2 point = Vector2x.swapYZ(transform.InverseTransformPoint(left ? previous.Portal.LeftHard : previous.Portal.RightHard));
+		Vector2 next = Vector2x.swapYZ(transform.InverseTransformPoint(left ? current.Portal.LeftHard : current.Portal.RightHard));
 
 		barrier = new AvoidanceBarrier(point, (next - point).normalized);
 	}

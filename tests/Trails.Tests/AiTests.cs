@@ -15,10 +15,9 @@ public class AiTests : GameTest
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 30f));
         Engine.Run(0.5f);
         var spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
-        // Two of the title's AI cars, the team 0 pair at the front of the grid; the others are parked
-        var cars = RaceCarService.Instance.raceCars.Where(car => car.playerController.state.teamIndex == 0).ToArray();
-        foreach (var other in RaceCarService.Instance.raceCars.Except(cars).ToArray()) other.gameObject.SetActive(false);
-        Assert.Equal(2, cars.Length);
+        // All four of the title's AI cars, two teams, around each other from the grid
+        var cars = RaceCarService.Instance.raceCars.ToArray();
+        Assert.Equal(4, cars.Length);
         Assert.All(cars, car => Assert.True(car.ai.enabled, car.name + " is not driven by the AI"));
 
         var respawns = new int[cars.Length];
