@@ -1,6 +1,7 @@
 // AI cars on the generated track, driven from the grid by the racing behaviour tree alone.
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using FluffyUnderware.Curvy;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -8,31 +9,51 @@ using Xunit;
 
 public class AiTests : GameTest
 {
-    [Fact]
-    public void AiCarsFromTheGridDriveTwoLapsInOrderWithoutLeavingTheTrack()
+    // Boots to the title, whose track holds the four AI cars on the grid, and starts the race; keep is run before the start
+    static RaceCar[] StartRace(System.Action<RaceCar[]> keep = null)
     {
         SceneManager.LoadScene("Start");
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 30f));
         Engine.Run(0.5f);
-        var spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
-        // All four of the title's AI cars, two teams, around each other from the grid
         var cars = RaceCarService.Instance.raceCars.ToArray();
         Assert.Equal(4, cars.Length);
         Assert.All(cars, car => Assert.True(car.ai.enabled, car.name + " is not driven by the AI"));
-
-        var respawns = new int[cars.Length];
-        var laps = cars.Select(car => new List<int> { car.playerController.state.currentLapNum }).ToArray();
-        var furthestFromTrack = new float[cars.Length];
-        for (int i = 0; i < cars.Length; i++)
-        {
-            int index = i;
-            cars[i].respawn.OnDidRespawn.AddListener(() => respawns[index]++);
-        }
-
+        keep?.Invoke(cars);
         GlobalGameState.ChangeState(GameState.RacingCountdown);
         Engine.Step();
         GlobalGameState.ChangeState(GameState.Racing);
         Engine.Step();
+        return cars;
+    }
+
+    // Parks all but the AI car driving and one other, still and driverless, in the way of it
+    static RaceCar Obstacle(RaceCar[] cars, RaceCar driving, int team)
+    {
+        var other = cars.First(car => car != driving && car.playerController.state.teamIndex == team);
+        foreach (var parked in cars.Except(new[] { driving, other })) parked.gameObject.SetActive(false);
+        other.ai.enabled = false;
+        other.rigidbodyRef.isKinematic = true;
+        other.rigidbodyRef.velocity = Vector3.zero;
+        return other;
+    }
+
+    [Fact]
+    public void AiCarsFromTheGridDriveTwoLapsInOrderWithoutLeavingTheTrack()
+    {
+        var spline = default(CurvySpline);
+        var respawns = new int[4];
+        // All four of the title's AI cars, two teams, around each other from the grid
+        var cars = StartRace(all =>
+        {
+            spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
+            for (int i = 0; i < all.Length; i++)
+            {
+                int index = i;
+                all[i].respawn.OnDidRespawn.AddListener(() => respawns[index]++);
+            }
+        });
+        var laps = cars.Select(car => new List<int> { car.playerController.state.currentLapNum }).ToArray();
+        var furthestFromTrack = new float[cars.Length];
 
         // Round the loop until every car has started its third lap, that is driven laps 0 and 1 from line to line
         bool allDone = Engine.RunUntil(() =>
@@ -56,6 +77,68 @@ public class AiTests : GameTest
             // The track is 20 m wide with drops at both edges; a car hovering over it stays within its half width
             Assert.True(furthestFromTrack[i] < 11.5f, report);
         }
+    }
+
+    [Fact]
+    public void AnAiCarFiresAPuckAtAnOpponentAheadInRange()
+    {
+        var cars = StartRace();
+        var car = cars[0];
+        var opponent = Obstacle(cars, car, 1 - car.playerController.state.teamIndex);
+        // Pucks are held until the car is a little way into the race
+        Assert.True(Engine.RunUntil(() => car.progress.currentTotalDistance >= TrailsSettings.raceCarAI.distanceToDriveAtStartOfRaceBeforePaintingIsEnabled, 10f));
+        bool fired = false;
+        car.painting.onPaintPuckFired.AddListener(power => fired = true);
+
+        // The opponent is held 10 m ahead of the car, 0.1 m to the side (half a degree, inside the aim), until it fires
+        Assert.True(Engine.RunUntil(() =>
+        {
+            if (!fired) opponent.transform.SetPositionAndRotation(car.transform.TransformPoint(new Vector3(0.1f, 0f, 10f)), car.transform.rotation);
+            return fired;
+        }, 5f));
+        Assert.True(Engine.RunUntil(() => opponent.stagger.isCurrentlyStaggered, 2f));
+    }
+
+    [Fact]
+    public void AnAiCarSteersAroundACarAheadOnItsLine()
+    {
+        var cars = StartRace();
+        var car = cars[0];
+        var ahead = Obstacle(cars, car, car.playerController.state.teamIndex);
+        ahead.gameObject.SetActive(false);
+        Engine.Run(4.25f);
+        // Placed 20 m straight ahead on a stretch the car, alone, drives straight at racing speed, then the car is given
+        // time to reach and pass it
+        ahead.transform.SetPositionAndRotation(car.transform.TransformPoint(Vector3.forward * 20f), car.transform.rotation);
+        ahead.gameObject.SetActive(true);
+        float nearest = float.MaxValue;
+        Assert.True(Engine.RunUntil(() =>
+        {
+            nearest = Mathf.Min(nearest, Vector3.Distance(car.transform.position, ahead.transform.position));
+            return car.transform.InverseTransformPoint(ahead.transform.position).z < -5f;
+        }, 5f));
+        // Without avoidance it would pass 1.6 m off, inside the two cars' combined avoidance radius of about 1.7 m
+        Assert.True(nearest > 2f, "came within " + nearest);
+    }
+
+    [Fact]
+    public void WhenNoVelocityMeetsEveryAvoidanceLineTheOneBreakingThemLeastIsTaken()
+    {
+        // Three lines, each wanting the car 1 m/s off one of three directions 120 degrees apart: none can be met, and the
+        // velocity that breaks them least, by 1 m/s each, is standing still
+        var avoidance = new GameObject("car").AddComponent<RaceCarAIAvoidance>();
+        var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        var lines = (Orca2[])typeof(RaceCarAIAvoidance).GetField("cachedOrcas2", flags).GetValue(avoidance);
+        for (int i = 0; i < 3; i++)
+        {
+            float angle = (100f + 120f * i) * Mathf.Deg2Rad;
+            lines[i].point = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+            lines[i].direction = new Vector2(lines[i].point.y, -lines[i].point.x);
+        }
+        typeof(RaceCarAIAvoidance).GetField("cachedOrcas2Offset", flags).SetValue(avoidance, 3u);
+        var solve = new object[] { new Vector2(0f, 20f), 30f, null };
+        Assert.Equal(1, typeof(RaceCarAIAvoidance).GetMethod("solveAvoidance2", flags).Invoke(avoidance, solve));
+        Assert.True(((Vector2)solve[2]).magnitude < 0.01f, "took " + solve[2]);
     }
 
     [Fact]
