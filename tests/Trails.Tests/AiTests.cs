@@ -9,8 +9,8 @@ using Xunit;
 
 public class AiTests : GameTest
 {
-    // Boots to the title, whose track holds the four AI cars on the grid, and starts the race; keep is run before the start
-    static RaceCar[] StartRace(System.Action<RaceCar[]> keep = null)
+    // Boots to the title, whose track holds the four AI cars on the grid, and starts the race
+    static RaceCar[] StartRace()
     {
         SceneManager.LoadScene("Start");
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 30f));
@@ -18,7 +18,6 @@ public class AiTests : GameTest
         var cars = RaceCarService.Instance.raceCars.ToArray();
         Assert.Equal(4, cars.Length);
         Assert.All(cars, car => Assert.True(car.ai.enabled, car.name + " is not driven by the AI"));
-        keep?.Invoke(cars);
         GlobalGameState.ChangeState(GameState.RacingCountdown);
         Engine.Step();
         GlobalGameState.ChangeState(GameState.Racing);
@@ -40,20 +39,17 @@ public class AiTests : GameTest
     [Fact]
     public void AiCarsFromTheGridDriveTwoLapsInOrderWithoutLeavingTheTrack()
     {
-        var spline = default(CurvySpline);
-        var respawns = new int[4];
         // All four of the title's AI cars, two teams, around each other from the grid
-        var cars = StartRace(all =>
-        {
-            spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
-            for (int i = 0; i < all.Length; i++)
-            {
-                int index = i;
-                all[i].respawn.OnDidRespawn.AddListener(() => respawns[index]++);
-            }
-        });
+        var cars = StartRace();
+        var spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
+        var respawns = new int[cars.Length];
         var laps = cars.Select(car => new List<int> { car.playerController.state.currentLapNum }).ToArray();
         var furthestFromTrack = new float[cars.Length];
+        for (int i = 0; i < cars.Length; i++)
+        {
+            int index = i;
+            cars[i].respawn.OnDidRespawn.AddListener(() => respawns[index]++);
+        }
 
         // Round the loop until every car has started its third lap, that is driven laps 0 and 1 from line to line
         bool allDone = Engine.RunUntil(() =>
