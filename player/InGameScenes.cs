@@ -25,6 +25,7 @@ public static partial class Scenes
 
         Screen<InGameScreen>(root, "InGameScreen");
         BuildRaceScreens(root);
+        BuildTournamentInGame(root);
     }
 
     // The chase camera: the offset the camera follows the car with, the animated offset of its intro under it, and the

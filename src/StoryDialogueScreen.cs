@@ -279,7 +279,7 @@ public class StoryDialogueScreen : UIScreenBase
             case StoryDialogue.StoryDialogEmotion.Thoughtful:
             {
                 characterIcon.sprite = characterProfile.portraitThoughtful;
-                effect = characterProfile.winningEffect;
+                effect = characterProfile.thoughtfulEffect;
                 break;
             }
             case StoryDialogue.StoryDialogEmotion.Silent:

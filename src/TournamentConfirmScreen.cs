@@ -163,7 +163,7 @@ public class TournamentConfirmScreen : UIScreenBase
 
     public void StartRaceButtonPressed()
     {
-        if (!areScreenButtonsEnabled) {
+        if (!areScreenButtonsEnabled || isProceeding) {
             return;
         }
 

@@ -176,7 +176,7 @@ public class TournamentSelectScreen : UIScreenBase
     private bool isTournamentUnlocked(TournamentSettings tournamentToCheck)
     {
         // Get the "active" tournament save
-        if (TrailsPlayerController.playerControllers.Count < 0)
+        if (TrailsPlayerController.localHumanPlayerControllers.Count == 0)
         {
             Debug.LogError("Cannot check tournament unlock state - no players are signed in!");
             return false;
@@ -286,7 +286,7 @@ public class TournamentSelectScreen : UIScreenBase
     public int getHighestUnlockedTournamentChapterIndex()
     {
         // Get the "active" tournament save for the player
-        if (TrailsPlayerController.playerControllers.Count < 0)
+        if (TrailsPlayerController.localHumanPlayerControllers.Count == 0)
         {
             Debug.LogError("Cannot check tournament unlock state - no players are signed in!");
             return 0;

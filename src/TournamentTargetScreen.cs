@@ -121,7 +121,12 @@ public class TournamentTargetScreen : UIScreenBase {
         }
 
         bool isPostTrack = GlobalGameState.current == GameState.TournamentPostRaceTarget;
-        hadAlreadyAchievedTarget0 = hadAlreadyAchievedTarget1 = hadAlreadyAchievedTarget2 = hadAlreadyAchievedGold = false;
+        TrailsPlayerSaveData saveData = TournamentController.instance.playerController.saveData;
+        uint raceIndex = (uint)TournamentController.instance.currentRaceIndex;
+        hadAlreadyAchievedTarget0 = saveData.saveGameData.getSavedDataForKeyAsUInt(saveData.getKeyForTournamentSave(tournamentSettings, raceIndex, 0)) > 0;
+        hadAlreadyAchievedTarget1 = saveData.saveGameData.getSavedDataForKeyAsUInt(saveData.getKeyForTournamentSave(tournamentSettings, raceIndex, 1)) > 0;
+        hadAlreadyAchievedTarget2 = saveData.saveGameData.getSavedDataForKeyAsUInt(saveData.getKeyForTournamentSave(tournamentSettings, raceIndex, 2)) > 0;
+        hadAlreadyAchievedGold = saveData.saveGameData.getSavedDataForKeyAsUInt(saveData.getKeyForGoldTournamentToken(tournamentSettings, raceIndex)) > 0;
 
         bool target0Achieved;
         bool target1Achieved;

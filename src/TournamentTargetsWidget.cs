@@ -99,7 +99,12 @@ public class TournamentTargetsWidget : MonoBehaviour {
 		if (TournamentController.instance.currentRaceEvent.unlockObjectivesOneAtATime) {
 			victoryCondition0PreviouslyCompleted = victoryCondition1PreviouslyCompleted = victoryCondition2PreviouslyCompleted = false;
 		} else {
-			victoryCondition0PreviouslyCompleted = victoryCondition1PreviouslyCompleted = victoryCondition2PreviouslyCompleted = false;
+			TrailsPlayerSaveData saveData = TournamentController.instance.playerController.saveData;
+			TournamentSettings tournament = TournamentController.instance.currentTournament;
+			uint raceIndex = (uint)TournamentController.instance.currentRaceIndex;
+			victoryCondition0PreviouslyCompleted = saveData.saveGameData.getSavedDataForKeyAsUInt (saveData.getKeyForTournamentSave (tournament, raceIndex, 0)) > 0;
+			victoryCondition1PreviouslyCompleted = saveData.saveGameData.getSavedDataForKeyAsUInt (saveData.getKeyForTournamentSave (tournament, raceIndex, 1)) > 0;
+			victoryCondition2PreviouslyCompleted = saveData.saveGameData.getSavedDataForKeyAsUInt (saveData.getKeyForTournamentSave (tournament, raceIndex, 2)) > 0;
 		}
 
 	}
