@@ -38,7 +38,8 @@ public static partial class Scenes
                 ev.trackNameLabelBg = UIChild(ev.gameObject, "TrackNameLabelBg", typeof(Image)).GetComponent<Image>();
                 ev.trackNameLabel = Label(ev.gameObject, "TrackNameLabel");
                 ev.tokensEarnedLabel = Label(ev.gameObject, "TokensEarnedLabel");
-                ev.tokenIcons = Stars(ev.gameObject, "TokenIcons")[..3];
+                ev.tokenIcons = new Image[3];
+                for (int k = 0; k < ev.tokenIcons.Length; k++) ev.tokenIcons[k] = UIChild(ev.gameObject, "TokenIcon" + k, typeof(Image)).GetComponent<Image>();
                 chapter.chapterEvents[j] = ev;
             }
         }
