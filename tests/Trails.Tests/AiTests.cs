@@ -45,6 +45,7 @@ public class AiTests : GameTest
         var respawns = new int[cars.Length];
         var laps = cars.Select(car => new List<int> { car.playerController.state.currentLapNum }).ToArray();
         var furthestFromTrack = new float[cars.Length];
+        var painted = new bool[cars.Length];
         for (int i = 0; i < cars.Length; i++)
         {
             int index = i;
@@ -58,6 +59,7 @@ public class AiTests : GameTest
             {
                 int lap = cars[i].playerController.state.currentLapNum;
                 if (lap != laps[i].Last()) laps[i].Add(lap);
+                painted[i] |= cars[i].painting.isCurrentlyPainting;
                 Vector3 position = cars[i].transform.position;
                 furthestFromTrack[i] = Mathf.Max(furthestFromTrack[i], Vector3.Distance(position, spline.Interpolate(spline.GetNearestPointTF(position))));
             }
@@ -70,6 +72,7 @@ public class AiTests : GameTest
         {
             Assert.True(laps[i].SequenceEqual(new[] { -1, 0, 1, 2 }), report);
             Assert.True(respawns[i] == 0, report);
+            Assert.True(painted[i], cars[i].name + " never painted");
             // The track is 20 m wide with drops at both edges; a car hovering over it stays within its half width
             Assert.True(furthestFromTrack[i] < 11.5f, report);
         }
