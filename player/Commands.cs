@@ -105,7 +105,8 @@ public class Commands
         return texts;
     }
 
-    // Text under a switched-off Canvas or a transparent CanvasGroup is not on screen.
+    // Text under a switched-off Canvas or a transparent CanvasGroup is not on screen, nor on a disabled HUD panel (its
+    // animator has taken it off screen).
     static bool Hidden(Transform t)
     {
         for (; t != null; t = t.parent)
@@ -113,6 +114,7 @@ public class Commands
             var canvas = t.GetComponent<Canvas>();
             var group = t.GetComponent<CanvasGroup>();
             if (canvas != null && !canvas.enabled || group != null && group.alpha < 0.01f) return true;
+            if (t.GetComponent<CameraPanelBase>() is CameraPanelBase panel && !panel.enabled) return true;
         }
         return false;
     }

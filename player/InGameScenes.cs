@@ -39,6 +39,7 @@ public static partial class Scenes
         var world = Child(animationOffset, "ChaseCameraWorld", typeof(Camera), typeof(TrailsAberrations), typeof(ChaseCameraWorld)).GetComponent<ChaseCameraWorld>();
         world.chaseCamera = chaseCamera;
         world.worldCamera = world.GetComponent<Camera>();
+        AddCameraEffects(world.gameObject);
         world.speedLinesL = Child(world.gameObject, "SpeedLinesL", typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<MeshRenderer>();
         world.speedLinesR = Child(world.gameObject, "SpeedLinesR", typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<MeshRenderer>();
         chaseCamera.chaseCameraWorld = world;
@@ -62,6 +63,7 @@ public static partial class Scenes
         var ui = go.GetComponent<ChaseCameraUI>();
         ui.canvas = go.GetComponent<Canvas>();
         ui.panels = new List<CameraPanelBase>();
+        AddChaseCameraPanels(ui);
         return go;
     }
 }

@@ -34,7 +34,7 @@ public class CameraQualityManager : BaseQualitySelector {
 		setEffect<TrailsAberrations>(quality.fxTrailsAberrations);
 		setEffect<LensAberrations>(quality.fxLensAberrations);
 		setEffect<UnityStandardAssets.CinematicEffects.DepthOfField>(quality.fxDepthOfField);
-		setEffect<UnityStandardAssets.CinematicEffects.Bloom>(quality.fxMotionBlur);
+		setEffect<UnityStandardAssets.CinematicEffects.Bloom>(quality.fxBloom);
 		setEffect<VignetteAndChromaticAberration>(quality.fxVignette);
 		setEffect<UnityStandardAssets.ImageEffects.MotionBlur>(quality.fxMotionBlur);
 

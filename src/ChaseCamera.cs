@@ -54,11 +54,14 @@ public class ChaseCamera : BaseQualitySelector, ILoadingEvents
 	private float vignetteDefaultBlur;
 	private float vignetteDefaultSmoothness;
 	private float vignetteDefaultRoundness;
+	private float vignetteDefaultDesaturate;
 
 	public float forceShake;
 
 	public void Awake()
 	{
+		introSpeedHash = Animator.StringToHash("IntroSpeed");
+		playIntroHash = Animator.StringToHash("PlayIntro");
 		enabled = false;
 	}
 
@@ -72,6 +75,7 @@ public class ChaseCamera : BaseQualitySelector, ILoadingEvents
 			vignetteDefaultSmoothness = cameraAberrations.vignette.smoothness;
 			vignetteDefaultRoundness = cameraAberrations.vignette.roundness;
 			vignetteDefaultBlur = cameraAberrations.vignette.blur;
+			vignetteDefaultDesaturate = cameraAberrations.vignette.desaturate;
 		}
 
 		targetRaceCar.driver.onCameraInput.AddListener(cameraInputDidChange);
@@ -172,6 +176,7 @@ public class ChaseCamera : BaseQualitySelector, ILoadingEvents
 		float desiredBlur = vignetteDefaultBlur;
 		float desiredSmoothness = vignetteDefaultSmoothness;
 		float desiredRoundness = vignetteDefaultRoundness;
+		float desiredDesaturate = vignetteDefaultDesaturate;
 
 		bool isStaggered = targetRaceCar.stagger.isCurrentlyStaggered;
 
@@ -187,6 +192,7 @@ public class ChaseCamera : BaseQualitySelector, ILoadingEvents
 			desiredBlur = TrailsSettings.chaseCamera.staggerVignetteBlur;
 			desiredSmoothness = TrailsSettings.chaseCamera.staggerVignetteSmoothness;
 			desiredRoundness = TrailsSettings.chaseCamera.staggerVignetteRoundness;
+			desiredDesaturate = TrailsSettings.chaseCamera.staggerVignetteDesaturate;
 		}
 
 		if (cameraAberrations) {
@@ -201,7 +207,7 @@ public class ChaseCamera : BaseQualitySelector, ILoadingEvents
 			cameraAberrations.vignette.roundness = Mathf.Lerp(cameraAberrations.vignette.roundness,
 				desiredRoundness, Time.deltaTime * TrailsSettings.chaseCamera.staggerVignetteRoundnessSpeed);
 			cameraAberrations.vignette.desaturate = Mathf.Lerp(cameraAberrations.vignette.desaturate,
-				desiredBlur, Time.deltaTime * TrailsSettings.chaseCamera.staggerVignetteDesaturateSpeed);
+				desiredDesaturate, Time.deltaTime * TrailsSettings.chaseCamera.staggerVignetteDesaturateSpeed);
 		}
 	}
 

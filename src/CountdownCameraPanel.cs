@@ -27,6 +27,8 @@ public class CountdownCameraPanel : ChaseCameraPanelBase {
     }
 
     public override void Awake() {
+        this.countdownSpeedHash = Animator.StringToHash("CountdownSpeed");
+        this.startCountdownHash = Animator.StringToHash("StartCountdown");
         base.Awake();
     }
 

@@ -233,7 +233,7 @@ public class Effect : MonoBehaviour
 		}
 		else
 		{
-			baseVolume = EffectManager.instance.globalSfxVolume;
+			baseVolume *= EffectManager.instance.globalSfxVolume;
 
 		}
 		hasStartedPlaying = true;

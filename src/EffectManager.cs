@@ -70,9 +70,10 @@ public class EffectManager : MonoBehaviour
 
 	public void SetGlobalSFXVolume(float volume)
 	{
+		float previousVolume = globalSfxVolume;
 		globalSfxVolume = Mathf.Clamp01(volume);
 
-		// effects already playing (engine loops etc) pick up the new level straight away
+		// effects already playing (engine loops etc) pick up the new level straight away, keeping their own config volume
 		foreach (List<Effect> pool in pools.Values)
 		{
 			for (int i = 0; i < pool.Count; i++)
@@ -80,7 +81,7 @@ public class EffectManager : MonoBehaviour
 				Effect effect = pool[i];
 				if (effect && effect.isAllocated && effect.hasStartedPlaying && !effect.config.debugMute)
 				{
-					effect.baseVolume = globalSfxVolume;
+					effect.baseVolume = previousVolume > 0f ? effect.baseVolume / previousVolume * globalSfxVolume : globalSfxVolume;
 					effect.volume = effect.volume;
 				}
 			}

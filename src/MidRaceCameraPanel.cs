@@ -73,6 +73,7 @@ public class MidRaceCameraPanel : ChaseCameraPanelBase {
 			GameObject.Destroy(raceCarWidget.gameObject);
 		}
 
+		int widgetIndex = 0;
 		for(int i = 0; i < numAliveCars; ++i) {
 			var raceCar = RaceCarService.Instance.raceCars[i];
 			if(raceCar == this.parentCameraUI.chaseCamera.targetRaceCar) {
@@ -80,7 +81,7 @@ public class MidRaceCameraPanel : ChaseCameraPanelBase {
             }
         
 			RaceCarWidget raceCarWidget;
-			if(i >= this.raceCarWidgets.Count) {
+			if(widgetIndex >= this.raceCarWidgets.Count) {
 				GameObject raceCarWidgetObj = GameObject.Instantiate(this.raceCarWidgetPrefab.gameObject);
 				raceCarWidgetObj.name = this.raceCarWidgetPrefab.gameObject.name;
 				raceCarWidgetObj.transform.SetParent(this.transform, false);
@@ -89,8 +90,9 @@ public class MidRaceCameraPanel : ChaseCameraPanelBase {
 				this.raceCarWidgets.Add(raceCarWidget);	
 			}
 			else {
-				raceCarWidget = this.raceCarWidgets[i];
+				raceCarWidget = this.raceCarWidgets[widgetIndex];
 			}	
+			widgetIndex++;
       
 			raceCarWidget.trackedRaceCar = raceCar;
 			raceCarWidget.reloadUI();

@@ -216,11 +216,12 @@ public class RaceCarAudioManager : RaceCarCosmeticBehaviour, ILoadingEvents
         if (index >= 0 && index < TrailsSettings.raceCarAudio.boostLevelUp.Length)
         {
             bool isMaxBoost = ((int)owner.raceCar.boosting.currentBoostLevel >= 2 && owner.raceCar.boosting.progressTowardNextLevel > 0.9f);
+            EffectConfig levelUpEffect = TrailsSettings.raceCarAudio.boostLevelUp[index];
             if (isMaxBoost)
             {
-                index = 3; //Use the special max-boost sound
+                levelUpEffect = TrailsSettings.raceCarAudio.boostLevelMax; //Use the special max-boost sound
             }
-            Effect.PlayOneShot(TrailsSettings.raceCarAudio.boostLevelUp[index], owner.raceCar);
+            Effect.PlayOneShot(levelUpEffect, owner.raceCar);
         }
     }
 

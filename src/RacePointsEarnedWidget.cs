@@ -73,7 +73,7 @@ public class RacePointsEarnedWidget : ChaseCameraWidgetBase {
         InGameScreen screen = UIScreenManager.getScreen<InGameScreen>(UIScreen.InGameScreen);
         screen.setupTextFonts();
 
-        for (int i = 0; i < 10; i++) {
+        for (int i = containers.Count; i < 10; i++) {
             RacePointsEarnedContainer container = Instantiate(racePointsEarnedContainerPrefab);
             container.transform.SetParent(racePointsEarnedStack, false);
             container.name = racePointsEarnedContainerPrefab.name;

@@ -10,4 +10,11 @@ public class RearIndicatorIcon : MonoBehaviour
     public CanvasGroup canvasGroup;
     [ReadOnly]
     public Image icon;
+
+    void Awake()
+    {
+        rectTransform = GetComponent<RectTransform>();
+        canvasGroup = GetComponent<CanvasGroup>();
+        icon = GetComponent<Image>();
+    }
 }

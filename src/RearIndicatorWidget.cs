@@ -24,7 +24,7 @@ public class RearIndicatorWidget : ChaseCameraWidgetBase
         parentCanvasTransform = ((RectTransform)transform).GetCanvas();
 
         // delete all old indicators
-        RearIndicatorIcon[] oldIndicators = transform.GetComponentsInChildren<RearIndicatorIcon>();
+        RearIndicatorIcon[] oldIndicators = transform.GetComponentsInChildren<RearIndicatorIcon>(true);
         for (int i = 0; i < oldIndicators.Length; i++)
         {
             Destroy(oldIndicators[i].gameObject);

@@ -38,6 +38,8 @@ public class TutorialWidget : ChaseCameraWidgetBase
         timeOfLastPaint = timeOfLastPaintAttack = Time.time;
         paintActivationCount = paintAttackActivationCount = 0;
 
+        parentPanel.targetRaceCar.painting.onPaintingBegin.RemoveListener(paintBegin);
+        parentPanel.targetRaceCar.driver.onPuckTriggered.RemoveListener(paintAttackPerformed);
         parentPanel.targetRaceCar.painting.onPaintingBegin.AddListener(paintBegin);
         parentPanel.targetRaceCar.driver.onPuckTriggered.AddListener(paintAttackPerformed);
 
