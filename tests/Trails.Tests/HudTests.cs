@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class HudTests : GameTest
+public partial class HudTests : GameTest
 {
     InputDevice pad;
 
@@ -69,5 +69,98 @@ public class HudTests : GameTest
         car.boosting.doForcedBoost(BoostLevel.Level3, 2f);
         Engine.Run(0.5f);
         Assert.True(Shows("BoostLevelLabel", "MAX BOOST"));
+    }
+}
+
+public partial class HudTests
+{
+    [Fact]
+    public void TwoPlayersSplitTheScreenTopAndBottomEachWithItsOwnHud()
+    {
+        ToRace(2);
+        Assert.Equal(2, ChaseCamera.chaseCameras.Count);
+        var players = TrailsPlayerController.localHumanPlayerControllers;
+        for (int i = 0; i < 2; i++)
+        {
+            var camera = ChaseCamera.getCameraForRaceCar(players[i].raceCar);
+            Rect rect = camera.chaseCameraWorld.worldCamera.rect;
+            Assert.Equal(new Rect(0f, i == 0 ? 0.5f : 0f, 1f, 0.5f), rect);
+            var hud = camera.GetComponentInChildren<ChaseCameraUI>();
+            Assert.Equal("ChaseCameraUISplitscreen3", hud.name);
+            Assert.Equal(CameraPanelType.MidRace, hud.activePanel);
+            var panel = hud.GetComponentInChildren<MidRaceCameraPanel>();
+            Assert.Equal(rect.min, panel.rectTransform.anchorMin);
+            Assert.Equal(rect.max, panel.rectTransform.anchorMax);
+        }
+        Assert.Equal(2, Commands.VisibleTexts().Count(t => t.StartsWith("LapLabel: ")));
+    }
+}
+
+public partial class HudTests
+{
+    [Fact]
+    public void ABoostComboIsBankedIntoTheStashAndARespawnCancelsTheNextOne()
+    {
+        ToRace(1);
+        var hud = ChaseCamera.chaseCameras[0].GetComponentInChildren<ChaseCameraUI>();
+        var car = ChaseCamera.chaseCameras[0].targetRaceCar;
+        var state = car.playerController.state;
+        RacePointsEarnedContainer Row(RacePointsCombo combo) => hud.GetComponentsInChildren<RacePointsEarnedContainer>(true).Single(r => r.combo == combo);
+
+        // Boosting while driving on streams boost points into a combo the feed shows; left alone, it is banked.
+        pad.SetControl(InputControlType.RightTrigger, 1f);
+        car.boosting.doForcedBoost(BoostLevel.Level1, 1f);
+        Engine.Run(1f);
+        var first = Assert.Single(state.raceCombos);
+        Assert.Equal(RacePointsType.BoostLevel1, first.pointsType);
+        Assert.True(Shows("Label", "<color=#FFF>Boost level 1</color> <size=+23>" + first.numOfPoints + " PTS</size>"));
+        Assert.True(Shows("PointsLabel", "0 PTS"));
+        Engine.Run(TrailsSettings.game.timeBeforeComboIsBanked + 0.5f);
+        Assert.Equal(RacePointsCombo.ComboState.Banked, first.state);
+        Assert.Equal((uint)first.numOfPoints, state.totalBankedBoostPoints);
+        Assert.True(Shows("PointsLabel", first.numOfPoints + " PTS"));
+        Assert.True(Row(first).canvasGroup.alpha < 1f);
+
+        // The next combo is lost with a respawn: crossed out in red, then gone, the stash as it was.
+        car.boosting.doForcedBoost(BoostLevel.Level2, 1f);
+        Engine.Run(1f);
+        var second = state.raceCombos.Last();
+        car.respawn.respawnCarAtLastCheckpoint();
+        Engine.Run(0.2f);
+        Assert.Equal(RacePointsCombo.ComboState.Cancelled, second.state);
+        var row = Row(second);
+        Assert.Equal(Color.red, row.label.color);
+        Assert.True(row.crossedOutLine.enabled);
+        Assert.True(Shows("PointsLabel", first.numOfPoints + " PTS"));
+        Engine.Run(TrailsSettings.game.timeAfterPointsCancellingBeforeScoringIsAllowedAgain);
+        Assert.False(row.gameObject.activeSelf);
+        Assert.Equal((uint)first.numOfPoints, state.totalBankedPoints);
+    }
+}
+
+public partial class HudTests
+{
+    // The mid-race panel goes away while the game is paused and comes back on resume (PauseScreen's resume changes back to
+    // the state it paused in): still one name tag and one rear indicator for each other car, and one set of points rows.
+    [Fact]
+    public void AfterAPauseTheMidRacePanelKeepsOneTagAndIndicatorPerCarAndOneSetOfRows()
+    {
+        ToRace(1);
+        var hud = ChaseCamera.chaseCameras[0].GetComponentInChildren<ChaseCameraUI>();
+        var car = ChaseCamera.chaseCameras[0].targetRaceCar;
+        var others = RaceCarService.Instance.raceCars.Where(c => c != car).ToList();
+        for (int pause = 0; pause < 2; pause++)
+        {
+            GlobalGameState.ChangeState(GameState.RacingPaused);
+            Engine.Run(0.5f);
+            Assert.Equal(CameraPanelType.None, hud.activePanel);
+            GlobalGameState.ChangeState(GameState.Racing);
+            Engine.Run(0.5f);
+            Assert.Equal(CameraPanelType.MidRace, hud.activePanel);
+        }
+        var tags = hud.GetComponentsInChildren<RaceCarWidget>(true);
+        Assert.Equal(others.OrderBy(c => c.GetInstanceID()), tags.Select(t => t.trackedRaceCar).OrderBy(c => c.GetInstanceID()));
+        Assert.Equal(others.Count, hud.GetComponentsInChildren<RearIndicatorIcon>(true).Length);
+        Assert.Equal(10, hud.GetComponentsInChildren<RacePointsEarnedContainer>(true).Length);
     }
 }
