@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public partial class HudTests : GameTest
+public class HudTests : GameTest
 {
     InputDevice pad;
 
@@ -70,10 +70,6 @@ public partial class HudTests : GameTest
         Engine.Run(0.5f);
         Assert.True(Shows("BoostLevelLabel", "MAX BOOST"));
     }
-}
-
-public partial class HudTests
-{
     [Fact]
     public void TwoPlayersSplitTheScreenTopAndBottomEachWithItsOwnHud()
     {
@@ -94,10 +90,6 @@ public partial class HudTests
         }
         Assert.Equal(2, Commands.VisibleTexts().Count(t => t.StartsWith("LapLabel: ")));
     }
-}
-
-public partial class HudTests
-{
     [Fact]
     public void ABoostComboIsBankedIntoTheStashAndARespawnCancelsTheNextOne()
     {
@@ -136,10 +128,6 @@ public partial class HudTests
         Assert.False(row.gameObject.activeSelf);
         Assert.Equal((uint)first.numOfPoints, state.totalBankedPoints);
     }
-}
-
-public partial class HudTests
-{
     // The mid-race panel goes away while the game is paused and comes back on resume (PauseScreen's resume changes back to
     // the state it paused in): still one name tag and one rear indicator for each other car, and one set of points rows.
     [Fact]
@@ -162,5 +150,80 @@ public partial class HudTests
         Assert.Equal(others.OrderBy(c => c.GetInstanceID()), tags.Select(t => t.trackedRaceCar).OrderBy(c => c.GetInstanceID()));
         Assert.Equal(others.Count, hud.GetComponentsInChildren<RearIndicatorIcon>(true).Length);
         Assert.Equal(10, hud.GetComponentsInChildren<RacePointsEarnedContainer>(true).Length);
+    }
+    // The intro and the countdown ran their animators at the speed that fits the clip to the state's length; a stagger
+    // tints and desaturates the chase camera's vignette for as long as it lasts.
+    [Fact]
+    public void TheCameraAnimatesItsIntroAndAStaggerDesaturatesTheView()
+    {
+        ToRace(1);
+        var camera = ChaseCamera.chaseCameras[0];
+        Assert.Equal(camera.introAnimationClip.length / TrailsSettings.ui.preRaceIntroDuration, camera.worldCameraAnimationOffset.GetFloat("IntroSpeed"));
+        var countdown = camera.GetComponentInChildren<CountdownCameraPanel>(true);
+        Assert.Equal(countdown.countdownAnimationClip.length / TrailsSettings.ui.preRaceCountdownDuration, countdown.animator.GetFloat("CountdownSpeed"));
+
+        var lens = camera.chaseCameraWorld.worldCamera.GetComponent<Calnelia.ScreenEffects.TrailsAberrations>();
+        float desaturate = lens.vignette.desaturate;
+        camera.targetRaceCar.stagger.DoStagger(Color.red);
+        Engine.Run(1f);
+        Assert.True(camera.targetRaceCar.stagger.isCurrentlyStaggered);
+        Assert.Equal(TrailsSettings.chaseCamera.staggerVignetteDesaturate, lens.vignette.desaturate, 2);
+        Assert.Equal(TrailsSettings.chaseCamera.staggerVignetteBlur, lens.vignette.blur, 2);
+        Engine.Run(5f);
+        Assert.False(camera.targetRaceCar.stagger.isCurrentlyStaggered);
+        Assert.Equal(desaturate, lens.vignette.desaturate, 2);
+    }
+    // In the race the listener rides the chase camera, the race music plays, the car's channels are up, the engine loop
+    // rises in pitch with the car's speed, and a level-up to a full top boost plays the max boost sound at its config's
+    // volume scaled by the player's sound effects volume; paused, the car's channels fade out.
+    [Fact]
+    public void TheRaceSoundsFollowTheCarTheBoostAndTheState()
+    {
+        ToRace(1);
+        var camera = ChaseCamera.chaseCameras[0];
+        var car = camera.targetRaceCar;
+        var engine = car.GetComponentInChildren<RaceCarAudioManager>().audioEngine;
+        var mixer = AudioListenerHelper.instance.globalMixer;
+        Assert.Equal(camera.chaseCameraWorld.worldCamera.transform.position, AudioListenerHelper.instance.transform.position);
+        Assert.True(MusicController.instance.audioSource.isPlaying);
+        Assert.Same(MusicController.instance.trackToPlay.audioFile, MusicController.instance.audioSource.clip);
+        mixer.GetFloat("RaceCarEngineVolume", out float engineVolume);
+        Assert.True(engineVolume > -1f);
+
+        var firstGear = engine.loops[engine.kFirstGear];
+        float restingPitch = firstGear.pitch;
+        pad.SetControl(InputControlType.RightTrigger, 1f);
+        Engine.Run(1f);
+        Assert.True(firstGear.isPlaying);
+        Assert.True(firstGear.pitch > restingPitch);
+
+        var max = TrailsSettings.raceCarAudio.boostLevelMax;
+        max.minVolume = 0.6f;
+        EffectManager.instance.SetGlobalSFXVolume(0.5f);
+        TrailsSettings.raceCarBoost.boostLevelUpInitialProgress = 0.95f;
+        car.boosting.doForcedBoost(BoostLevel.Level3, 1f);
+        var played = Object.FindObjectsOfType<Effect>().Single(e => e.config == max && e.isPlaying);
+        Assert.Equal(0.3f, played.GetComponent<AudioSource>().volume, 3);
+
+        GlobalGameState.ChangeState(GameState.RacingPaused);
+        Engine.Run(2f);
+        mixer.GetFloat("RaceCarEngineVolume", out engineVolume);
+        Assert.True(engineVolume < -70f);
+    }
+    // At the lowest quality level the chase camera keeps bloom (its own flag is on) and drops motion blur.
+    [Fact]
+    public void TheChaseCameraSwitchesEachEffectByItsOwnQualityFlag()
+    {
+        SceneManager.LoadScene("Start");
+        Engine.Run(10f);
+        QualityManager.selectedStandaloneQualityLevel = UserSelectedQualityLevel.RunsTheBest;
+        var camera = Object.Instantiate(TrailsSettings.chaseCamera.chaseCameraPrefab);
+        Engine.Run(0.1f);
+        var quality = QualityManager.currentQuality;
+        Assert.True(quality.fxBloom && !quality.fxMotionBlur);
+        var world = camera.chaseCameraWorld.worldCamera;
+        Assert.True(world.GetComponent<UnityStandardAssets.CinematicEffects.Bloom>().enabled);
+        Assert.False(world.GetComponent<UnityStandardAssets.ImageEffects.MotionBlur>().enabled);
+        Assert.Equal(quality.farClipPlane, world.farClipPlane);
     }
 }
