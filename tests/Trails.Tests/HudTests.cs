@@ -1,6 +1,7 @@
 // The race's HUD as a player meets it: the chase cameras with their panels and widgets from a race loaded through the
 // frontend, split screen, the points feed, and the camera, quality and sound slips mended on the way.
 using System.Linq;
+using FluffyUnderware.Curvy;
 using InControl;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -52,6 +53,25 @@ public class HudTests : GameTest
         Assert.Equal(GameState.Racing, GlobalGameState.current);
     }
 
+    // Holds the throttle and steers along the track's spline until the car has finished a lap.
+    void DriveALap(RaceCar car)
+    {
+        var spline = TrackContainer.instance.GetComponentInChildren<CurvySpline>();
+        pad.SetControl(InputControlType.RightTrigger, 1f);
+        for (float t = 0f; t < 30f && car.playerController.state.highestLapNumRecorded < 1; t += Time.deltaTime)
+        {
+            float distance = spline.TFToDistance(spline.GetNearestPointTF(car.transform.position));
+            Vector3 local = car.transform.InverseTransformPoint(spline.Interpolate(spline.DistanceToTF(Mathf.Repeat(distance + 15f, spline.Length))));
+            float steer = Mathf.Clamp(Mathf.Atan2(local.x, local.z) * 2f, -1f, 1f);
+            pad.SetControl(InputControlType.LeftStickRight, Mathf.Max(steer, 0f));
+            pad.SetControl(InputControlType.LeftStickLeft, Mathf.Max(-steer, 0f));
+            Engine.Step();
+        }
+        pad.SetControl(InputControlType.RightTrigger, 0f);
+    }
+
+    static string Place(uint position) => (position + 1) + "<size=-10>" + StringUtility.getNumberWithOrdinal((int)position + 1) + "</size>";
+
     [Fact]
     public void TheRaceHudShowsTheCarsLapPositionBoostAndPoints()
     {
@@ -59,10 +79,23 @@ public class HudTests : GameTest
         var camera = Assert.Single(ChaseCamera.chaseCameras);
         var car = camera.targetRaceCar;
         var state = car.playerController.state;
+        uint laps = RaceController.instance.state.numOfLaps;
         Assert.Same(TrailsPlayerController.localHumanPlayerControllers[0].raceCar, car);
-        Assert.True(Shows("LapLabel", "1<size=-20>/" + RaceController.instance.state.numOfLaps + "</size>"));
-        uint place = state.currentRacePosition + 1;
-        Assert.True(Shows("RacePositionText", place + "<size=-10>" + StringUtility.getNumberWithOrdinal((int)place) + "</size>"));
+        Assert.True(Shows("LapLabel", "1<size=-20>/" + laps + "</size>"));
+        Assert.True(Shows("RacePositionText", Place(state.currentRacePosition)));
+        Assert.True(Shows("PointsLabel", "0 PTS"));
+
+        // Once round: the lap counter moves on, the card shows the laps left, then each team's score.
+        DriveALap(car);
+        var scores = new[] { RaceController.instance.getRaceScoreForTeam(0), RaceController.instance.getRaceScoreForTeam(1) };
+        Engine.Run(0.5f);
+        Assert.Equal(1, state.highestLapNumRecorded);
+        Assert.True(Shows("LapLabel", "2<size=-20>/" + laps + "</size>"));
+        Assert.True(Shows("LapsRemainingCountLabel", (laps - 1).ToString()));
+        Assert.True(Shows("RacePositionText", Place(state.currentRacePosition)));
+        Engine.Run(TrailsSettings.chaseCameraUI.lapCompleteWidgetTimeBetweenPages);
+        for (int team = 0; team < 2; team++)
+            Assert.True(Shows("TeamScoreLabel" + team, scores[team] + " PTS"));
         Assert.True(Shows("PointsLabel", state.totalBankedPoints + " PTS"));
 
         // A boost at the top level, full: the widget says so.
@@ -70,6 +103,7 @@ public class HudTests : GameTest
         Engine.Run(0.5f);
         Assert.True(Shows("BoostLevelLabel", "MAX BOOST"));
     }
+
     [Fact]
     public void TwoPlayersSplitTheScreenTopAndBottomEachWithItsOwnHud()
     {
