@@ -105,7 +105,7 @@ public class HudTests : GameTest
     }
 
     [Fact]
-    public void TwoPlayersSplitTheScreenTopAndBottomEachWithItsOwnHud()
+    public void TwoPlayersSplitTheScreenTopAndBottomEachWithItsOwnHudAtTheSplitScreenQuality()
     {
         ToRace(2);
         Assert.Equal(2, ChaseCamera.chaseCameras.Count);
@@ -123,7 +123,9 @@ public class HudTests : GameTest
             Assert.Equal(rect.max, panel.rectTransform.anchorMax);
         }
         Assert.Equal(2, Commands.VisibleTexts().Count(t => t.StartsWith("LapLabel: ")));
+        Assert.Equal("StandaloneLooksTheBestQualitySplitscreen", QualityManager.currentQuality.name);
     }
+
     [Fact]
     public void ABoostComboIsBankedIntoTheStashAndARespawnCancelsTheNextOne()
     {
@@ -162,6 +164,7 @@ public class HudTests : GameTest
         Assert.False(row.gameObject.activeSelf);
         Assert.Equal((uint)first.numOfPoints, state.totalBankedPoints);
     }
+
     // The mid-race panel goes away while the game is paused and comes back on resume (PauseScreen's resume changes back to
     // the state it paused in): still one name tag and one rear indicator for each other car, and one set of points rows.
     [Fact]
@@ -185,6 +188,7 @@ public class HudTests : GameTest
         Assert.Equal(others.Count, hud.GetComponentsInChildren<RearIndicatorIcon>(true).Length);
         Assert.Equal(10, hud.GetComponentsInChildren<RacePointsEarnedContainer>(true).Length);
     }
+
     // The intro and the countdown ran their animators at the speed that fits the clip to the state's length; a stagger
     // tints and desaturates the chase camera's vignette for as long as it lasts.
     [Fact]
@@ -207,6 +211,7 @@ public class HudTests : GameTest
         Assert.False(camera.targetRaceCar.stagger.isCurrentlyStaggered);
         Assert.Equal(desaturate, lens.vignette.desaturate, 2);
     }
+
     // In the race the listener rides the chase camera, the race music plays, the car's channels are up, the engine loop
     // rises in pitch with the car's speed, and a level-up to a full top boost plays the max boost sound at its config's
     // volume scaled by the player's sound effects volume; paused, the car's channels fade out.
@@ -244,6 +249,7 @@ public class HudTests : GameTest
         mixer.GetFloat("RaceCarEngineVolume", out engineVolume);
         Assert.True(engineVolume < -70f);
     }
+
     // At the lowest quality level the chase camera keeps bloom (its own flag is on) and drops motion blur.
     [Fact]
     public void TheChaseCameraSwitchesEachEffectByItsOwnQualityFlag()
