@@ -105,8 +105,8 @@ public class Commands
         return texts;
     }
 
-    // Text under a switched-off Canvas or a transparent CanvasGroup is not on screen, nor on a disabled HUD panel (its
-    // animator has taken it off screen).
+    // Text under a switched-off Canvas or a transparent CanvasGroup is not on screen, nor under a chase camera HUD's
+    // animator told to hide (isVisible false: its clips take the panel or widget off screen).
     static bool Hidden(Transform t)
     {
         for (; t != null; t = t.parent)
@@ -114,7 +114,7 @@ public class Commands
             var canvas = t.GetComponent<Canvas>();
             var group = t.GetComponent<CanvasGroup>();
             if (canvas != null && !canvas.enabled || group != null && group.alpha < 0.01f) return true;
-            if (t.GetComponent<CameraPanelBase>() is CameraPanelBase panel && !panel.enabled) return true;
+            if (t.GetComponent<Animator>() is Animator animator && !animator.GetBool(Animator.StringToHash("isVisible")) && t.GetComponentInParent<ChaseCameraUI>() != null) return true;
         }
         return false;
     }

@@ -162,9 +162,8 @@ public static partial class Scenes
     static CameraPanelBase WaitingForEndOfRacePanel(ChaseCameraUI ui)
     {
         var panel = Panel<WaitingForEndOfRaceCameraPanel>(ui, "WaitingForEndOfRaceCameraPanel");
-        var counter = UIChild(panel.gameObject, "PlayerCounter", typeof(CanvasGroup), typeof(Animator), typeof(PlayerCounter)).GetComponent<PlayerCounter>();
+        var counter = UIChild(panel.gameObject, "PlayerCounter", typeof(CanvasGroup), typeof(PlayerCounter)).GetComponent<PlayerCounter>();
         counter.canvasGroup = counter.GetComponent<CanvasGroup>();
-        counter.animator = counter.GetComponent<Animator>();
         counter.profileNameBg = UIImage(counter.gameObject, "ProfileNameBg");
         counter.profileNameLabel = Label(counter.gameObject, "ProfileNameLabel");
         counter.profileNameLabelFull = Label(counter.gameObject, "ProfileNameLabelFull");
