@@ -189,16 +189,36 @@ public class HudTests : GameTest
         Assert.Equal(10, hud.GetComponentsInChildren<RacePointsEarnedContainer>(true).Length);
     }
 
-    // The intro and the countdown ran their animators at the speed that fits the clip to the state's length; a stagger
-    // tints and desaturates the chase camera's vignette for as long as it lasts.
+    // The intro and the countdown ran their animators at the speed that fits the clip to the state's length; the camera
+    // follows behind the car, the right stick swings it round, painting pulls it back to the strategy view; a stagger
+    // tints and desaturates the vignette for as long as it lasts.
     [Fact]
-    public void TheCameraAnimatesItsIntroAndAStaggerDesaturatesTheView()
+    public void TheCameraIntroFollowOrbitStrategyViewAndStagger()
     {
         ToRace(1);
         var camera = ChaseCamera.chaseCameras[0];
         Assert.Equal(camera.introAnimationClip.length / TrailsSettings.ui.preRaceIntroDuration, camera.worldCameraAnimationOffset.GetFloat("IntroSpeed"));
         var countdown = camera.GetComponentInChildren<CountdownCameraPanel>(true);
         Assert.Equal(countdown.countdownAnimationClip.length / TrailsSettings.ui.preRaceCountdownDuration, countdown.animator.GetFloat("CountdownSpeed"));
+
+        var car = camera.targetRaceCar;
+        var world = camera.chaseCameraWorld.worldCamera;
+        float Behind() => Vector3.Dot(car.transform.forward, car.transform.position - world.transform.position);
+        pad.SetControl(InputControlType.RightTrigger, 1f);
+        Engine.Run(1f);
+        float following = Behind();
+        Assert.True(following > 0f);
+        pad.SetControl(InputControlType.RightStickRight, 1f);
+        Engine.Run(0.3f);
+        Assert.Equal(TrailsSettings.chaseCamera.orbitCameraFieldOfView, world.fieldOfView);
+        Assert.True(Behind() < following * 0.5f);
+        pad.SetControl(InputControlType.RightStickRight, 0f);
+        pad.SetControl(InputControlType.Action1, 1f);
+        Engine.Run(1.5f);
+        Assert.True(car.painting.isCurrentlyPainting);
+        Assert.Equal(TrailsSettings.chaseCamera.strategyCameraFieldOfView, world.fieldOfView, 0);
+        pad.SetControl(InputControlType.Action1, 0f);
+        pad.SetControl(InputControlType.RightTrigger, 0f);
 
         var lens = camera.chaseCameraWorld.worldCamera.GetComponent<Calnelia.ScreenEffects.TrailsAberrations>();
         float desaturate = lens.vignette.desaturate;
