@@ -166,9 +166,10 @@ public class HudTests : GameTest
     }
 
     // The mid-race panel goes away while the game is paused and comes back on resume (PauseScreen's resume changes back to
-    // the state it paused in): still one name tag and one rear indicator for each other car, and one set of points rows.
+    // the state it paused in): still one name tag and one rear indicator for each other car, one set of points rows, and
+    // one paint counts once toward retiring the paint prompt.
     [Fact]
-    public void AfterAPauseTheMidRacePanelKeepsOneTagAndIndicatorPerCarAndOneSetOfRows()
+    public void AfterAPauseTheMidRacePanelKeepsOneTagIndicatorRowSetAndPaintCountPerCar()
     {
         ToRace(1);
         var hud = ChaseCamera.chaseCameras[0].GetComponentInChildren<ChaseCameraUI>();
@@ -187,6 +188,19 @@ public class HudTests : GameTest
         Assert.Equal(others.OrderBy(c => c.GetInstanceID()), tags.Select(t => t.trackedRaceCar).OrderBy(c => c.GetInstanceID()));
         Assert.Equal(others.Count, hud.GetComponentsInChildren<RearIndicatorIcon>(true).Length);
         Assert.Equal(10, hud.GetComponentsInChildren<RacePointsEarnedContainer>(true).Length);
+
+        var prompt = hud.GetComponentInChildren<TutorialWidget>().paintPromptContainer;
+        pad.SetControl(InputControlType.Action1, 1f);
+        Engine.Run(0.5f);
+        Assert.True(car.painting.isCurrentlyPainting);
+        pad.SetControl(InputControlType.Action1, 0f);
+        bool prompted = false;
+        for (float t = 0f; t < TrailsSettings.ui.idleTimeBeforePaintTutorialPromptIsShown + 1f && !prompted; t += Time.deltaTime)
+        {
+            Engine.Step();
+            prompted = prompt.alpha > 0f;
+        }
+        Assert.True(prompted);
     }
 
     // The intro and the countdown ran their animators at the speed that fits the clip to the state's length; the camera
