@@ -26,6 +26,7 @@ public class RacePointsEarnedWidget : ChaseCameraWidgetBase {
 
     // PRIVATE PROPERTIES
     private bool isListening;
+    private TrailsPlayerState listeningState;
     private List<RacePointsEarnedContainer> containers = new List<RacePointsEarnedContainer>();
 
     private Color colourWhiteTransparent = new Color(1f, 1f, 1f, 0f);
@@ -85,7 +86,8 @@ public class RacePointsEarnedWidget : ChaseCameraWidgetBase {
         }
 
         if (!isListening) {
-            parentPanel.targetRaceCar.playerController.state.OnRacePointsComboStarted.AddListener(OnRacePointsEarned);
+            listeningState = parentPanel.targetRaceCar.playerController.state;
+            listeningState.OnRacePointsComboStarted.AddListener(OnRacePointsEarned);
             isListening = true;
         }
 
@@ -100,9 +102,9 @@ public class RacePointsEarnedWidget : ChaseCameraWidgetBase {
 
     // MONOBEHAVIOUR METHODS
     private void OnDestroy() {
-        // Unbind events
-        if (isListening && parentPanel && parentPanel.targetRaceCar && parentPanel.targetRaceCar.playerController) {
-            parentPanel.targetRaceCar.playerController.state.OnRacePointsComboStarted.RemoveListener(OnRacePointsEarned);
+        // Unbind events (from the player's state, which outlives the race car)
+        if (isListening) {
+            listeningState.OnRacePointsComboStarted.RemoveListener(OnRacePointsEarned);
             isListening = false;
         }
     }

@@ -9,6 +9,7 @@ public class RacePointsWidget : ChaseCameraWidgetBase {
 
     // PRIVATE PROPERTIES
     private bool isListening;
+    private TrailsPlayerState listeningState;
 
     // CALLBACKS
     private void OnRacePointsBanked(RacePointsCombo lastBankedCombo) {
@@ -38,7 +39,8 @@ public class RacePointsWidget : ChaseCameraWidgetBase {
         screen.setupTextFonts();
 
         if (!isListening) {
-            parentPanel.targetRaceCar.playerController.state.OnRacePointsBanked.AddListener(OnRacePointsBanked);
+            listeningState = parentPanel.targetRaceCar.playerController.state;
+            listeningState.OnRacePointsBanked.AddListener(OnRacePointsBanked);
             isListening = true;
         }
         pointsLabel.color = parentPanel.targetRaceCar.state.uiColour;
@@ -48,9 +50,9 @@ public class RacePointsWidget : ChaseCameraWidgetBase {
     }
 
     private void OnDestroy() {
-        // Unbind events
-        if (isListening && parentPanel && parentPanel.targetRaceCar && parentPanel.targetRaceCar.playerController) {
-            parentPanel.targetRaceCar.playerController.state.OnRacePointsBanked.RemoveListener(OnRacePointsBanked);
+        // Unbind events (from the player's state, which outlives the race car)
+        if (isListening) {
+            listeningState.OnRacePointsBanked.RemoveListener(OnRacePointsBanked);
             isListening = false;
         }
     }

@@ -203,6 +203,28 @@ public class HudTests : GameTest
         Assert.True(prompted);
     }
 
+    // The restarted race (the pause screen's restart) has a new HUD; points banked in it show there, and the HUD of the
+    // race before, gone with its car, hears nothing more from the player.
+    [Fact]
+    public void ARestartedRaceShowsItsBankedPointsOnTheNewHud()
+    {
+        ToRace(1);
+        var first = ChaseCamera.chaseCameras[0];
+        RaceController.isRestartingRace = true;
+        GlobalGameState.ChangeState(GameState.LoadingStartLoadingToBackend);
+        Engine.Run(10f + TrailsSettings.ui.preRaceIntroDuration + TrailsSettings.ui.preRaceCountdownDuration);
+        Assert.Equal(GameState.Racing, GlobalGameState.current);
+        Assert.False(first);
+        var car = Assert.Single(ChaseCamera.chaseCameras).targetRaceCar;
+
+        pad.SetControl(InputControlType.RightTrigger, 1f);
+        car.boosting.doForcedBoost(BoostLevel.Level1, 1f);
+        Engine.Run(1f + TrailsSettings.game.timeBeforeComboIsBanked + 0.5f);
+        uint points = car.playerController.state.totalBankedPoints;
+        Assert.True(points > 0);
+        Assert.True(Shows("PointsLabel", points + " PTS"));
+    }
+
     // The intro and the countdown ran their animators at the speed that fits the clip to the state's length; the camera
     // follows behind the car, the right stick swings it round, painting pulls it back to the strategy view; a stagger
     // tints and desaturates the vignette for as long as it lasts.
