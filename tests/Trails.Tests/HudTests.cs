@@ -219,10 +219,9 @@ public class HudTests : GameTest
 
         pad.SetControl(InputControlType.RightTrigger, 1f);
         car.boosting.doForcedBoost(BoostLevel.Level1, 1f);
-        Engine.Run(1f + TrailsSettings.game.timeBeforeComboIsBanked + 0.5f);
-        uint points = car.playerController.state.totalBankedPoints;
-        Assert.True(points > 0);
-        Assert.True(Shows("PointsLabel", points + " PTS"));
+        Assert.True(Engine.RunUntil(() => car.playerController.state.totalBankedPoints > 0, 10f));
+        Engine.Run(0.2f);
+        Assert.True(Shows("PointsLabel", car.playerController.state.totalBankedPoints + " PTS"));
     }
 
     // The intro and the countdown ran their animators at the speed that fits the clip to the state's length; the camera
