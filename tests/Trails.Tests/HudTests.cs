@@ -219,7 +219,9 @@ public class HudTests : GameTest
 
         pad.SetControl(InputControlType.RightTrigger, 1f);
         car.boosting.doForcedBoost(BoostLevel.Level1, 1f);
-        Assert.True(Engine.RunUntil(() => car.playerController.state.totalBankedPoints > 0, 10f));
+        Engine.Run(1f);
+        pad.SetControl(InputControlType.RightTrigger, 0f);
+        Assert.True(Engine.RunUntil(() => car.playerController.state.totalBankedPoints > 0, 5f));
         Engine.Run(0.2f);
         Assert.True(Shows("PointsLabel", car.playerController.state.totalBankedPoints + " PTS"));
     }
