@@ -109,6 +109,7 @@ public static partial class Scenes
         BuildOptions(root);
         BuildCustomRaceSetup(root);
         BuildCharacterSelect(root);
+        BuildOnlineScreens(root);
         var credits = Screen<CreditsScreen>(root, "CreditsScreen");
         credits.creditsViewport = (RectTransform)UIChild(credits.gameObject, "CreditsViewport").transform;
         credits.creditsContent = (RectTransform)UIChild(credits.creditsViewport.gameObject, "CreditsContent").transform;

@@ -137,7 +137,7 @@ public class CharacterProfile : TrailsSettingsBase
 		for(int characterIndex = 0; characterIndex < TrailsSettings.game.characterProfiles.Length; characterIndex++)
 		{
 			CharacterProfile characterProfile = TrailsSettings.game.characterProfiles[characterIndex];
-			if(characterProfile.GUID.GetHashCode() == hashCode)
+			if(characterProfile.GUID.GetStableHashCode() == hashCode)
 			{
 				return characterProfile;
 			}

@@ -274,7 +274,7 @@ public class GameSettings : TrailsSettingsBase
   {
     for(int i = 0; i < allTracks.Count; i++)
     {
-      if(allTracks[i].GUID.GetHashCode() == hashCode)
+      if(allTracks[i].GUID.GetStableHashCode() == hashCode)
       {
         return allTracks[i];
       }
@@ -304,7 +304,7 @@ public class GameSettings : TrailsSettingsBase
     for (int i = 0; i < TrailsSettings.game.raceModes.Length; i++)
     {
       RaceMode raceMode = TrailsSettings.game.raceModes[i];
-      if (raceMode.GUID.GetHashCode() == hashCode)
+      if (raceMode.GUID.GetStableHashCode() == hashCode)
       {
         return raceMode;
       }
@@ -332,7 +332,7 @@ public class GameSettings : TrailsSettingsBase
   {
     for (int i = 0; i < teamSettingsPairings1Team.Length; i++)
     {
-      if (teamSettingsPairings1Team[i].GUID.GetHashCode() == hashCode)
+      if (teamSettingsPairings1Team[i].GUID.GetStableHashCode() == hashCode)
       {
         return teamSettingsPairings1Team[i];
       }

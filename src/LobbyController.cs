@@ -882,9 +882,9 @@ public class LobbyController : MonoBehaviour
             // Both handlers remove both listeners, so one result is handled once.
             if (GlobalGameState.previous == GameState.LoadingToLobbyScreenFinished && GlobalGameState.current == GameState.LobbyIntermission)
             {
-                PlatformService.networking.CheckOnlinePermissions ();
                 PlatformService.networking.PermissionsCheckSuccess.AddListener(OnLoadingToLobbyPermissionsCheckSucceeded);
                 PlatformService.networking.PermissionsCheckFailed.AddListener(OnLoadingToLobbyPermissionsPermissionsCheckFailed);
+                PlatformService.networking.CheckOnlinePermissions ();
             }
         }
 
@@ -1068,7 +1068,7 @@ public class LobbyController : MonoBehaviour
                 MatchmakingPlayerPot newMPp = new MatchmakingPlayerPot();
                 newMPp.ownerId = playerPots[i].ownerId;
                 newMPp.players = new List<TrailsPlayerController>();
-                for (int k = playerPots[i].players.Count - 1; k >= (numOfCarsPerTeam + 1); k--)
+                for (int k = playerPots[i].players.Count - 1; k >= numOfCarsPerTeam; k--)
                 {
                     TrailsPlayerController playerController = playerPots[i].players[k];
                     newMPp.players.Add(playerController);
@@ -1102,7 +1102,7 @@ public class LobbyController : MonoBehaviour
 
                     // After each placement, the index moves past every team that has reached
                     // numOfCarsPerTeam, wrapping by subtracting numOfTeams.
-                    while (getNumOfHumanPlayersOnTeam (teamIndex) >= numOfCarsPerTeam)
+                    for (int t = 0; t < numOfTeams && getNumOfHumanPlayersOnTeam (teamIndex) >= numOfCarsPerTeam; t++)
                     {
                         teamIndex++;
 

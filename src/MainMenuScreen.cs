@@ -88,7 +88,7 @@ public class MainMenuScreen : UIScreenBase {
         var globalSaveDataIsAvailable = playerControllerWithUIControl != null && playerControllerWithUIControl.saveData != null && playerControllerWithUIControl.saveData.saveGameData != null;
         if (globalSaveDataIsAvailable) {
             var cloudRegionCodeKeyForPlayerOne = playerControllerWithUIControl.saveData.saveGameData;
-            var regionCode = (CloudRegionCode)(int)cloudRegionCodeKeyForPlayerOne.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForMatchmakingRegion);
+            var regionCode = (CloudRegionCode)(int)cloudRegionCodeKeyForPlayerOne.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForMatchmakingRegion, (uint)CloudRegionCode.none);
             var regionName = StringUtility.getLocalisedString($"Options_MatchmakingRegionOption_{OptionsScreen.ConvertFromCloudRegionToRegionName(regionCode)}", CalneliaSystemLanguage.Unknown);
 
             var matchmakingRegionText = StringUtility.getLocalisedString("MainMenu_MatchmakingRegion", CalneliaSystemLanguage.Unknown).Replace("{NAMEOFREGION}", regionName);

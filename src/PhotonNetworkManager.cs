@@ -266,7 +266,7 @@ public class PhotonNetworkManager : Photon.PunBehaviour
 		version = new string(version.Where(c => !char.IsControl(c)).ToArray());
 
 		// find region to connect to
-		CloudRegionCode savedRegion = (CloudRegionCode)saveData.getSavedDataForKeyAsUInt( TrailsSettings.saveGame.keyForMatchmakingRegion );
+		CloudRegionCode savedRegion = (CloudRegionCode)saveData.getSavedDataForKeyAsUInt( TrailsSettings.saveGame.keyForMatchmakingRegion, (uint)CloudRegionCode.none );
 		CloudRegionCode regionToConnectTo = savedRegion;
 		if( regionOverride != CloudRegionCode.none ) // overrides pass a specific region code to use from the override function. if it IS not none, use the override
 		{
@@ -512,8 +512,7 @@ public class PhotonNetworkManager : Photon.PunBehaviour
 			}
 
 			string playerBlockList;
-			playerBlockList = string.Empty;
-			currentLocalPlayerController.saveData.saveGameData.crossPlatformBlockList = playerBlockList;
+			playerBlockList = currentLocalPlayerController.saveData.saveGameData.crossPlatformBlockList;
 
 			if( !string.IsNullOrEmpty( playerBlockList ) )
 			{
@@ -643,7 +642,7 @@ public class PhotonNetworkManager : Photon.PunBehaviour
 	public override void OnPhotonJoinRoomFailed( object[] codeAndMsg )
 	{
 		// codeAndMsg holds the error code at index 0.
-		int errorCode = (int)codeAndMsg[ 0 ];
+		int errorCode = Convert.ToInt32( codeAndMsg[ 0 ] );
 
 		OnConnectToRoomFailed.Invoke( errorCode );
 	}
@@ -657,7 +656,7 @@ public class PhotonNetworkManager : Photon.PunBehaviour
 	
 	public override void OnPhotonCreateRoomFailed( object[] codeAndMsg )
 	{
-		int errorCode = (int)codeAndMsg[ 0 ];
+		int errorCode = Convert.ToInt32( codeAndMsg[ 0 ] );
 
 		OnConnectToRoomFailed.Invoke( errorCode );
 	}
@@ -680,7 +679,7 @@ public class PhotonNetworkManager : Photon.PunBehaviour
 		int numberOfDisconnectedPlayers = 0;
 		// One Photon player can own several human controllers, so every match is handled, not just
 		// the first; the count only feeds the log.
-		for( int i = 0; i < TrailsPlayerController.humanPlayerControllers.Count; i++ )
+		for( int i = TrailsPlayerController.humanPlayerControllers.Count - 1; i >= 0; i-- )
 		{
 			var currentPlayerController = TrailsPlayerController.humanPlayerControllers[ i ];
 

@@ -71,7 +71,7 @@ public class RaceControllerNetworkSync : MonoBehaviour {
 		lock(memPlayerControllerSpawnInfo)
 		{
 			byte[] bytes = memPlayerControllerSpawnInfo;
-			Protocol.Serialize(spawnInfo.characterGUID.GetHashCode(),	bytes, ref index);
+			Protocol.Serialize(spawnInfo.characterGUID.GetStableHashCode(),	bytes, ref index);
 			Protocol.Serialize(spawnInfo.teamIndex, bytes,	ref index);
 			Protocol.Serialize(spawnInfo.photonViewId,bytes, ref index);
 			outStream.Write(bytes, 0, cSizeOfPlayerControllerSpawnInfo);
@@ -116,13 +116,13 @@ public class RaceControllerNetworkSync : MonoBehaviour {
 			Protocol.Serialize(raceControllerState.isAIDisabled ? 1 : 0, bytes,	ref index);
 			for (int i=0; i<6; i++)
 			{
-				int hashCode = i < raceControllerState.teamGUIDs.Length ? raceControllerState.teamGUIDs[i].GetHashCode() : 0;
+				int hashCode = i < raceControllerState.teamGUIDs.Length ? raceControllerState.teamGUIDs[i].GetStableHashCode() : 0;
 				Protocol.Serialize(hashCode,	bytes, ref index);
 			}
 			Protocol.Serialize(raceControllerState.isMirrorModeEnabled ? 1 : 0, bytes, ref index);
 			Protocol.Serialize(raceControllerState.isReverseModeEnabled ? 1 : 0, bytes,ref index);
-			Protocol.Serialize(raceControllerState.track.GUID.GetHashCode(), bytes, ref index);
-			Protocol.Serialize(raceControllerState.raceMode.GUID.GetHashCode(), bytes,ref index);
+			Protocol.Serialize(raceControllerState.track.GUID.GetStableHashCode(), bytes, ref index);
+			Protocol.Serialize(raceControllerState.raceMode.GUID.GetStableHashCode(), bytes,ref index);
 			Protocol.Serialize((int)raceControllerState.aiDifficulty, bytes,	ref index);
 			outStream.Write(bytes, 0, cSizeOfRaceControllerState);
 		}

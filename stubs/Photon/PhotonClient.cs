@@ -1,5 +1,6 @@
 // Stand-in for PUN classic's networking peer, written for the .NET build: the one place that holds the client's state,
-// delivers PUN's callbacks, runs RPCs by name and view serialisation. No server is reachable: connecting fails a frame later.
+// delivers PUN's callbacks, runs RPCs by name and view serialisation. The server is the loopback relay (RelayTransport);
+// when none can be reached or started, connecting fails a frame later.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +9,7 @@ using System.Runtime.ExceptionServices;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
-// What a transport to a server would carry out; none is plugged in, so there is no server.
+// What the transport to the server carries out (RelayTransport).
 internal interface IPhotonTransport
 {
     bool Connect(CloudRegionCode region, string gameVersion);
@@ -60,6 +61,7 @@ internal static class PhotonClient
     // Host hook: puts the client and PhotonNetwork's settings back to their start (not connected, no room, no views).
     internal static void ResetState()
     {
+        transport?.Disconnect();
         Clear();
         PhotonNetwork.ResetSettings();
     }
@@ -102,7 +104,7 @@ internal static class PhotonClient
 
     internal static void NextFrame(Action action) => nextFrame.Add(action);
 
-    // Connecting starts; with no transport no server answers, so the attempt fails on the next frame, as PUN reports it.
+    // Connecting starts; when no relay answers or can be started, the attempt fails on the next frame, as PUN reports it.
     internal static bool Connect(CloudRegionCode regionCode, string method)
     {
         if (state != State.Disconnected)
@@ -112,6 +114,7 @@ internal static class PhotonClient
         }
         state = State.Connecting;
         region = regionCode;
+        transport ??= RelayTransport.Open();
         if (transport != null) return transport.Connect(regionCode, PhotonNetwork.gameVersion);
         NextFrame(() =>
         {

@@ -1,5 +1,5 @@
 // Stand-in for PUN classic's PhotonNetwork and its option types, written for the .NET build: the client API the scripts call;
-// with no server reachable, connecting fails through PUN's callbacks a frame later and the client stays unconnected.
+// it connects to the loopback relay (RelayTransport), and fails through PUN's callbacks a frame later when none is there.
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using UnityEngine;

@@ -30,7 +30,7 @@ public class PhotonPlayer
 
 public class Room
 {
-    bool isOpen = true;
+    internal bool isOpen = true;
     public string Name { get; internal set; }
     public Hashtable CustomProperties { get; internal set; } = new Hashtable();
 
