@@ -1089,18 +1089,7 @@ public class LobbyController : MonoBehaviour
             {
                 TrailsPlayerController playerController = playerPots[i].players[k];
                 {
-                    Debug.Log("Assigning " + playerController.gameObject.name + " to team " + teamIndex);
-
-                    // Set locally first, and also sent through the player's network sync while in
-                    // a room.
-                    playerController.state.teamIndex = teamIndex;
-
-                    if (PlatformService.networking.IsConnectedToGame)
-                    {
-                        playerController.state.networkSync.SetTeamIndex (teamIndex);
-                    }
-
-                    // After each placement, the index moves past every team that has reached
+                    // Before each placement, the index moves past every team that has reached
                     // numOfCarsPerTeam, wrapping by subtracting numOfTeams.
                     for (int t = 0; t < numOfTeams && getNumOfHumanPlayersOnTeam (teamIndex) >= numOfCarsPerTeam; t++)
                     {
@@ -1110,6 +1099,17 @@ public class LobbyController : MonoBehaviour
                         {
                             teamIndex -= numOfTeams;
                         }
+                    }
+
+                    Debug.Log("Assigning " + playerController.gameObject.name + " to team " + teamIndex);
+
+                    // Set locally first, and also sent through the player's network sync while in
+                    // a room.
+                    playerController.state.teamIndex = teamIndex;
+
+                    if (PlatformService.networking.IsConnectedToGame)
+                    {
+                        playerController.state.networkSync.SetTeamIndex (teamIndex);
                     }
                 }
             }

@@ -40,24 +40,24 @@ internal class PhotonRelay
     }
 
     static readonly object gate = new object();
-    static PhotonRelay running;
+    static readonly Dictionary<IPEndPoint, PhotonRelay> running = new Dictionary<IPEndPoint, PhotonRelay>();
     readonly TcpListener listener;
     readonly List<RelayRoom> rooms = new List<RelayRoom>();
     readonly Stopwatch clock = Stopwatch.StartNew();
 
     PhotonRelay(TcpListener listener) { this.listener = listener; }
 
-    // Starts the relay in this process unless one runs here already; false when the address is taken or unusable.
+    // Starts the relay at that address in this process unless one runs there already; false when the address is taken.
     internal static bool Start(IPEndPoint endPoint)
     {
         lock (gate)
         {
-            if (running != null) return true;
+            if (running.ContainsKey(endPoint)) return true;
             var listener = new TcpListener(endPoint);
             try { listener.Start(); }
             catch (SocketException) { return false; }
-            running = new PhotonRelay(listener);
-            new Thread(running.AcceptLoop) { IsBackground = true, Name = "PhotonRelay" }.Start();
+            var relay = running[endPoint] = new PhotonRelay(listener);
+            new Thread(relay.AcceptLoop) { IsBackground = true, Name = "PhotonRelay" }.Start();
             UnityEngine.Debug.Log("Photon relay listening on " + endPoint);
             return true;
         }

@@ -57,12 +57,12 @@ public class CoreTests : GameTest
         var game = TrailsSettings.game;
 
         Assert.Equal("CanyonRun", game.getTrackFromGUID("track_canyonrun").name);
-        Assert.Same(game.getTrackFromGUID("track_canyonrun"), game.getTrackFromHashCode("track_canyonrun".GetHashCode()));
+        Assert.Same(game.getTrackFromGUID("track_canyonrun"), game.getTrackFromHashCode("track_canyonrun".GetStableHashCode()));
         Assert.Equal("RaceModeAllVsAll", game.getRaceModeFromGUID("mode_allvsall").name);
-        Assert.Same(game.raceModes[0], game.getRaceModeFromHashCode(game.raceModes[0].GUID.GetHashCode()));
+        Assert.Same(game.raceModes[0], game.getRaceModeFromHashCode(game.raceModes[0].GUID.GetStableHashCode()));
         foreach (var pairing in game.teamSettingsPairings3Teams)
             foreach (var team in new[] { pairing.team0, pairing.team1, pairing.team2 })
-                Assert.Same(team, game.getTeamSettingsWithHashCode(team.GUID.GetHashCode()));
+                Assert.Same(team, game.getTeamSettingsWithHashCode(team.GUID.GetStableHashCode()));
         Assert.Null(game.getTrackFromGUID("no_such_track"));
     }
 

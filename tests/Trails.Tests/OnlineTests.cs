@@ -1,0 +1,206 @@
+// Online play through the loopback relay: this process is one player, gone online through its pad, and a scripted peer
+// speaking the relay's frames is the other process: it joins with the game's own filter, spawns its players, votes and
+// leaves.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using ExitGames.Client.Photon;
+using InControl;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class OnlineTests : GameTest
+{
+    static readonly IPEndPoint relay = FreeEndPoint();
+    InputDevice pad;
+
+    public OnlineTests() => Environment.SetEnvironmentVariable("TRAILS_PHOTON_RELAY", relay.ToString());
+
+    static IPEndPoint FreeEndPoint()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var endPoint = (IPEndPoint)listener.LocalEndpoint;
+        listener.Stop();
+        return endPoint;
+    }
+
+    void Tap(InputControlType control)
+    {
+        if (pad == null) InputManager.AttachDevice(pad = new InputDevice("Pad 1"));
+        pad.SetControl(control, 1f);
+        Engine.Step();
+        pad.SetControl(control, 0f);
+        Engine.Step();
+    }
+
+    // Title, main menu, Online Race for one player, the cross-play question, the character: the game connects,
+    // finds no room and makes its own.
+    void GoOnline()
+    {
+        SceneManager.LoadScene("Start");
+        Engine.Run(10f);
+        Tap(InputControlType.Action1);
+        Engine.Run(3f);
+        Tap(InputControlType.DPadDown);
+        Tap(InputControlType.DPadDown);
+        Tap(InputControlType.Action1);
+        Tap(InputControlType.Action1);
+        Engine.Run(1f);
+        Tap(InputControlType.Action1);
+        Engine.Run(1f);
+        Tap(InputControlType.Action1);
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LobbyWaitingForMinimumPlayers, 5f));
+        TrailsSettings.networking.matchmakingLobbyCountdownDuration = 1f;
+    }
+
+    // The other player's process, as the relay sees it: frames of [int32 length][Protocol.Serialize(object[])].
+    sealed class Peer
+    {
+        readonly TcpClient tcp = new TcpClient();
+        public readonly List<object[]> received = new List<object[]>();
+
+        public Peer()
+        {
+            tcp.Connect(relay);
+            Send("connect", "1_generic");
+        }
+
+        public void Send(params object[] message)
+        {
+            var body = Protocol.Serialize(message);
+            var header = new byte[4];
+            int offset = 0;
+            Protocol.Serialize(body.Length, header, ref offset);
+            tcp.GetStream().Write(header, 0, 4);
+            tcp.GetStream().Write(body, 0, body.Length);
+        }
+
+        public void Rpc(int viewId, string method, bool buffered, params object[] args) =>
+            Send("rpc", viewId, method, Protocol.Serialize(args), (int)(buffered ? PhotonTargets.OthersBuffered : PhotonTargets.Others), 0, buffered);
+
+        // Runs the game's frames until a message of that kind (an RPC: of that method) has come, and gives it.
+        public object[] Await(string kind, string method = null)
+        {
+            object[] found = null;
+            Assert.True(Engine.RunUntil(() =>
+            {
+                while (tcp.Available > 0)
+                {
+                    var header = Read(4);
+                    int offset = 0;
+                    Protocol.Deserialize(out int length, header, ref offset);
+                    received.Add((object[])Protocol.Deserialize(Read(length)));
+                }
+                found = received.FirstOrDefault(m => (string)m[0] == kind && (method == null || (string)m[3] == method));
+                return found != null;
+            }, 5f), "no " + kind + " " + method);
+            received.Remove(found);
+            return found;
+        }
+
+        byte[] Read(int count)
+        {
+            var bytes = new byte[count];
+            for (int read = 0; read < count;) read += tcp.GetStream().Read(bytes, read, count - read);
+            return bytes;
+        }
+
+        // Joins with the game's own filter, reaches the lobby and spawns its players (view ids 2001...).
+        public void JoinAndSpawn(int players)
+        {
+            Send("joinRandom", 4, PhotonNetworkManager.photonRoomEloTypeName, PhotonNetworkManager.instance.GetSQLMatchmakingString(0, 0));
+            Assert.Equal(PhotonNetwork.room.Name, Await("joined")[1]);
+            Send("props", 2, new Hashtable { [GlobalGameState.cTrailsGameplayStateKey] = (int)GameState.LobbyWaitingForMinimumPlayers });
+            var ids = Enumerable.Range(1, players);
+            Rpc(2, "RpcSpawnPlayerControllersFromNetwork", true, 2, ids.Select(i => 2000 + i).ToArray(), ids.Select(i => "remote_" + i).ToArray(),
+                ids.Select(i => "Remote " + i).ToArray(), ids.Select(i => "generic").ToArray(), ids.Select(i => "GENERIC_DEVICE").ToArray());
+        }
+
+        public void Leave() => tcp.Close();
+    }
+
+    static List<TrailsPlayerController> Humans => TrailsPlayerController.humanPlayerControllers;
+
+    [Fact]
+    public void TwoPlayersMeetInOneRoomAndTheVoteAndCountdownStartTheMatchWithTeams()
+    {
+        GoOnline();
+        Assert.True(PhotonNetwork.isMasterClient);
+        Assert.Equal(CloudRegionCode.none, PhotonNetworkManager.instance.CurrentRegion);
+        Assert.Equal(0, PhotonNetwork.room.CustomProperties["C0"]);
+
+        var peer = new Peer();
+        peer.JoinAndSpawn(1);
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LobbyWaitingForFullGame, 3f));
+        Assert.Equal(2, Humans.Count);
+
+        peer.Rpc(2001, "RpcOnPlayerStateChangedOnNetwork", false, new Hashtable { ["trackVotingSelection"] = 2 });
+        var start = peer.Await("rpc", "RpcStartLoadingToBackend");
+        Assert.Equal(GameState.LoadingStartLoadingToBackend, GlobalGameState.current);
+        var option1 = LobbyController.instance.trackIdVotingOption1;
+        Assert.Equal(option1, RaceController.instance.state.track.GUID);
+        Assert.Equal(option1, ((RaceControllerState)((object[])Protocol.Deserialize((byte[])start[4]))[0]).track.GUID);
+        Assert.NotEqual(Humans[0].state.teamIndex, Humans[1].state.teamIndex);
+        var team = (object[])Protocol.Deserialize((byte[])peer.Await("rpc", "RpcSetTeamIndexFromNetwork")[4]);
+        Assert.Equal(Humans.Single(h => !h.hasAuthority).state.teamIndex, team[0]);
+    }
+
+    // Three players of one machine and the host fill a room of two teams of two: the machine's pot is split so that
+    // every team gets two, and dealing ends with every team full. That machine leaving makes each of its players AI.
+    [Fact]
+    public void AFullRoomDealsOneMachinesPlayersOverFullTeamsAndItsLeavingHandsEachToTheAI()
+    {
+        GoOnline();
+        var teamRacing = TrailsSettings.networking.matchmakingRaceModes.Single(m => m.GUID == "mode_teamracing");
+        TrailsSettings.networking.matchmakingRaceModes = new[] { teamRacing, teamRacing };
+        LobbyController.instance.resetLobbyToDefaults();
+        var peer = new Peer();
+        peer.JoinAndSpawn(3);
+        peer.Await("rpc", "RpcStartLoadingToBackend");
+        Assert.Equal(new[] { 2, 2 }, Humans.GroupBy(h => h.state.teamIndex).OrderBy(g => g.Key).Select(g => g.Count()));
+
+        var remote = Humans.Where(h => !h.hasAuthority).ToList();
+        peer.Leave();
+        Assert.True(Engine.RunUntil(() => Humans.Count == 1, 3f));
+        Assert.All(remote, h => Assert.False(h.state.isHuman));
+    }
+
+    // Lobby error paths: the permission re-check on coming back to the lobby is handled once (a later failure report
+    // finds no listener), and a failed join, reported with Photon's short error code, goes back to the title.
+    [Fact]
+    public void ThePermissionCheckIsHandledOnceAndAFailedJoinGoesBackToTheTitle()
+    {
+        GoOnline();
+        GlobalGameState.ChangeState(GameState.LoadingToLobbyScreenFinished);
+        GlobalGameState.ChangeState(GameState.LobbyIntermission);
+        PlatformService.networking.PermissionsCheckFailed.Invoke();
+        Assert.Equal(GameState.LobbyIntermission, GlobalGameState.current);
+        Assert.True(PlatformService.networking.IsConnectedToGame);
+
+        int code = 0;
+        PlatformService.networking.OnConnectToGameFailed.AddListener(c => code = c);
+        PhotonNetworkManager.instance.DisconnectFromRoom();
+        Assert.True(Engine.RunUntil(() => PhotonNetwork.room == null, 2f));
+        PhotonNetworkManager.instance.JoinRoom("no such room");
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 2f));
+        Assert.Equal(32758, code);
+    }
+
+    [Fact]
+    public void MatchmakingKeepsTheSavedBlockListAndFiltersOutThosePlayers()
+    {
+        SceneManager.LoadScene("Start");
+        Engine.Run(10f);
+        Tap(InputControlType.Action1);
+        Engine.Run(1f);
+        var save = TrailsPlayerController.localHumanPlayerControllers[0].saveData.saveGameData;
+        save.crossPlatformBlockList = "rival_1|ps4,rival_2|generic";
+        var filter = PhotonNetworkManager.instance.GetSQLMatchmakingString(0, 1);
+        Assert.Equal("C0 >= 0 AND C0 <= 3 AND C1 <= 3 AND C2 NOT LIKE '%rival_1|ps4%' AND C2 NOT LIKE '%rival_2|generic%'", filter);
+        Assert.Equal("rival_1|ps4,rival_2|generic", save.crossPlatformBlockList);
+    }
+}
