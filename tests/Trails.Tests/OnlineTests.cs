@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using ExitGames.Client.Photon;
 using InControl;
 using UnityEngine;
@@ -53,7 +54,7 @@ public class OnlineTests : GameTest
         Tap(InputControlType.Action1);
         Engine.Run(1f);
         Tap(InputControlType.Action1);
-        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LobbyWaitingForMinimumPlayers, 5f));
+        Assert.True(Engine.RunUntil(() => GlobalGameState.IsInAnyLobbyState, 5f));
         TrailsSettings.networking.matchmakingLobbyCountdownDuration = 1f;
     }
 
@@ -188,6 +189,35 @@ public class OnlineTests : GameTest
         PhotonNetworkManager.instance.JoinRoom("no such room");
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.TitleScreen, 2f));
         Assert.Equal(32758, code);
+    }
+
+    // The game joins a room another process made; when that host leaves, the game is handed the master client's part
+    // and, as host, removes the leaver's player and waits for players again.
+    [Fact]
+    public void WhenTheHostLeavesTheLobbyTheOtherPlayerTakesOverAsHost()
+    {
+        typeof(PhotonNetwork).Assembly.GetType("PhotonRelay").GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { relay });
+        var host = new Peer();
+        host.Send("create", "HostRoom", 4, PhotonNetworkManager.photonRoomEloTypeName, new[] { "C0", "C1", "C2" });
+        host.Await("joined");
+        host.Send("props", 0, new Hashtable
+        {
+            ["C0"] = 0, ["C1"] = 1, ["C2"] = "remote_1|generic",
+            ["trackIdVotingOption0"] = "track_canyonrun", ["trackIdVotingOption1"] = "track_bounceplains",
+            ["gameModeVotingOption0Key"] = "mode_teamracing", ["gameModeVotingOption1Key"] = "mode_allvsall",
+        });
+        host.Send("props", 1, new Hashtable { [GlobalGameState.cTrailsGameplayStateKey] = (int)GameState.LobbyWaitingForMinimumPlayers });
+        host.Rpc(2, "RpcSpawnPlayerControllersFromNetwork", true, 1, new[] { 1001 }, new[] { "remote_1" }, new[] { "Remote 1" }, new[] { "generic" }, new[] { "GENERIC_DEVICE" });
+
+        GoOnline();
+        Assert.Equal("HostRoom", PhotonNetwork.room.Name);
+        Assert.False(PhotonNetwork.isMasterClient);
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LobbyWaitingForFullGame, 3f));
+
+        host.Leave();
+        Assert.True(Engine.RunUntil(() => Humans.Count == 1, 3f));
+        Assert.True(PhotonNetwork.isMasterClient);
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LobbyWaitingForMinimumPlayers, 3f));
     }
 
     [Fact]
