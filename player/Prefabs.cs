@@ -44,6 +44,7 @@ public static partial class Scenes
         networkSync.owner = raceCar;
         networkSync.photonView = go.GetComponent<PhotonView>();
         (networkSync.photonView.ObservedComponents ??= new System.Collections.Generic.List<Component>()).Add(go.GetComponent<RaceCarDeadReckoning>());
+        networkSync.photonView.synchronization = ViewSynchronization.Unreliable;
 
         var body = Child(go, "Body", typeof(BoxCollider));
         body.layer = LayerMask.NameToLayer("RaceCar");
