@@ -42,6 +42,13 @@ public class OnlineTests : GameTest
     // finds no room and makes its own.
     void GoOnline()
     {
+        ChooseOnline();
+        Assert.True(Engine.RunUntil(() => GlobalGameState.IsInAnyLobbyState, 5f));
+        TrailsSettings.networking.matchmakingLobbyCountdownDuration = 1f;
+    }
+
+    void ChooseOnline()
+    {
         SceneManager.LoadScene("Start");
         Engine.Run(10f);
         Tap(InputControlType.Action1);
@@ -54,8 +61,6 @@ public class OnlineTests : GameTest
         Tap(InputControlType.Action1);
         Engine.Run(1f);
         Tap(InputControlType.Action1);
-        Assert.True(Engine.RunUntil(() => GlobalGameState.IsInAnyLobbyState, 5f));
-        TrailsSettings.networking.matchmakingLobbyCountdownDuration = 1f;
     }
 
     // The other player's process, as the relay sees it: frames of [int32 length][Protocol.Serialize(object[])].
@@ -125,6 +130,36 @@ public class OnlineTests : GameTest
     }
 
     static List<TrailsPlayerController> Humans => TrailsPlayerController.humanPlayerControllers;
+
+    // A server that takes the connection and says nothing: Back is taken only after the screen's minimum time; one that
+    // drops it is reported, and the alert's OK goes back to the character select.
+    [Fact]
+    public void ConnectingCanBeCancelledAfterItsMinimumTimeAndAFailedConnectionIsReported()
+    {
+        var server = new TcpListener(relay);
+        server.Start();
+        ChooseOnline();
+        Assert.True(Engine.RunUntil(server.Pending, 5f));
+        var connection = server.AcceptTcpClient();
+        Tap(InputControlType.Action2);
+        Assert.Equal(GameState.ConnectingToNetworkGame, GlobalGameState.current);
+        connection.Close();
+        Engine.Run(1f);
+        Assert.Equal(GameState.AlertFrontend, GlobalGameState.current);
+        Assert.Contains("PromptLabel: Could not connect to the network.", Commands.VisibleTexts());
+        Tap(InputControlType.Action1);
+        Engine.Run(0.5f);
+        Assert.Equal(GameState.NetworkGameCharacterSelect, GlobalGameState.current);
+
+        Tap(InputControlType.Action1);
+        Assert.True(Engine.RunUntil(server.Pending, 5f));
+        server.AcceptTcpClient();
+        Engine.Run(2f);
+        Tap(InputControlType.Action2);
+        Engine.Run(0.5f);
+        Assert.Equal(GameState.NetworkGameCharacterSelect, GlobalGameState.current);
+        server.Stop();
+    }
 
     [Fact]
     public void TwoPlayersMeetInOneRoomAndTheVoteAndCountdownStartTheMatchWithTeams()
