@@ -91,8 +91,8 @@ public class OnlineTests : GameTest
         // Runs the game's frames until a message of that kind (an RPC: of that method) has come, and gives it.
         public object[] Await(string kind, string method = null)
         {
-            object[] found = null;
-            Assert.True(Engine.RunUntil(() =>
+            object[] found;
+            for (var deadline = DateTime.UtcNow.AddSeconds(5); ; Engine.Step())
             {
                 while (tcp.Available > 0)
                 {
@@ -102,8 +102,9 @@ public class OnlineTests : GameTest
                     received.Add((object[])Protocol.Deserialize(Read(length)));
                 }
                 found = received.FirstOrDefault(m => (string)m[0] == kind && (method == null || (string)m[3] == method));
-                return found != null;
-            }, 5f), "no " + kind + " " + method);
+                if (found != null) break;
+                Assert.True(DateTime.UtcNow < deadline, "no " + kind + " " + method);
+            }
             received.Remove(found);
             return found;
         }
@@ -136,8 +137,9 @@ public class OnlineTests : GameTest
     [Fact]
     public void ConnectingCanBeCancelledAfterItsMinimumTimeAndAFailedConnectionIsReported()
     {
-        var server = new TcpListener(relay);
+        var server = new TcpListener(FreeEndPoint());
         server.Start();
+        Environment.SetEnvironmentVariable("TRAILS_PHOTON_RELAY", server.LocalEndpoint.ToString());
         ChooseOnline();
         Assert.True(Engine.RunUntil(server.Pending, 5f));
         var connection = server.AcceptTcpClient();
