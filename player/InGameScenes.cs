@@ -24,6 +24,7 @@ public static partial class Scenes
         intro.isUGUINavigationEnabled = true;
 
         Screen<InGameScreen>(root, "InGameScreen");
+        BuildLevelUp(root);
     }
 
     // The chase camera: the offset the camera follows the car with, the animated offset of its intro under it, and the

@@ -1,5 +1,5 @@
-// The online screens of "FrontendUI": connecting to the server, the lobby (players, track vote, countdown) and the
-// level-up screen after an online race.
+// The online screens: in "FrontendUI" connecting to the server and the lobby (players, track vote, countdown); in
+// "InGameUI" the level-up screen after an online race, shown before the race unloads.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -10,7 +10,6 @@ public static partial class Scenes
     {
         Screen<ConnectingToServerScreen>(root, "ConnectingToServerScreen");
         BuildLobby(root);
-        BuildLevelUp(root);
     }
 
     static void BuildLobby(GameObject root)
