@@ -26,6 +26,7 @@ public static partial class Scenes
         Screen<InGameScreen>(root, "InGameScreen");
         BuildRaceScreens(root);
         BuildTournamentInGame(root);
+        BuildLevelUp(root);
     }
 
     // The chase camera: the offset the camera follows the car with, the animated offset of its intro under it, and the

@@ -110,6 +110,7 @@ public static partial class Scenes
         BuildCustomRaceSetup(root);
         BuildCharacterSelect(root);
         BuildTournamentFrontend(root);
+        BuildOnlineScreens(root);
         var credits = Screen<CreditsScreen>(root, "CreditsScreen");
         credits.creditsViewport = (RectTransform)UIChild(credits.gameObject, "CreditsViewport").transform;
         credits.creditsContent = (RectTransform)UIChild(credits.creditsViewport.gameObject, "CreditsContent").transform;
