@@ -136,7 +136,9 @@ public class RaceCarGroundPlane : RaceCarBehaviour
     {
         TrackSurfaceHexSection section = groundSurfaceMesh != null ? groundSurfaceMesh.GetComponentInParent<TrackSurfaceHexSection>() : null;
         if (groundSurfaceType != TrackSurfaceType.Paintable || section == null || section.capturedTeamCaches == null
-            || RaceController.instance == null || owner.playerController == null)
+            || RaceController.instance == null || owner.playerController == null
+            // Loading to the next race, the race state already counts that race's teams while this track holds the last one's paint
+            || GlobalGameState.IsInAnyLoadingState)
         {
             resetTrail();
             return;
