@@ -151,7 +151,7 @@ public class RaceCarProgress : RaceCarBehaviour, ILoadingEvents
 
     private void OnGlobalStateDidChange()
     {
-        if (!owner.playerController.hasAuthority)
+        if (!owner.playerController.hasAuthority && !RaceController.instance.hasAuthority)
             return;
         
         switch(GlobalGameState.current)

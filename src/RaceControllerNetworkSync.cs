@@ -385,6 +385,9 @@ public class RaceControllerNetworkSync : MonoBehaviour {
 			Debug.Log("Cannot finish lap for viewID "+raceCarViewId+" - it is not a RaceCar");
 			return;
 		}
+		if (!networkSync.hasLocalAuthority) {
+			return;
+		}
 		this.owner.RaceCarDidFinishLap(networkSync.owner);
 	}
 }

@@ -257,6 +257,68 @@ public class OnlineTests : GameTest
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LobbyWaitingForMinimumPlayers, 3f));
     }
 
+    // The vote test's match, raced: the peer takes its car over as its process does, and the game hosts the race.
+    static RaceCar RaceWithPeer(Peer peer)
+    {
+        peer.JoinAndSpawn(1);
+        peer.Rpc(2001, "RpcOnPlayerStateChangedOnNetwork", false, new Hashtable { ["trackVotingSelection"] = 1, ["characterIdentifier"] = "char_lucas" });
+        peer.Await("rpc", "RpcStartLoadingToBackend");
+        peer.Send("props", 2, new Hashtable { [GlobalGameState.cTrailsGameplayStateKey] = (int)GameState.Racing });
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.Racing, 30f), GlobalGameState.current.ToString());
+        object[] spawn;
+        do spawn = (object[])Protocol.Deserialize((byte[])peer.Await("rpc", "RpcSpawnRaceCarFromNetwork")[4]);
+        while ((int)spawn[0] != 2001);
+        int carViewId = (int)spawn[1];
+        peer.Send("owner", carViewId, 2);
+        Engine.Step();
+        return PhotonView.Find(carViewId).GetComponent<RaceCar>();
+    }
+
+    // The peer's car, on its last lap, is streamed across the line: the game times and finishes it, starts the end
+    // timer on both sides and ends the race for both.
+    [Fact]
+    public void ARemoteCarStreamedAcrossTheLineOnItsLastLapFinishesAndTheRaceEndsForBoth()
+    {
+        GoOnline();
+        TrailsSettings.networking.timeAfterFirstRaceCarFinishBeforeOnlineRaceAutoEnds = 1f;
+        var peer = new Peer();
+        var car = RaceWithPeer(peer);
+        var state = car.playerController.state;
+        state.currentLapNum = state.highestLapNumRecorded = (int)RaceController.instance.state.numOfLaps - 1;
+        var grid = RaceCarService.Instance.raceCars.Single(c => c.playerController.hasAuthority && c.playerController.state.isHuman).transform;
+        peer.Send("ser", car.networkSync.photonView.viewID, Protocol.Serialize(new object[] { 0f, 1f, 0, grid.position + grid.right * 3f, grid.forward * 20f, grid.rotation, Vector3.zero }));
+        peer.Await("rpc", "RpcFirstRaceCarDidFinish");
+        Assert.True(state.hasFinishedRace);
+        Assert.InRange(state.currentRaceLapTimes.Last(), 0f, 3f);
+        while ((GameState)Protocol.Deserialize((byte[])peer.Await("event")[3]) != GameState.RacingHumanPlayersFinished) { }
+        Assert.Equal(GameState.RacingHumanPlayersFinished, GlobalGameState.current);
+    }
+
+    // The owner reports its car's lap before the host's copy of the car has crossed: the host counts laps of cars it
+    // does not own from their synced motion alone.
+    [Fact]
+    public void TheHostLeavesTheLapReportOfACarItDoesNotOwnToItsOwnCount()
+    {
+        GoOnline();
+        var peer = new Peer();
+        var car = RaceWithPeer(peer);
+        var log = new ExceptionCounter();
+        peer.Rpc(RaceController.instance.networkSync.photonView.viewID, "RpcRaceCarDidFinishLap", false, car.networkSync.photonView.viewID);
+        peer.Rpc(2001, "RpcOnPlayerStateChangedOnNetwork", false, new Hashtable { ["trackVotingSelection"] = 2 });
+        Assert.True(Engine.RunUntil(() => car.playerController.state.trackVotingSelection == 2, 5f));
+        Assert.Equal(0, log.count);
+        Assert.Empty(car.playerController.state.currentRaceLapTimes);
+    }
+
+    sealed class ExceptionCounter : ILogHandler
+    {
+        readonly ILogHandler inner = Debug.unityLogger.logHandler;
+        public int count;
+        public ExceptionCounter() => Debug.unityLogger.logHandler = this;
+        public void LogFormat(LogType type, UnityEngine.Object context, string format, params object[] args) => inner.LogFormat(type, context, format, args);
+        public void LogException(Exception exception, UnityEngine.Object context) { count++; inner.LogException(exception, context); }
+    }
+
     [Fact]
     public void MatchmakingKeepsTheSavedBlockListAndFiltersOutThosePlayers()
     {
