@@ -275,12 +275,15 @@ public class OnlineTests : GameTest
     }
 
     // The peer's car, on its last lap, is streamed across the line: the game times and finishes it, starts the end
-    // timer on both sides and ends the race for both.
+    // timer on both sides and ends the race for both; the XP is counted, and the level-up screen leads to the lobby.
     [Fact]
-    public void ARemoteCarStreamedAcrossTheLineOnItsLastLapFinishesAndTheRaceEndsForBoth()
+    public void ARemoteCarsLastLapEndsTheRaceForBothAndTheLevelUpLeadsBackToTheLobby()
     {
         GoOnline();
+        var log = new ExceptionCounter();
         TrailsSettings.networking.timeAfterFirstRaceCarFinishBeforeOnlineRaceAutoEnds = 1f;
+        TrailsSettings.ui.postRaceOrbitCameraDuration = TrailsSettings.networking.matchmakingRaceFinishScreenAutoCountdownDuration = 0f;
+        TrailsSettings.networking.matchmakingLevelUpScreenAutoCountdownDuration = 0f;
         var peer = new Peer();
         var car = RaceWithPeer(peer);
         var state = car.playerController.state;
@@ -292,6 +295,12 @@ public class OnlineTests : GameTest
         Assert.InRange(state.currentRaceLapTimes.Last(), 0f, 3f);
         while ((GameState)Protocol.Deserialize((byte[])peer.Await("event")[3]) != GameState.RacingHumanPlayersFinished) { }
         Assert.Equal(GameState.RacingHumanPlayersFinished, GlobalGameState.current);
+        Assert.True(state.matchmakingXPEarnedDuringRace > 0);
+
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LevelUpScreen, 15f));
+        Assert.Contains("XpAwardedInRaceLabel: +<size=+70>0</size> XP", Commands.VisibleTexts());
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LobbyIntermission, 10f));
+        Assert.Equal(0, log.count);
     }
 
     // The owner reports its car's lap before the host's copy of the car has crossed: the host counts laps of cars it

@@ -178,6 +178,8 @@ namespace UnityEngine
         {
             if (destroyed) return;
             bool wasActive = activeInHierarchy;
+            // As in Unity: every behaviour of the hierarchy gets OnDisable before any of them is destroyed.
+            if (wasActive) Engine.HierarchyActiveChanged(this, false);
             foreach (var child in transform.children.ToList()) child.gameObject.DestroyNow();
             foreach (var c in components.ToList()) if (!(c is Transform)) Engine.DestroyComponent(c, wasActive);
             transform.DetachForDestroy();
