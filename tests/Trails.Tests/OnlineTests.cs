@@ -304,7 +304,7 @@ public class OnlineTests : GameTest
     }
 
     // The owner reports its car's lap before the host's copy of the car has crossed: the host counts laps of cars it
-    // does not own from their synced motion alone.
+    // does not own from their synced motion alone (the vote after the report shows it has been handled).
     [Fact]
     public void TheHostLeavesTheLapReportOfACarItDoesNotOwnToItsOwnCount()
     {
@@ -319,6 +319,7 @@ public class OnlineTests : GameTest
         Assert.Empty(car.playerController.state.currentRaceLapTimes);
     }
 
+    // Counts the exceptions the game's frames log, from its creation on.
     sealed class ExceptionCounter : ILogHandler
     {
         readonly ILogHandler inner = Debug.unityLogger.logHandler;
