@@ -137,7 +137,10 @@ public static partial class Scenes
             track.startingGridReverse = BuildStartingGrid(root, "StartingGridReverse", true);
             PlaceOnSpline(track.startingGridReverse.transform, spline, 2f, true);
 
-            track.currentTrackAnalyser = BuildNavigation(root, spline, segments);
+            // A portal set for each direction; the race's direction picks the current one
+            var forwards = BuildNavigation(root, spline, segments, false);
+            var reverse = BuildNavigation(root, spline, segments, true);
+            track.currentTrackAnalyser = RaceController.instance && RaceController.instance.state.isReverseModeEnabled ? reverse : forwards;
             BuildInteractiveElements(root, spline, section);
             BuildRespawnVolumes(root, spline);
         }
@@ -340,16 +343,17 @@ public static partial class Scenes
 
         // Portals across the track, each split into lanes, linked forwards around the loop with the start line as the goal;
         // BackwardConnector derives the backward links the training walks, and TrackNavigationProcessor trains on load.
-        static TrackNavigationAnalyser BuildNavigation(GameObject root, CurvySpline spline, TrackProgressSegment[] segments)
+        static TrackNavigationAnalyser BuildNavigation(GameObject root, CurvySpline spline, TrackProgressSegment[] segments, bool isReversed)
         {
-            var analyser = Child(root, "TrackNavigationAnalyser", typeof(TrackNavigationAnalyser)).GetComponent<TrackNavigationAnalyser>();
+            var analyser = Child(root, isReversed ? "TrackNavigationAnalyserReverse" : "TrackNavigationAnalyser", typeof(TrackNavigationAnalyser)).GetComponent<TrackNavigationAnalyser>();
+            analyser.isReversed = isReversed;
             var portals = new TrackNavigationPortal[numOfNavigationPortals];
             float length = spline.Length;
             for (int i = 0; i < portals.Length; i++)
             {
                 var portal = Child(analyser.gameObject, "TrackNavigationPortal" + i, typeof(TrackNavigationPortal)).GetComponent<TrackNavigationPortal>();
                 float tf = spline.DistanceToTF(length * i / portals.Length);
-                Vector3 up = spline.GetOrientationUpFast(tf), forward = spline.GetTangent(tf);
+                Vector3 up = spline.GetOrientationUpFast(tf), forward = isReversed ? -spline.GetTangent(tf) : spline.GetTangent(tf);
                 portal.position = spline.Interpolate(tf);
                 portal.transform.SetPositionAndRotation(portal.position, Quaternion.LookRotation(forward, up));
                 portal.normal = new TrackNavigationPortal.Normals { up = up, forward = forward, right = Vector3.Cross(up, forward).normalized };
@@ -363,7 +367,7 @@ public static partial class Scenes
                 portals[i] = portal;
             }
             for (int i = 0; i < portals.Length; i++)
-                portals[i].forwards = new[] { portals[(i + 1) % portals.Length] };
+                portals[i].forwards = new[] { portals[(i + (isReversed ? portals.Length - 1 : 1)) % portals.Length] };
             new BackwardConnector().processWholeGraph(portals);
             analyser.navigationPortals = portals;
 
@@ -371,8 +375,9 @@ public static partial class Scenes
             int perSegment = portals.Length / segments.Length;
             for (int i = 0; i < segments.Length; i++)
             {
-                segments[i].forwardsNavigationPortals = portals.Skip(i * perSegment).Take(perSegment).ToArray();
-                segments[i].reverseNavigationPortals = segments[i].forwardsNavigationPortals;
+                var portalsOfSegment = portals.Skip(i * perSegment).Take(perSegment).ToArray();
+                if (isReversed) segments[i].reverseNavigationPortals = portalsOfSegment;
+                else segments[i].forwardsNavigationPortals = portalsOfSegment;
             }
 
             var processor = Child(root, "TrackNavigationProcessor", typeof(TrackNavigationProcessor)).GetComponent<TrackNavigationProcessor>();

@@ -157,4 +157,43 @@ public class AiTests : GameTest
         Engine.Step();
         Assert.Contains(cars, car => car.boosting.currentBoostLevel == TrailsSettings.raceCarBoost.startGridBoostLevel);
     }
+
+    [Fact]
+    public void InAReverseRaceTheAiCarsLapTheTrackBackwards()
+    {
+        SceneManager.LoadScene("Start");
+        Engine.Run(10f);
+        var pad = new InControl.InputDevice("Pad 1");
+        InControl.InputManager.AttachDevice(pad);
+        void Tap(InControl.InputControlType control)
+        {
+            pad.SetControl(control, 1f);
+            Engine.Step();
+            pad.SetControl(control, 0f);
+            Engine.Run(1f);
+        }
+        // Sign in, a custom race for one, the track backwards, the character as it comes
+        Tap(InControl.InputControlType.Action1);
+        Engine.Run(2f);
+        Tap(InControl.InputControlType.DPadDown);
+        Tap(InControl.InputControlType.Action1);
+        Tap(InControl.InputControlType.Action1);
+        Tap(InControl.InputControlType.DPadDown);
+        Tap(InControl.InputControlType.DPadRight);
+        Tap(InControl.InputControlType.Action1);
+        Tap(InControl.InputControlType.Action1);
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.RacingTrackIntro, 15f));
+        Assert.True(RaceController.instance.state.isReverseModeEnabled);
+        Engine.Run(TrailsSettings.ui.minimumTimeTrackIntroIsVisibleFor + 0.5f);
+        Tap(InControl.InputControlType.Action1);
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.Racing, 15f));
+
+        var cars = RaceCarService.Instance.raceCars.Where(car => !car.playerController.state.isHuman).ToArray();
+        int respawns = 0;
+        foreach (var car in cars) car.respawn.OnDidRespawn.AddListener(() => respawns++);
+        Assert.True(Engine.RunUntil(() => cars.All(car => car.playerController.state.currentLapNum >= 1), 40f),
+            string.Join(", ", cars.Select(car => car.name + " lap " + car.playerController.state.currentLapNum)));
+        Assert.Equal(0, respawns);
+    }
 }
+
