@@ -37,11 +37,6 @@ public static partial class Scenes
         return widget;
     }
 
-    static Image UIImage(GameObject parent, string name) => UIChild(parent, name, typeof(Image)).GetComponent<Image>();
-
-    static Animator UIAnimator(GameObject parent, string name) => UIChild(parent, name, typeof(Animator)).GetComponent<Animator>();
-
-    // 3, 2, 1, GO on a canvas of its own, played by the panel's animator.
     // The chase camera's image effects, which its quality manager switches by the quality level, and the track's settings
     // for them.
     static void AddCameraEffects(GameObject camera)
@@ -53,6 +48,7 @@ public static partial class Scenes
             camera.AddComponent(effect);
     }
 
+    // 3, 2, 1, GO on a canvas of its own, played by the panel's animator.
     static CameraPanelBase CountdownPanel(ChaseCameraUI ui)
     {
         var panel = Panel<CountdownCameraPanel>(ui, "CountdownCameraPanel", typeof(Canvas));

@@ -16,7 +16,7 @@ public static partial class Scenes
         var go = intro.gameObject;
         intro.welcomeLabel = Label(go, "WelcomeLabel");
         intro.trackNameLabel = Label(go, "TrackNameLabel");
-        intro.trackIcon = UIChild(go, "TrackIcon", typeof(Image)).GetComponent<Image>();
+        intro.trackIcon = UIImage(go, "TrackIcon");
         intro.gameModeLabel = Label(go, "GameModeLabel");
         intro.musicInfoLabel = Label(go, "MusicInfoLabel");
         intro.nextButton = LabelledButton(go, "NextButton");

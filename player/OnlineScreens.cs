@@ -18,7 +18,7 @@ public static partial class Scenes
         var go = lobby.gameObject;
         lobby.headerLabel = Label(go, "HeaderLabel");
         lobby.crossPlatformPlayLabel = Label(go, "CrossPlatformPlayLabel");
-        lobby.crossPlatformPlayBg = UIChild(go, "CrossPlatformPlayBg", typeof(Image)).GetComponent<Image>();
+        lobby.crossPlatformPlayBg = UIImage(go, "CrossPlatformPlayBg");
 
         // A row per player the room holds: its counter (a button) and the voice icon.
         lobby.playerRows = new LobbyScreenPlayerRow[TrailsSettings.networking.matchmakingMaximumPlayerCount];
@@ -32,12 +32,12 @@ public static partial class Scenes
             counter.animator = counter.GetComponent<Animator>();
             counter.button = counter.GetComponent<Button>();
             counter.button.onClick.AddListener(() => lobby.OnPlayerButtonPressed(index));
-            counter.profileNameBg = UIChild(counter.gameObject, "ProfileNameBg", typeof(Image)).GetComponent<Image>();
+            counter.profileNameBg = UIImage(counter.gameObject, "ProfileNameBg");
             counter.profileNameLabel = Label(counter.gameObject, "ProfileNameLabel");
             counter.profileNameLabelFull = Label(counter.gameObject, "ProfileNameLabelFull");
-            counter.characterIcon = UIChild(counter.gameObject, "CharacterIcon", typeof(Image)).GetComponent<Image>();
+            counter.characterIcon = UIImage(counter.gameObject, "CharacterIcon");
             row.playerCounter = counter;
-            row.voiceActivityIcon = UIChild(row.gameObject, "VoiceActivityIcon", typeof(Image)).GetComponent<Image>();
+            row.voiceActivityIcon = UIImage(row.gameObject, "VoiceActivityIcon");
             lobby.playerRows[i] = row;
             rows[i] = counter.button;
         }
@@ -45,7 +45,7 @@ public static partial class Scenes
 
         var info = UIChild(go, "PlayerInfo", typeof(Animator));
         lobby.playerInfoContainer = info.GetComponent<Animator>();
-        lobby.playerInfoCharacterCard = UIChild(info, "CharacterCard", typeof(Image)).GetComponent<Image>();
+        lobby.playerInfoCharacterCard = UIImage(info, "CharacterCard");
         lobby.playerInfoFunFactTitles = new TextMeshProUGUI[3];
         lobby.playerInfoFunFactLabels = new TextMeshProUGUI[3];
         for (int i = 0; i < 3; i++)
@@ -56,9 +56,9 @@ public static partial class Scenes
         var level = UIChild(info, "LevelInfo", typeof(Animator));
         lobby.playerLevelInfoContainer = level.GetComponent<Animator>();
         lobby.playerInfoNameLabel = Label(level, "NameLabel");
-        lobby.playerInfoLevelBarFg = UIChild(level, "LevelBarFg", typeof(Image)).GetComponent<Image>();
+        lobby.playerInfoLevelBarFg = UIImage(level, "LevelBarFg");
         lobby.playerInfoLevelBarCurrentLevelLabel = Label(level, "LevelLabel");
-        lobby.playerInfoLevelBarCurrentLevelIcon = UIChild(level, "LevelIcon", typeof(Image)).GetComponent<Image>();
+        lobby.playerInfoLevelBarCurrentLevelIcon = UIImage(level, "LevelIcon");
 
         lobby.footerBackPrompt = FooterPrompt(go, "FooterBackPrompt");
         lobby.footerSubmitPrompt = FooterPrompt(go, "FooterSubmitPrompt");
@@ -94,8 +94,8 @@ public static partial class Scenes
     static TrackVoteInfoContainer TrackVote(GameObject parent, string name)
     {
         var vote = UIChild(parent, name, typeof(TrackVoteInfoContainer)).GetComponent<TrackVoteInfoContainer>();
-        vote.trackIcon = UIChild(vote.gameObject, "TrackIcon", typeof(Image)).GetComponent<Image>();
-        vote.trackNameLabelBg = UIChild(vote.gameObject, "TrackNameLabelBg", typeof(Image)).GetComponent<Image>();
+        vote.trackIcon = UIImage(vote.gameObject, "TrackIcon");
+        vote.trackNameLabelBg = UIImage(vote.gameObject, "TrackNameLabelBg");
         vote.trackNameLabel = Label(vote.gameObject, "TrackNameLabel");
         vote.numOfVotesLabel = Label(vote.gameObject, "NumOfVotesLabel");
         return vote;
@@ -123,13 +123,13 @@ public static partial class Scenes
         {
             var row = UIChild(container.gameObject, "LevelUpRow" + (i + 1), typeof(LevelUpRow)).GetComponent<LevelUpRow>();
             row.profileNameLabel = Label(row.gameObject, "ProfileNameLabel");
-            row.levelUpBarFg = UIChild(row.gameObject, "LevelUpBarFg", typeof(Image)).GetComponent<Image>();
+            row.levelUpBarFg = UIImage(row.gameObject, "LevelUpBarFg");
             row.xpAwardedInRaceLabel = Label(row.gameObject, "XpAwardedInRaceLabel");
             row.xpUntilNextLevelLabel = Label(row.gameObject, "XpUntilNextLevelLabel");
             row.currentLevelNumLabel = Label(row.gameObject, "CurrentLevelNumLabel");
             row.nextLevelNumLabel = Label(row.gameObject, "NextLevelNumLabel");
-            row.currentLevelIcon = UIChild(row.gameObject, "CurrentLevelIcon", typeof(Image)).GetComponent<Image>();
-            row.nextLevelIcon = UIChild(row.gameObject, "NextLevelIcon", typeof(Image)).GetComponent<Image>();
+            row.currentLevelIcon = UIImage(row.gameObject, "CurrentLevelIcon");
+            row.nextLevelIcon = UIImage(row.gameObject, "NextLevelIcon");
             rows[i] = row;
         }
         return rows;

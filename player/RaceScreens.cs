@@ -40,7 +40,7 @@ public static partial class Scenes
         for (int i = 0; i < 3; i++)
         {
             results.categoryLabels[i] = Label(go, "CategoryLabel" + i);
-            results.categoryHighlights[i] = UIChild(go, "CategoryHighlight" + i, typeof(Image)).GetComponent<Image>();
+            results.categoryHighlights[i] = UIImage(go, "CategoryHighlight" + i);
         }
         var graph = UIChild(go, "Graph").AddComponent<CalneliaGraph>();
         graph.rows = new CalneliaGraphRow[6];
@@ -48,9 +48,9 @@ public static partial class Scenes
         {
             var row = UIChild(graph.gameObject, "Row" + i).AddComponent<CalneliaGraphRow>();
             row.playerCounter = Counter(row.gameObject, "PlayerCounter");
-            row.voiceCommsIcon = UIChild(row.gameObject, "VoiceCommsIcon", typeof(Image)).GetComponent<Image>();
+            row.voiceCommsIcon = UIImage(row.gameObject, "VoiceCommsIcon");
             row.bars = new Image[3];
-            for (int j = 0; j < row.bars.Length; j++) row.bars[j] = UIChild(row.gameObject, "Bar" + j, typeof(Image)).GetComponent<Image>();
+            for (int j = 0; j < row.bars.Length; j++) row.bars[j] = UIImage(row.gameObject, "Bar" + j);
             row.dataLabel = Label(row.gameObject, "DataLabel");
             graph.rows[i] = row;
         }
@@ -67,8 +67,8 @@ public static partial class Scenes
         finish.headerLabel = Label(go, "HeaderLabel");
         finish.subHeaderLabel = Label(go, "SubHeaderLabel");
         finish.winnersLabel = Label(go, "WinnersLabel");
-        finish.winnersBgGlow = UIChild(go, "WinnersBgGlow", typeof(Image)).GetComponent<Image>();
-        finish.winnersFgBeam = UIChild(go, "WinnersFgBeam", typeof(Image)).GetComponent<Image>();
+        finish.winnersBgGlow = UIImage(go, "WinnersBgGlow");
+        finish.winnersFgBeam = UIImage(go, "WinnersFgBeam");
         finish.characterPosesOne = Poses(go, "CharacterPosesOne", 1, out finish.characterPosesOneContainer);
         finish.characterPosesTwo = Poses(go, "CharacterPosesTwo", 2, out finish.characterPosesTwoContainer);
         finish.characterPosesThree = Poses(go, "CharacterPosesThree", 3, out finish.characterPosesThreeContainer);
@@ -77,9 +77,9 @@ public static partial class Scenes
         finish.playerCountersThree = Counters(go, "PlayerCountersThree", 3, out finish.playerCountersThreeContainer);
         finish.topPlayerHeaderLabel = Label(go, "TopPlayerHeaderLabel");
         finish.topPlayerPlayerCounter = Counter(go, "TopPlayerPlayerCounter");
-        finish.topPlayerCharacterIcon = UIChild(go, "TopPlayerCharacterIcon", typeof(Image)).GetComponent<Image>();
-        finish.topPlayerCharacterIconFg = UIChild(go, "TopPlayerCharacterIconFg", typeof(Image)).GetComponent<Image>();
-        finish.teamColourFrame = UIChild(go, "TeamColourFrame", typeof(Image)).GetComponent<Image>();
+        finish.topPlayerCharacterIcon = UIImage(go, "TopPlayerCharacterIcon");
+        finish.topPlayerCharacterIconFg = UIImage(go, "TopPlayerCharacterIconFg");
+        finish.teamColourFrame = UIImage(go, "TeamColourFrame");
         finish.teamScoresContainers = new Transform[3];
         finish.teamScoresTotalLabels = new TMPro.TextMeshProUGUI[3];
         finish.teamScoresPointsLabels = new TMPro.TextMeshProUGUI[3];
@@ -101,7 +101,7 @@ public static partial class Scenes
         var go = UIChild(parent, name);
         container = go.transform;
         var poses = new Image[count];
-        for (int i = 0; i < count; i++) poses[i] = UIChild(go, "Pose" + i, typeof(Image)).GetComponent<Image>();
+        for (int i = 0; i < count; i++) poses[i] = UIImage(go, "Pose" + i);
         return poses;
     }
 
@@ -121,10 +121,10 @@ public static partial class Scenes
         var counter = go.AddComponent<PlayerCounter>();
         counter.canvasGroup = go.GetComponent<CanvasGroup>();
         counter.animator = go.GetComponent<Animator>();
-        counter.profileNameBg = UIChild(go, "ProfileNameBg", typeof(Image)).GetComponent<Image>();
+        counter.profileNameBg = UIImage(go, "ProfileNameBg");
         counter.profileNameLabel = Label(go, "ProfileNameLabel");
         counter.profileNameLabelFull = Label(go, "ProfileNameLabelFull");
-        counter.characterIcon = UIChild(go, "CharacterIcon", typeof(Image)).GetComponent<Image>();
+        counter.characterIcon = UIImage(go, "CharacterIcon");
         return counter;
     }
 }

@@ -27,19 +27,19 @@ public static partial class Scenes
             var card = select.tournamentSlider.content[i].gameObject;
             var chapter = select.tournamentChapterContainers[i] = card.AddComponent<TournamentChapterContainer>();
             chapter.chapterTitleLabel = card.GetComponentInChildren<TMPro.TextMeshProUGUI>();
-            chapter.chapterKeyArt = UIChild(card, "ChapterKeyArt", typeof(Image)).GetComponent<Image>();
-            chapter.chapterKeyArtLocked = UIChild(card, "ChapterKeyArtLocked", typeof(Image)).GetComponent<Image>();
+            chapter.chapterKeyArt = UIImage(card, "ChapterKeyArt");
+            chapter.chapterKeyArtLocked = UIImage(card, "ChapterKeyArtLocked");
             chapter.eventsHanger = UIChild(card, "EventsHanger").transform;
             chapter.chapterEvents = new TournamentChapterEventContainer[numOfEvents];
             for (int j = 0; j < numOfEvents; j++)
             {
                 var ev = UIChild(chapter.eventsHanger.gameObject, "Event" + j).AddComponent<TournamentChapterEventContainer>();
-                ev.trackIcon = UIChild(ev.gameObject, "TrackIcon", typeof(Image)).GetComponent<Image>();
-                ev.trackNameLabelBg = UIChild(ev.gameObject, "TrackNameLabelBg", typeof(Image)).GetComponent<Image>();
+                ev.trackIcon = UIImage(ev.gameObject, "TrackIcon");
+                ev.trackNameLabelBg = UIImage(ev.gameObject, "TrackNameLabelBg");
                 ev.trackNameLabel = Label(ev.gameObject, "TrackNameLabel");
                 ev.tokensEarnedLabel = Label(ev.gameObject, "TokensEarnedLabel");
                 ev.tokenIcons = new Image[3];
-                for (int k = 0; k < ev.tokenIcons.Length; k++) ev.tokenIcons[k] = UIChild(ev.gameObject, "TokenIcon" + k, typeof(Image)).GetComponent<Image>();
+                for (int k = 0; k < ev.tokenIcons.Length; k++) ev.tokenIcons[k] = UIImage(ev.gameObject, "TokenIcon" + k);
                 chapter.chapterEvents[j] = ev;
             }
         }
@@ -49,11 +49,11 @@ public static partial class Scenes
         go = confirm.gameObject;
         var character = UIChild(go, "CharacterContainer", typeof(Animator));
         confirm.characterContainer = character.GetComponent<Animator>();
-        confirm.characterCard = UIChild(character, "CharacterCard", typeof(Image)).GetComponent<Image>();
+        confirm.characterCard = UIImage(character, "CharacterCard");
         confirm.characterNameLabel = Label(character, "CharacterNameLabel");
         var raceCar = UIChild(go, "RaceCarContainer", typeof(Animator));
         confirm.raceCarContainer = raceCar.GetComponent<Animator>();
-        confirm.raceCarCard = UIChild(raceCar, "RaceCarCard", typeof(Image)).GetComponent<Image>();
+        confirm.raceCarCard = UIImage(raceCar, "RaceCarCard");
         confirm.raceCarNameLabel = Label(raceCar, "RaceCarNameLabel");
         confirm.raceCarKeywordLabel = Label(raceCar, "RaceCarKeywordLabel");
         confirm.raceCarStatsLabel0 = Label(raceCar, "RaceCarStatsLabel0");
@@ -81,15 +81,15 @@ public static partial class Scenes
         var go = story.gameObject;
         var top = UIChild(go, "TopDialogueContainer", typeof(Animator));
         story.topDialogueContainer = top.GetComponent<Animator>();
-        story.characterIconTop = UIChild(top, "CharacterIcon", typeof(Image)).GetComponent<Image>();
+        story.characterIconTop = UIImage(top, "CharacterIcon");
         story.characterNameTop = Label(top, "CharacterName");
-        story.characterDialogueLabelAnimatorTop = UIChild(top, "DialogueLabelContainer", typeof(Animator)).GetComponent<Animator>();
+        story.characterDialogueLabelAnimatorTop = UIAnimator(top, "DialogueLabelContainer");
         story.characterDialogueLabelTop = Label(story.characterDialogueLabelAnimatorTop.gameObject, "DialogueLabel");
         var bottom = UIChild(go, "BottomDialogueContainer", typeof(Animator));
         story.bottomDialogueContainer = bottom.GetComponent<Animator>();
-        story.characterIconBottom = UIChild(bottom, "CharacterIcon", typeof(Image)).GetComponent<Image>();
+        story.characterIconBottom = UIImage(bottom, "CharacterIcon");
         story.characterNameBottom = Label(bottom, "CharacterName");
-        story.characterDialogueLabelAnimatorBottom = UIChild(bottom, "DialogueLabelContainer", typeof(Animator)).GetComponent<Animator>();
+        story.characterDialogueLabelAnimatorBottom = UIAnimator(bottom, "DialogueLabelContainer");
         story.characterDialogueLabelBottom = Label(story.characterDialogueLabelAnimatorBottom.gameObject, "DialogueLabel");
         story.nextButton = LabelledButton(go, "NextButton");
         story.nextButton.onClick.AddListener(story.NextButtonPressed);
@@ -100,7 +100,7 @@ public static partial class Scenes
         go = target.gameObject;
         target.chapterTitleLabel = Label(go, "ChapterTitleLabel");
         target.headerLabel = Label(go, "HeaderLabel");
-        target.characterCard = UIChild(go, "CharacterCard", typeof(Image)).GetComponent<Image>();
+        target.characterCard = UIImage(go, "CharacterCard");
         target.characterNameLabel = Label(go, "CharacterNameLabel");
         target.objectivesLabel = Label(go, "ObjectivesLabel");
         target.targetRows = new TournamentTargetRow[3];
@@ -108,12 +108,12 @@ public static partial class Scenes
         {
             var row = UIChild(go, "TargetRow" + i, typeof(Animator)).AddComponent<TournamentTargetRow>();
             row.animator = row.GetComponent<Animator>();
-            row.tokenIcon = UIChild(row.gameObject, "TokenIcon", typeof(Image)).GetComponent<Image>();
-            row.tickIcon = UIChild(row.gameObject, "TickIcon", typeof(Image)).GetComponent<Image>();
+            row.tokenIcon = UIImage(row.gameObject, "TokenIcon");
+            row.tickIcon = UIImage(row.gameObject, "TickIcon");
             row.targetDisplayLabel = Label(row.gameObject, "TargetDisplayLabel");
             target.targetRows[i] = row;
         }
-        target.trackIcon = UIChild(go, "TrackIcon", typeof(Image)).GetComponent<Image>();
+        target.trackIcon = UIImage(go, "TrackIcon");
         target.trackNameLabel = Label(go, "TrackNameLabel");
         target.trophyCountLabel = Label(go, "TrophyCountLabel");
         target.trophyDescriptionLabel = Label(go, "TrophyDescriptionLabel");
@@ -132,11 +132,11 @@ public static partial class Scenes
         var go = widget.gameObject;
         widget.canvasGroup = go.GetComponent<CanvasGroup>();
         widget.victoryCondition0Label = Label(go, "VictoryCondition0Label");
-        widget.victoryCondition0Icon = UIChild(go, "VictoryCondition0Icon", typeof(Image)).GetComponent<Image>();
+        widget.victoryCondition0Icon = UIImage(go, "VictoryCondition0Icon");
         widget.victoryCondition1Label = Label(go, "VictoryCondition1Label");
-        widget.victoryCondition1Icon = UIChild(go, "VictoryCondition1Icon", typeof(Image)).GetComponent<Image>();
+        widget.victoryCondition1Icon = UIImage(go, "VictoryCondition1Icon");
         widget.victoryCondition2Label = Label(go, "VictoryCondition2Label");
-        widget.victoryCondition2Icon = UIChild(go, "VictoryCondition2Icon", typeof(Image)).GetComponent<Image>();
+        widget.victoryCondition2Icon = UIImage(go, "VictoryCondition2Icon");
         var tutorial = UIChild(go, "Tutorial", typeof(Animator));
         widget.tutorialAnimator = tutorial.GetComponent<Animator>();
         widget.tutorialLabel = Label(tutorial, "TutorialLabel");

@@ -20,6 +20,10 @@ public static partial class Scenes
 
     static TextMeshProUGUI Label(GameObject parent, string name) => UIChild(parent, name, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
 
+    static Image UIImage(GameObject parent, string name) => UIChild(parent, name, typeof(Image)).GetComponent<Image>();
+
+    static Animator UIAnimator(GameObject parent, string name) => UIChild(parent, name, typeof(Animator)).GetComponent<Animator>();
+
     static Button LabelledButton(GameObject parent, string name)
     {
         var button = UIChild(parent, name, typeof(Image), typeof(Button));
@@ -38,10 +42,10 @@ public static partial class Scenes
         UIChild(root, "InputModuleActionAdapter", typeof(InputModuleActionAdapter));
 
         var loading = Screen<LoadingScreen>(root, "LoadingScreen");
-        loading.bgImage = UIChild(loading.gameObject, "Background", typeof(Image)).GetComponent<Image>();
+        loading.bgImage = UIImage(loading.gameObject, "Background");
         var bar = UIChild(loading.gameObject, "LoadingBar", typeof(CanvasGroup));
         loading.loadingBarContainer = bar.GetComponent<CanvasGroup>();
-        loading.loadingIcon = UIChild(bar, "LoadingIcon", typeof(Image)).GetComponent<Image>();
+        loading.loadingIcon = UIImage(bar, "LoadingIcon");
         loading.loadingLabel = Label(bar, "LoadingLabel");
         var hints = UIChild(loading.gameObject, "Hints", typeof(CanvasGroup));
         loading.hintsContainer = hints.GetComponent<CanvasGroup>();
@@ -80,7 +84,7 @@ public static partial class Scenes
 
         var saving = UIChild(root, "SavingNotification", typeof(CanvasGroup), typeof(SavingNotification)).GetComponent<SavingNotification>();
         saving.canvasGroup = saving.GetComponent<CanvasGroup>();
-        saving.savingIcon = UIChild(saving.gameObject, "SavingIcon", typeof(Image)).GetComponent<Image>();
+        saving.savingIcon = UIImage(saving.gameObject, "SavingIcon");
         saving.savingPrompt = Label(saving.gameObject, "SavingPrompt");
 
         var disconnected = new GameObject("InputDeviceDisconnectedNotification", typeof(RectTransform), typeof(Canvas));
@@ -100,7 +104,7 @@ public static partial class Scenes
         title.startButton = LabelledButton(title.gameObject, "StartButton");
         title.startButtonWide = LabelledButton(title.gameObject, "StartButtonWide");
         title.startButtonWide.gameObject.SetActive(false);
-        title.progressIcon = UIChild(title.gameObject, "ProgressIcon", typeof(Image)).GetComponent<Image>();
+        title.progressIcon = UIImage(title.gameObject, "ProgressIcon");
         title.copyrightLabel = Label(title.gameObject, "CopyrightLabel");
         title.isUGUINavigationEnabled = true;
         title.startButton.onClick.AddListener(title.StartButtonPressed);
@@ -173,7 +177,7 @@ public static partial class Scenes
         menu.optionsButton = MenuButton(go, "OptionsButton", menu.OptionsButtonPressed);
         menu.quitButton = MenuButton(go, "QuitButton", menu.QuitButtonPressed);
         Column(menu.tournamentModeButton, menu.customRaceButton, menu.playOnlineButton, menu.optionsButton, menu.quitButton);
-        menu.characterIdleImage = UIChild(go, "CharacterIdleImage", typeof(Image)).GetComponent<Image>();
+        menu.characterIdleImage = UIImage(go, "CharacterIdleImage");
         menu.footerSelectPrompt = FooterPrompt(go, "FooterSelectPrompt");
         menu.footerBackPrompt = FooterPrompt(go, "FooterBackPrompt");
         menu.changeProfilePrompt = FooterPrompt(go, "ChangeProfilePrompt");
@@ -299,17 +303,17 @@ public static partial class Scenes
         slider.sliderSelectControl = sliderSelect;
         slider.arrowButton = sliderSelect.arrowButton;
         slider.joinLabel = joinLabel;
-        slider.divider = UIChild(row, "Divider", typeof(Image)).GetComponent<Image>();
-        slider.teamLabelBg = UIChild(row, "TeamLabelBg", typeof(Image)).GetComponent<Image>();
+        slider.divider = UIImage(row, "Divider");
+        slider.teamLabelBg = UIImage(row, "TeamLabelBg");
         slider.teamLabel = Label(row, "TeamLabel");
 
         var counter = UIChild(row, "PlayerCounter", typeof(CanvasGroup), typeof(Animator), typeof(PlayerCounter)).GetComponent<PlayerCounter>();
         counter.canvasGroup = counter.GetComponent<CanvasGroup>();
         counter.animator = counter.GetComponent<Animator>();
-        counter.profileNameBg = UIChild(counter.gameObject, "ProfileNameBg", typeof(Image)).GetComponent<Image>();
+        counter.profileNameBg = UIImage(counter.gameObject, "ProfileNameBg");
         counter.profileNameLabel = Label(counter.gameObject, "ProfileNameLabel");
         counter.profileNameLabelFull = Label(counter.gameObject, "ProfileNameLabelFull");
-        counter.characterIcon = UIChild(counter.gameObject, "CharacterIcon", typeof(Image)).GetComponent<Image>();
+        counter.characterIcon = UIImage(counter.gameObject, "CharacterIcon");
         counter.button = UIChild(counter.gameObject, "Button", typeof(Image), typeof(Button)).GetComponent<Button>();
         slider.playerCounter = counter;
 
@@ -319,7 +323,7 @@ public static partial class Scenes
             var portrait = item.gameObject.AddComponent<CharacterSelectPortrait>();
             portrait.offsetContainer = (RectTransform)UIChild(item.gameObject, "OffsetContainer").transform;
             var card = portrait.offsetContainer.gameObject;
-            portrait.characterInfoCard = UIChild(card, "CharacterInfoCard", typeof(Image)).GetComponent<Image>();
+            portrait.characterInfoCard = UIImage(card, "CharacterInfoCard");
             portrait.characterNameLabel = Label(card, "CharacterNameLabel");
             portrait.characterInfoStatsTitle = Label(card, "CharacterInfoStatsTitle");
             portrait.raceCarStatsLabel0 = Label(card, "RaceCarStatsLabel0");
@@ -336,7 +340,7 @@ public static partial class Scenes
     {
         var row = UIChild(parent, name);
         var stars = new Image[5];
-        for (int i = 0; i < stars.Length; i++) stars[i] = UIChild(row, "Star" + i, typeof(Image)).GetComponent<Image>();
+        for (int i = 0; i < stars.Length; i++) stars[i] = UIImage(row, "Star" + i);
         return stars;
     }
 }
