@@ -522,13 +522,11 @@ namespace UnityEngine
             foreach (PairState s in exits)
             {
                 // As in Unity, a collider that was destroyed, disabled or deactivated sends no exit
-                if (!Live(s.a) || !Live(s.b)) continue;
+                if (!s.a.IsLive || !s.b.IsLive) continue;
                 if (s.trigger) SendTrigger(s, "OnTriggerExit");
                 else SendCollision(s, "OnCollisionExit", true);
             }
         }
-
-        static bool Live(Collider c) => c != null && c.enabled && c.gameObject.activeInHierarchy;
 
         static void SendTrigger(PairState s, string message)
         {
