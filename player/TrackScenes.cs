@@ -137,10 +137,9 @@ public static partial class Scenes
             track.startingGridReverse = BuildStartingGrid(root, "StartingGridReverse", true);
             PlaceOnSpline(track.startingGridReverse.transform, spline, 2f, true);
 
-            // A portal set for each direction; the race's direction picks the current one
-            var forwards = BuildNavigation(root, spline, segments, false);
-            var reverse = BuildNavigation(root, spline, segments, true);
-            track.currentTrackAnalyser = RaceController.instance && RaceController.instance.state.isReverseModeEnabled ? reverse : forwards;
+            // The portal set of the race's direction, the only one the race uses and trains
+            track.currentTrackAnalyser = BuildNavigation(root, spline, segments,
+                RaceController.instance && RaceController.instance.state.isReverseModeEnabled);
             BuildInteractiveElements(root, spline, section);
             BuildRespawnVolumes(root, spline);
         }
@@ -345,7 +344,7 @@ public static partial class Scenes
         // BackwardConnector derives the backward links the training walks, and TrackNavigationProcessor trains on load.
         static TrackNavigationAnalyser BuildNavigation(GameObject root, CurvySpline spline, TrackProgressSegment[] segments, bool isReversed)
         {
-            var analyser = Child(root, isReversed ? "TrackNavigationAnalyserReverse" : "TrackNavigationAnalyser", typeof(TrackNavigationAnalyser)).GetComponent<TrackNavigationAnalyser>();
+            var analyser = Child(root, "TrackNavigationAnalyser", typeof(TrackNavigationAnalyser)).GetComponent<TrackNavigationAnalyser>();
             analyser.isReversed = isReversed;
             var portals = new TrackNavigationPortal[numOfNavigationPortals];
             float length = spline.Length;
