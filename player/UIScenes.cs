@@ -1,9 +1,12 @@
-// The UI scenes: "LoadingUI" (the screen manager, the loading screen and the camera shown while loading) and "FrontendUI"
-// (the frontend screens on their canvas: title, main menu, options, credits, custom race setup, character select).
+// The UI scenes: "LoadingUI" (the screen manager, the game's EventSystem, the loading screen and the camera shown while
+// loading) and "FrontendUI" (the frontend screens on their canvas: title, main menu, options, credits, custom race setup,
+// character select, and the header bar's breadcrumbs over them).
 using System.Collections.Generic;
+using InControl;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -37,9 +40,9 @@ public static partial class Scenes
         var root = new GameObject("LoadingUI", typeof(RectTransform), typeof(Canvas), typeof(LoadingUI));
         root.GetComponent<LoadingUI>().dummyCamera = new GameObject("LoadingUICamera", typeof(Camera)).GetComponent<Camera>();
         root.AddComponent<UIScreenManager>();
-        // The UI actions need PlatformService (OnEnable), so they cannot sit in PersistentObjects, loaded before it; their
-        // required input module brings its EventSystem, and the actions drive PersistentObjects.inputModule.
-        UIChild(root, "InputModuleActionAdapter", typeof(InputModuleActionAdapter));
+        // The game's one EventSystem (PersistentObjects finds it), with its InControl input module and the UI actions that
+        // drive it; the actions need PlatformService (OnEnable), loaded after PersistentObjects.
+        UIChild(root, "EventSystem", typeof(EventSystem), typeof(InControlInputModule), typeof(InputModuleActionAdapter));
 
         var loading = Screen<LoadingScreen>(root, "LoadingScreen");
         loading.bgImage = UIImage(loading.gameObject, "Background");
@@ -118,6 +121,18 @@ public static partial class Scenes
         var credits = Screen<CreditsScreen>(root, "CreditsScreen");
         credits.creditsViewport = (RectTransform)UIChild(credits.gameObject, "CreditsViewport").transform;
         credits.creditsContent = (RectTransform)UIChild(credits.creditsViewport.gameObject, "CreditsContent").transform;
+
+        // The header over the screens: its background and three breadcrumbs, each a bar with a screen's name.
+        var header = UIChild(root, "HeaderBar", typeof(Animator), typeof(HeaderBar)).GetComponent<HeaderBar>();
+        header.animator = header.GetComponent<Animator>();
+        header.headerBg = UIImage(header.gameObject, "HeaderBg");
+        header.breadCrumbsBars = new Image[3];
+        header.breadCrumbsScreenNames = new TextMeshProUGUI[3];
+        for (int i = 0; i < 3; i++)
+        {
+            header.breadCrumbsBars[i] = UIImage(header.gameObject, "BreadCrumbsBar" + i);
+            header.breadCrumbsScreenNames[i] = Label(header.breadCrumbsBars[i].gameObject, "ScreenNameLabel");
+        }
     }
 
     // Buttons that navigate to each other in the given order: down (Column) or right (Row).
@@ -263,8 +278,8 @@ public static partial class Scenes
         var go = setup.gameObject;
         setup.footerSelectPrompt = FooterPrompt(go, "FooterSelectPrompt");
         setup.footerBackPrompt = FooterPrompt(go, "FooterBackPrompt");
-        // A track item shows the track's icon and its name on a backing image.
-        setup.raceTrackSlider = OptionSlider(go, "RaceTrack", 4, out setup.raceTrackLabel);
+        // A track item per track of the game, showing its icon and its name on a backing image.
+        setup.raceTrackSlider = OptionSlider(go, "RaceTrack", TrailsSettings.game.allTracks.Count, out setup.raceTrackLabel);
         foreach (var item in setup.raceTrackSlider.content)
         {
             item.gameObject.AddComponent<Image>();

@@ -24,6 +24,7 @@ public class HeaderBar : MonoBehaviour
 
     private void Awake()
     {
+        isVisibleHash = Animator.StringToHash("isVisible");
         animator.Play(UIScreenManager.animateOutHash, 0, 1.0f);
 
         instance = this;

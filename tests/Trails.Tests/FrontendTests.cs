@@ -126,6 +126,7 @@ public class FrontendTests : GameTest
         Tap(InputControlType.Action1, 1);
         Assert.Equal(GameState.Credits, GlobalGameState.current);
         Assert.Equal(UIScreen.CreditsScreen, UIScreenManager.activeScreen);
+        Assert.True(Shows("Main Menu") && Shows("Options") && Shows("Credits"));
         Tap(InputControlType.Action2, 1);
         Assert.Equal(GameState.Options, GlobalGameState.current);
     }
@@ -363,9 +364,9 @@ public class FrontendTests : GameTest
         var tracks = TrailsSettings.game.allTracks;
         Assert.True(tracks.Count > 1);
 
-        // The second track, backwards mirrored, the second mode, laps as they come, hard AI.
+        // The last track (right past its end), backwards mirrored, the second mode, laps as they come, hard AI.
         Tap(InputControlType.DPadLeft, tracks.Count);
-        Tap(InputControlType.DPadRight, 1);
+        Tap(InputControlType.DPadRight, tracks.Count + 1);
         Tap(InputControlType.DPadDown, 1);
         Tap(InputControlType.DPadRight, 3);
         Tap(InputControlType.DPadDown, 1);
@@ -378,7 +379,7 @@ public class FrontendTests : GameTest
         Engine.Run(TrailsSettings.ui.characterSelectPauseBeforeProceed + 0.1f);
 
         var state = RaceController.instance.state;
-        Assert.Same(tracks[1], state.track);
+        Assert.Same(tracks[tracks.Count - 1], state.track);
         Assert.True(state.isMirrorModeEnabled);
         Assert.True(state.isReverseModeEnabled);
         Assert.Same(TrailsSettings.game.raceModes[1], state.raceMode);

@@ -138,6 +138,9 @@ public class MiscTests : GameTest
         Assert.Same(pad, player.input.inputDevice);
         Assert.False(Shows("A controller was disconnected. Press <sprite=1> to reconnect."));
         Assert.Equal(GameState.RacingPaused, GlobalGameState.current);
+        // The pause menu takes the pad again: Resume
+        Tap(pad, InputControlType.Action1);
+        Assert.Equal(GameState.Racing, GlobalGameState.current);
         Debug.unityLogger.logHandler = logged.inner;
         Assert.Equal(0, logged.exceptions);
     }

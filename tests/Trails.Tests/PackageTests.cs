@@ -19,7 +19,9 @@ public class PackageTests : GameTest
     [Fact]
     public void MenuInputReachesTheSelectedButtonAndThePersistentObjectsSurviveLoads()
     {
-        SceneManager.LoadScene("PersistentObjects", LoadSceneMode.Additive);
+        // The persistent scenes as the boot loads them; the EventSystem, with the UI actions, is in LoadingUI.
+        foreach (var scene in new[] { "PersistentObjects", "PlatformService", "TrailsSettings", "LoadingUI" })
+            SceneManager.LoadScene(scene, LoadSceneMode.Additive);
         Engine.RegisterScene("Menu", () =>
         {
             for (int i = 0; i < 2; i++)
