@@ -78,13 +78,12 @@ public class AlertScreen : UIScreenBase
     bool isBackend = GlobalGameState.current >= GameState.LoadingStartLoadingToBackend;
 
     screen.singleButtonModeEnabled = noButtonPrompt == string.Empty || noButtonPrompt == null || noCallback == null;
+    screen.isYesButtonSelectedByDefault = isYesButtonSelectedByDefault;
     GlobalGameState.ChangeState(isBackend ? GameState.AlertBackend : GameState.AlertFrontend, false);
 
     screen.yesButton.gameObject.SetActive(!screen.singleButtonModeEnabled);
     screen.noButton.gameObject.SetActive(!screen.singleButtonModeEnabled);
     screen.okButton.gameObject.SetActive(screen.singleButtonModeEnabled);
-
-    screen.isYesButtonSelectedByDefault = isYesButtonSelectedByDefault;
 
     screen.promptLabel.text = prompt;
     screen.yesButtonLabel.text = screen.okButtonLabel.text = yesButtonPrompt;

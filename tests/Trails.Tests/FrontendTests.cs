@@ -68,6 +68,7 @@ public class FrontendTests : GameTest
         Assert.True(Shows("Story Mode"));
         Assert.True(Shows("Options"));
         Assert.True(Shows("Quit"));
+        Assert.True(MusicController.instance.audioSource.volume > 0f);
         Assert.Same(ScreenOf<MainMenuScreen>(UIScreen.MainMenuScreen).tournamentModeButton.gameObject,
             PersistentObjects.eventSystem.currentSelectedGameObject);
     }
@@ -335,6 +336,16 @@ public class FrontendTests : GameTest
         var save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
         Assert.Equal(1600u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionWidth, 0));
         Assert.Equal(900u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionHeight, 0));
+
+        // The player started again on the same save keeps it.
+        Engine.Reset();
+        Engine.ResetStatics(typeof(DecalProjector).Assembly);
+        Scenes.Register();
+        pad = null;
+        SignIn();
+        Assert.True(ScreenIs(1600, 900));
+        save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
+        Assert.Equal(1600u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionWidth, 0));
     }
 
     [Fact]

@@ -63,6 +63,14 @@ public class OnlineTests : GameTest
         Tap(InputControlType.Action1);
     }
 
+    [Fact]
+    public void TheCrossPlayQuestionAnswersYesOnAction1()
+    {
+        ChooseOnline();
+        var save = TrailsPlayerController.localHumanPlayerControllers[0].saveData.saveGameData;
+        Assert.Equal((uint)CrossPlatformPlayType.EnabledAgainstAll, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForCrossPlatformPlayType, 0));
+    }
+
     // The other player's process, as the relay sees it: frames of [int32 length][Protocol.Serialize(object[])].
     sealed class Peer
     {
@@ -72,7 +80,7 @@ public class OnlineTests : GameTest
         public Peer()
         {
             tcp.Connect(relay);
-            Send("connect", "1_generic");
+            Send("connect", "1");
         }
 
         public void Send(params object[] message)

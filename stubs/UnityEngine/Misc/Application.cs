@@ -78,7 +78,12 @@ namespace UnityEngine
     public static class Screen
     {
         static Resolution[] available = DefaultResolutions();
-        static int screenWidth = 1920, screenHeight = 1080, screenRefresh = 60;
+        static int screenWidth, screenHeight, screenRefresh;
+        // As the player does, the last resolution set is kept in the PlayerPrefs file and restored at the next start.
+        const string widthKey = "Screenmanager Resolution Width", heightKey = "Screenmanager Resolution Height",
+            refreshKey = "Screenmanager Resolution Refresh Rate", fullScreenKey = "Screenmanager Is Fullscreen mode";
+
+        static Screen() => ResetState();
 
         static Resolution[] DefaultResolutions() => new[]
         {
@@ -90,7 +95,7 @@ namespace UnityEngine
         public static int width => screenWidth;
         public static int height => screenHeight;
         public static float dpi => 96f;
-        public static bool fullScreen { get; set; } = true;
+        public static bool fullScreen { get; set; }
         public static Resolution currentResolution => new Resolution { width = screenWidth, height = screenHeight, refreshRate = screenRefresh };
         // Settable by the host (stand-in only); never empty.
         public static Resolution[] resolutions
@@ -106,12 +111,16 @@ namespace UnityEngine
             screenHeight = height;
             if (preferredRefreshRate > 0) screenRefresh = preferredRefreshRate;
             fullScreen = fullscreen;
+            PlayerPrefs.SetInt(widthKey, screenWidth);
+            PlayerPrefs.SetInt(heightKey, screenHeight);
+            PlayerPrefs.SetInt(refreshKey, screenRefresh);
+            PlayerPrefs.SetInt(fullScreenKey, fullscreen ? 1 : 0);
         }
 
         internal static void ResetState()
         {
-            screenWidth = 1920; screenHeight = 1080; screenRefresh = 60;
-            fullScreen = true;
+            screenWidth = PlayerPrefs.GetInt(widthKey, 1920); screenHeight = PlayerPrefs.GetInt(heightKey, 1080); screenRefresh = PlayerPrefs.GetInt(refreshKey, 60);
+            fullScreen = PlayerPrefs.GetInt(fullScreenKey, 1) != 0;
         }
     }
 
