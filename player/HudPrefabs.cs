@@ -44,7 +44,7 @@ public static partial class Scenes
         foreach (var effect in new[] { typeof(EdgeDetection), typeof(EdgeDetailOutliner), typeof(ScreenOverlay), typeof(AmbientOcclusion),
             typeof(SunShafts), typeof(LensAberrations), typeof(UnityStandardAssets.CinematicEffects.DepthOfField),
             typeof(UnityStandardAssets.CinematicEffects.Bloom), typeof(VignetteAndChromaticAberration), typeof(UnityStandardAssets.ImageEffects.MotionBlur),
-            typeof(CameraLevelProperties), typeof(CameraQualityManager) })
+            typeof(PostProcessingController), typeof(CameraLevelProperties), typeof(CameraQualityManager) })
             camera.AddComponent(effect);
     }
 

@@ -1,6 +1,6 @@
 // The scenes of each track, named by its settings in Assets/Tracks: the gameplay scene holds the TrackContainer with the
-// track's settings and the generated track (TrackBuilder, shared by every track name); the frontend scene the FrontendWorldCamera the title screen animates; cosmetics, audio and lighting
-// scenes hold nothing the code looks up.
+// track's settings, its post-processing profile and the generated track (TrackBuilder, shared by every track name); the frontend scene the FrontendWorldCamera the title screen animates; the
+// cosmetics scene the TrackCosmeticsContainer with its sun; audio and lighting scenes hold nothing the code looks up.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -11,6 +11,7 @@ using FluffyUnderware.Curvy;
 using FluffyUnderware.Curvy.Generator;
 using FluffyUnderware.Curvy.Generator.Modules;
 using UnityEngine;
+using UnityEngine.PostProcessing;
 
 public static partial class Scenes
 {
@@ -27,7 +28,7 @@ public static partial class Scenes
             var json = doc.RootElement;
             Engine.RegisterScene(json.GetProperty("gameplayScene").GetString(), () => BuildTrackGameplay(trackName));
             foreach (var scene in json.GetProperty("frontendScenes").EnumerateArray()) Engine.RegisterScene(scene.GetString(), BuildTrackFrontend);
-            foreach (var scene in json.GetProperty("cosmeticScenes").EnumerateArray()) Engine.RegisterScene(scene.GetString(), () => { });
+            foreach (var scene in json.GetProperty("cosmeticScenes").EnumerateArray()) Engine.RegisterScene(scene.GetString(), BuildTrackCosmetics);
             foreach (var scene in json.GetProperty("audioScenes").EnumerateArray()) Engine.RegisterScene(scene.GetString(), () => { });
             Engine.RegisterScene(json.GetProperty("lightingScene").GetString(), () => new GameObject("Directional Light", typeof(Light)));
         }
@@ -37,7 +38,15 @@ public static partial class Scenes
     {
         var track = new GameObject("TrackContainer", typeof(TrackContainer)).GetComponent<TrackContainer>();
         track.trackSettings = Resources.Load<TrackSettings>(trackName);
+        track.postProcessingProfile = ScriptableObject.CreateInstance<PostProcessingProfile>();
         TrackBuilder.Build(track);
+    }
+
+    // The track's cosmetics, with the sun the chase cameras' sun shafts aim at
+    static void BuildTrackCosmetics()
+    {
+        var cosmetics = new GameObject("TrackCosmeticsContainer", typeof(TrackCosmeticsContainer)).GetComponent<TrackCosmeticsContainer>();
+        cosmetics.sunObject = Child(cosmetics.gameObject, "Sun").transform;
     }
 
     // A starting grid with its start positions laid out in rows, as the editor lays them out on the track.

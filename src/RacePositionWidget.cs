@@ -54,7 +54,7 @@ public class RacePositionWidget : ChaseCameraWidgetBase {
         // Update race position widget
         if (newRacePosition != uint.MaxValue) {
             string racePositionNumUI = (newRacePosition + 1).ToString();
-            string numOrdinal = StringUtility.getNumberWithOrdinal((int)newRacePosition + 1);
+            string numOrdinal = StringUtility.getNumberWithOrdinal((int)newRacePosition + 1, true);
             racePositionText.text = "{RACEPOSITION}<size=-10>{ORDINAL}</size>".Replace("{RACEPOSITION}", racePositionNumUI).Replace("{ORDINAL}", numOrdinal);
             // Pulse race position
             racePositionText.transform.localScale = new Vector3(TrailsSettings.chaseCameraUI.racePositionChangeScale, TrailsSettings.chaseCameraUI.racePositionChangeScale, 1f);

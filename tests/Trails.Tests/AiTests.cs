@@ -96,6 +96,8 @@ public class AiTests : GameTest
             return fired;
         }, 5f));
         Assert.True(Engine.RunUntil(() => opponent.stagger.isCurrentlyStaggered, 2f));
+        // The hit lays a shockwave of the car's paint
+        Assert.Contains(Object.FindObjectsOfType<PaintShockwave>(), shockwave => shockwave.owner == car);
     }
 
     [Fact]

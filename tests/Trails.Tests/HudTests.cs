@@ -70,7 +70,7 @@ public class HudTests : GameTest
         pad.SetControl(InputControlType.RightTrigger, 0f);
     }
 
-    static string Place(uint position) => (position + 1) + "<size=-10>" + StringUtility.getNumberWithOrdinal((int)position + 1) + "</size>";
+    static string Place(uint position) => (position + 1) + "<size=-10>" + StringUtility.getNumberWithOrdinal((int)position + 1, true) + "</size>";
 
     [Fact]
     public void TheRaceHudShowsTheCarsLapPositionBoostAndPoints()
@@ -81,6 +81,9 @@ public class HudTests : GameTest
         var state = car.playerController.state;
         uint laps = RaceController.instance.state.numOfLaps;
         Assert.Same(TrailsPlayerController.localHumanPlayerControllers[0].raceCar, car);
+        // The track's cosmetics hand the camera the track's post-processing profile
+        var profile = camera.chaseCameraWorld.worldCamera.GetComponent<PostProcessingController>().sourceProfileAsset;
+        Assert.True(profile && profile == TrackContainer.instance.postProcessingProfile);
         Assert.True(Shows("LapLabel", "1<size=-20>/" + laps + "</size>"));
         Assert.True(Shows("RacePositionText", Place(state.currentRacePosition)));
         Assert.True(Shows("PointsLabel", "0 PTS"));

@@ -69,6 +69,10 @@ public class RaceTests : GameTest
 
         // The race ends when the human finishes; the AIs still racing get finish times from the average lap.
         Assert.True(RunUntil(GameState.RacingHumanPlayersFinished, 40f));
+        // The race's sound ducks below its racing level of 0 dB
+        Engine.Run(1f);
+        AudioListenerHelper.instance.globalMixer.GetFloat("RaceCarEngineVolume", out float engineVolume);
+        Assert.True(engineVolume < 0f);
         var players = RaceCarService.Instance.raceCars.Select(car => car.playerController.state).ToList();
         Assert.All(players, p => Assert.True(p.hasFinishedRace && p.lapTimesTotal > 0f));
         Assert.Equal(new uint[] { 0, 1, 2, 3 }, players.Select(p => p.finishRacePosition).OrderBy(p => p));
