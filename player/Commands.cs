@@ -112,7 +112,7 @@ public class Commands
         return texts;
     }
 
-    // Text under a switched-off Canvas or a transparent CanvasGroup is not on screen, nor under a chase camera HUD's or the
+    // Text under a switched-off Canvas, a transparent CanvasGroup or a screen parked off screen is not on screen, nor under a chase camera HUD's or the
     // header bar's animator told to hide (isVisible false: its clips take the panel, widget or header off screen).
     static bool Hidden(Transform t)
     {
@@ -120,7 +120,7 @@ public class Commands
         {
             var canvas = t.GetComponent<Canvas>();
             var group = t.GetComponent<CanvasGroup>();
-            if (canvas != null && !canvas.enabled || group != null && group.alpha < 0.01f) return true;
+            if (canvas != null && !canvas.enabled || group != null && group.alpha < 0.01f || t.localPosition == UIScreenManager.cOffscreenPos) return true;
             if (t.GetComponent<Animator>() is Animator animator && !animator.GetBool(Animator.StringToHash("isVisible")) && (t.GetComponentInParent<ChaseCameraUI>() != null || t.GetComponent<HeaderBar>() != null)) return true;
         }
         return false;
