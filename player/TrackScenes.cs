@@ -137,9 +137,11 @@ public static partial class Scenes
             track.startingGridReverse = BuildStartingGrid(root, "StartingGridReverse", true);
             PlaceOnSpline(track.startingGridReverse.transform, spline, 2f, true);
 
-            // The portal set of the race's direction, the only one the race uses and trains
-            track.currentTrackAnalyser = BuildNavigation(root, spline, segments,
-                RaceController.instance && RaceController.instance.state.isReverseModeEnabled);
+            // A portal set for each direction, as a race either way may start on the track once loaded; the race's
+            // direction at load picks the current one
+            var forwards = BuildNavigation(root, spline, segments, false);
+            var reverse = BuildNavigation(root, spline, segments, true);
+            track.currentTrackAnalyser = RaceController.instance && RaceController.instance.state.isReverseModeEnabled ? reverse : forwards;
             BuildInteractiveElements(root, spline, section);
             BuildRespawnVolumes(root, spline);
         }

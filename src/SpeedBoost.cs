@@ -33,7 +33,7 @@ public class SpeedBoost : MonoBehaviour
         Color padColour = defaultColor;
 
         // Colour animation
-        if (triggerTime > 0)
+        if (triggerTime > 0 && Time.time - triggerTime < triggerAnimationLength)
         {
             float timePassed = Time.time - triggerTime;
             float lerp = Mathf.Clamp01(timePassed / triggerAnimationLength);

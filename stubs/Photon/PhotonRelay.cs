@@ -15,7 +15,7 @@ using ExitGames.Client.Photon;
 
 internal class PhotonRelay
 {
-    // The relay's address: TRAILS_PHOTON_RELAY as host:port, 127.0.0.1:5055 by default.
+    // The relay's address: TRAILS_PHOTON_RELAY as host:port (the host a name or an address), 127.0.0.1:5055 by default.
     internal static IPEndPoint EndPoint
     {
         get
@@ -23,7 +23,7 @@ internal class PhotonRelay
             var setting = Environment.GetEnvironmentVariable("TRAILS_PHOTON_RELAY");
             if (string.IsNullOrEmpty(setting)) return new IPEndPoint(IPAddress.Loopback, 5055);
             int colon = setting.LastIndexOf(':');
-            return new IPEndPoint(IPAddress.Parse(setting.Substring(0, colon)), int.Parse(setting.Substring(colon + 1)));
+            return new IPEndPoint(Dns.GetHostAddresses(setting.Substring(0, colon))[0], int.Parse(setting.Substring(colon + 1)));
         }
     }
 

@@ -29,10 +29,13 @@ internal class RelayTransport : IPhotonTransport
         new Thread(ReadLoop) { IsBackground = true, Name = "PhotonClient" }.Start();
     }
 
-    // Connects to the relay, starting it in this process when none answers; null when neither works.
+    // Connects to the relay, starting it in this process when none answers; null when neither works or its address
+    // does not resolve.
     internal static RelayTransport Open()
     {
-        var endPoint = PhotonRelay.EndPoint;
+        System.Net.IPEndPoint endPoint;
+        try { endPoint = PhotonRelay.EndPoint; }
+        catch (Exception e) when (e is SocketException || e is FormatException) { return null; }
         for (int attempt = 0; attempt < 2; attempt++)
         {
             var tcp = new TcpClient { NoDelay = true };

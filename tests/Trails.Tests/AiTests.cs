@@ -172,18 +172,21 @@ public class AiTests : GameTest
             pad.SetControl(control, 0f);
             Engine.Run(1f);
         }
-        // Sign in, a custom race for one, the track backwards, the character as it comes
+        // Sign in, a custom race for one on Canyon Run, the track already loaded behind the title, backwards, the
+        // character as it comes
         Tap(InControl.InputControlType.Action1);
         Engine.Run(2f);
         Tap(InControl.InputControlType.DPadDown);
         Tap(InControl.InputControlType.Action1);
         Tap(InControl.InputControlType.Action1);
+        Tap(InControl.InputControlType.DPadRight);
         Tap(InControl.InputControlType.DPadDown);
         Tap(InControl.InputControlType.DPadRight);
         Tap(InControl.InputControlType.Action1);
         Tap(InControl.InputControlType.Action1);
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.RacingTrackIntro, 15f));
         Assert.True(RaceController.instance.state.isReverseModeEnabled);
+        Assert.Equal("track_canyonrun", RaceController.instance.state.track.GUID);
         Engine.Run(TrailsSettings.ui.minimumTimeTrackIntroIsVisibleFor + 0.5f);
         Tap(InControl.InputControlType.Action1);
         Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.Racing, 15f));

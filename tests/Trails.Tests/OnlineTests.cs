@@ -164,6 +164,13 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void ARelayNamedByItsHostNameIsReached()
+    {
+        Environment.SetEnvironmentVariable("TRAILS_PHOTON_RELAY", "localhost:" + relay.Port);
+        GoOnline();
+    }
+
+    [Fact]
     public void TwoPlayersMeetInOneRoomAndTheVoteAndCountdownStartTheMatchWithTeams()
     {
         GoOnline();

@@ -97,4 +97,20 @@ public class TrackTests : GameTest
         foreach (var box in spawner.paintRefillBoxes)
             Assert.True(Physics.Raycast(box.transform.position + Vector3.up * 5f, Vector3.down, 10f, 1 << LayerMask.NameToLayer("TrackSurface")));
     }
+
+    // Lit by the second team's car, the speed pad goes on showing its colours once the track's next race has one team.
+    [Fact]
+    public void TheSpeedPadLitByTheSecondTeamGoesOnInARaceOfOneTeam()
+    {
+        var track = BootToTrack();
+        var speedPad = track.GetComponentInChildren<SpeedBoost>();
+        RaceCarService.Instance.raceCars.First(car => car.playerController.state.teamIndex == 1).transform.position = speedPad.transform.position;
+        Engine.Run(2f);
+        var state = RaceController.instance.state;
+        RaceController.instance.ApplyNewState(new RaceControllerState(state.numOfLaps, false, false, false, false, state.track,
+            TrailsSettings.game.raceModes.Single(mode => mode.numOfTeams == 1), state.aiDifficulty));
+        speedPad.padMesh.material.SetColor("_PixelColour", Color.black);
+        Engine.Step();
+        Assert.Equal(speedPad.defaultColor, speedPad.padMesh.material.GetColor("_PixelColour"));
+    }
 }
