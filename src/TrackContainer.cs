@@ -47,15 +47,20 @@ public class TrackContainer : MonoBehaviour
 
     TrackNavigationPortal[] findPaintablePortals()
     {
-        if (currentTrackAnalyser == null || currentTrackAnalyser.navigationPortals == null)
+        var analysers = GetComponentsInChildren<TrackNavigationAnalyser>();
+        if (analysers.Length == 0)
             return null;
 
+        // The portals of each direction the track holds, as a race either way may run on the loaded track
         var paintable = new List<TrackNavigationPortal>();
-        for (int i = 0; i < currentTrackAnalyser.navigationPortals.Length; ++i)
+        foreach (var analyser in analysers)
         {
-            var portal = currentTrackAnalyser.navigationPortals[i];
-            if (portal != null && portal.type.surface == TrackSurfaceType.Paintable)
-                paintable.Add(portal);
+            for (int i = 0; analyser.navigationPortals != null && i < analyser.navigationPortals.Length; ++i)
+            {
+                var portal = analyser.navigationPortals[i];
+                if (portal != null && portal.type.surface == TrackSurfaceType.Paintable)
+                    paintable.Add(portal);
+            }
         }
 
         return paintable.ToArray();

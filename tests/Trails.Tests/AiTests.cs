@@ -199,6 +199,9 @@ public class AiTests : GameTest
         Assert.True(Engine.RunUntil(() => cars.All(car => car.playerController.state.currentLapNum >= 1), 40f),
             string.Join(", ", cars.Select(car => car.name + " lap " + car.playerController.state.currentLapNum)));
         Assert.Equal(0, respawns);
+        // and their paint reaches the portals of the race's direction
+        Assert.Contains(Object.FindObjectsOfType<TrackProgressSegment>().SelectMany(segment => segment.reverseNavigationPortals),
+            portal => portal.annotations.Any(annotation => annotation.team >= 0));
     }
 }
 
