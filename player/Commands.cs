@@ -112,8 +112,9 @@ public class Commands
         return texts;
     }
 
-    // Text under a switched-off Canvas, a transparent CanvasGroup or a screen parked off screen is not on screen, nor under a chase camera HUD's or the
-    // header bar's animator told to hide (isVisible false: its clips take the panel, widget or header off screen).
+    // Text under a switched-off Canvas, a transparent CanvasGroup or a screen parked off screen is not on screen, nor under
+    // a chase camera HUD's or the header bar's animator told to hide (isVisible false: its clips take the panel, widget or
+    // header off screen).
     static bool Hidden(Transform t)
     {
         for (; t != null; t = t.parent)
