@@ -62,10 +62,14 @@ public class BoostLevelWidget : ChaseCameraWidgetBase {
 
                 if(!hasAchievedSecondVictory) {
                     enabled = hasAchievedFirstVictory;
-                    this.tutorialAnimator.SetBool(UIScreenManager.isVisibleHash, true);
+                    if(this.tutorialAnimator) {
+                        this.tutorialAnimator.SetBool(UIScreenManager.isVisibleHash, true);
+                    }
                 }
                 else {
-                    this.tutorialAnimator.SetBool(UIScreenManager.isVisibleHash, false);
+                    if(this.tutorialAnimator) {
+                        this.tutorialAnimator.SetBool(UIScreenManager.isVisibleHash, false);
+                    }
                 }
             }
         }
