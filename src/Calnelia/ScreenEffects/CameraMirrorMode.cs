@@ -13,6 +13,17 @@ namespace Calnelia.ScreenEffects {
 			workingMaterial = new Material(flipMaterial);
 		}
 
+		void OnDestroy() {
+			if(workingMaterial) {
+				if(Application.isPlaying) {
+					Destroy(workingMaterial);
+				} else {
+					DestroyImmediate(workingMaterial);
+				}
+				workingMaterial = null;
+			}
+		}
+
 		void OnEnable() {
 			GlobalGameState.OnStateChanged.AddListener(OnGlobalStateChanged);
 			OnGlobalStateChanged();
