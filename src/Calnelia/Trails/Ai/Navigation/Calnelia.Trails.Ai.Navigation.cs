@@ -88,7 +88,7 @@ namespace Calnelia.Trails.Ai.Navigation {
 			var steerPoint = nextPoint - sourcePoint;
 			var nrm = Vector3.Cross(steerPoint, portalPoint);
 			var dot = Vector3.Dot(nrm, sourceUp);
-			return dot < 0.0001f;
+			return dot < -0.0001f;
 		}
 
 	}
@@ -113,7 +113,8 @@ namespace Calnelia.Trails.Ai.Navigation {
 		public void triggerCorridorPolicy(NavigationPolicy policy, bool flushCorridor) {
 			this.targetPolicy = policy;
 			if (flushCorridor & previousCorridor != null) {
-				corridor.RemoveRange(1, corridor.Count - 1);
+				if (corridor.Count > 1)
+					corridor.RemoveRange(1, corridor.Count - 1);
 				apexFirst = -1;
 				apexSecond = -1;
 			}
