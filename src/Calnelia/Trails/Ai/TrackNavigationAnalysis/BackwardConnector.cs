@@ -60,7 +60,7 @@ namespace Calnelia.Trails.Ai.TrackNavigationAnalysis
 
         public void processWholeGraph()
         {
-            do processIteration(); while (portalsOpen.Count > 0);
+            while (portalsOpen.Count > 0) processIteration();
         }
 
         public void processIteration()
