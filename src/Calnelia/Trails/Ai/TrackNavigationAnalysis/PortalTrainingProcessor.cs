@@ -32,6 +32,7 @@ namespace Calnelia.Trails.Ai.TrackNavigationAnalysis
 
             // Run the processing array
             List<TrackNavigationPortal> portalsClosed = new List<TrackNavigationPortal>();
+            if (portalsOpen.Count > 0)
             do
             {
                 // Pop off the first
