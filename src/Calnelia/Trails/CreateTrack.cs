@@ -214,7 +214,7 @@ namespace Calnelia.Trails
             get { return m_Layer; }
             set
             {
-                int val = Mathf.Clamp(value, 0, 32);
+                int val = Mathf.Clamp(value, 0, 31);
                 if (m_Layer != val)
                 {
                     m_Layer = val;
@@ -528,7 +528,7 @@ namespace Calnelia.Trails
                     // The copy loses its generator resource component and gets its own instance of
                     // the mesh, so it no longer shares the pooled mesh.
                     trackSurface.GetComponent<CGMeshResource>().Destroy();
-                    trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.mesh) as Mesh;
+                    trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.sharedMesh) as Mesh;
                 }
                 return container.gameObject;
             }
@@ -539,7 +539,7 @@ namespace Calnelia.Trails
                 GameObject trackSurface = ((Component)Components[0]).gameObject.DuplicateGameObject(parent, false);
                 trackSurface.name = Components[0].name;
                 trackSurface.GetComponent<CGMeshResource>().Destroy();
-                trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.mesh) as Mesh;
+                trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.sharedMesh) as Mesh;
                 return trackSurface;
             }
         }
@@ -607,7 +607,7 @@ namespace Calnelia.Trails
                             // Flushes the filled mesh before adding the input that would overflow
                             // it, and that input starts the next mesh.
                             writeVTrackSurfaceToTrackSurface(ref current);
-                            current = (i < (vTrackSurfaces.Count - 1) ? vTrackSurfaces[i] : new CGVTrackSurface(vTrackSurfaces[i]));
+                            current = (i < (vTrackSurfaces.Count - 1) ? new CGVTrackSurface(vTrackSurfaces[i]) : vTrackSurfaces[i]);
                         }
                         else
                             current.MergeVMesh(vTrackSurfaces[i]);
