@@ -260,7 +260,7 @@ public class CharacterSelectScreen : UIScreenBase
             if (GlobalGameState.current == GameState.CustomRaceCharacterSelect)
             {
                 var customRaceSetupScreen = UIScreenManager.getScreen<CustomRaceSetupScreen>(UIScreen.CustomRaceSetupScreen);
-                playerController.state.teamIndex = Mathf.Clamp(playerController.state.teamIndex, 0, customRaceSetupScreen.raceMode.numOfTeams);
+                playerController.state.teamIndex = Mathf.Clamp(playerController.state.teamIndex, 0, customRaceSetupScreen.raceMode.numOfTeams - 1);
             }
             else // default: all the same team
             {
@@ -480,7 +480,7 @@ public class CharacterSelectScreen : UIScreenBase
                     && previouslyControllingPlayer.input.inputDevice == playerController.input.inputActions.Device;
                 
                 // Press action on last controlling player
-                if (isBackingPreviousScreen || TrailsPlayerController.localHumanPlayerControllers.Count == 0)
+                if (isBackingPreviousScreen || TrailsPlayerController.localHumanPlayerControllers.Count <= 1)
                 {
                     BackButtonPressed();
                 }
