@@ -35,10 +35,14 @@ public class AsyncTCPClient
 
 	public AsyncTCPClient(Socket s)
 	{
-		// from a server accept
+		// from a server accept, the listener starts the read thread once the accept callback has run
 
 		socket = s;
 		thread = new Thread(ThreadCallback);
+	}
+
+	internal void StartReceiving()
+	{
 		thread.Start();
 	}
 
@@ -73,8 +77,9 @@ public class AsyncTCPClient
 
 	public void Disconnect()
 	{
-		if (socket != null) {
-			socket.Close();
+		Socket s = socket;
+		if (s != null) {
+			s.Close();
 			socket = null;
 			thread.Join();
 		}
@@ -106,8 +111,9 @@ public class AsyncTCPClient
 			Log("Closing socket due to exception in read thread {0}", e);
 		}
 
-		if (socket != null) {
-			socket.Close();
+		Socket s = socket;
+		if (s != null) {
+			s.Close();
 			socket = null;
 		}
 
@@ -153,7 +159,7 @@ public class AsyncTCPListener
 			thread.Start();
 		} catch (Exception e) {
 			Log("Exception starting listening: {0}", e);
-			return;
+			throw;
 		}
 	}
 
@@ -162,7 +168,8 @@ public class AsyncTCPListener
 		if (listener != null) {
 			listener.Close();
 			listener = null;
-			thread.Join();
+			if (thread != null)
+				thread.Join();
 		}
 	}
 
@@ -186,7 +193,9 @@ public class AsyncTCPListener
 					break;
 				}
 
-				asyncAcceptCallback(new AsyncTCPClient(accepted_socket));
+				AsyncTCPClient client = new AsyncTCPClient(accepted_socket);
+				asyncAcceptCallback(client);
+				client.StartReceiving();
 			} catch (Exception e) {
 				Log("Pause listener thread due to exception {0}", e);
 				Thread.Sleep(1000); // wait for a little bit in case it's due to reaching the max number of open sockets or something to prevent dos
@@ -289,11 +298,14 @@ public class BufferedTCP
 	public void Update()
 	{
 		// do async received messages on main thread
-		lock (asyncOperations) {
-			while (asyncOperations.Count>0) {
-				var f = asyncOperations.Dequeue();
-				f();
+		while (true) {
+			Action f;
+			lock (asyncOperations) {
+				if (asyncOperations.Count == 0)
+					break;
+				f = asyncOperations.Dequeue();
 			}
+			f();
 		}
 	}
 
