@@ -29,9 +29,10 @@ public class ForcedGarbageCollector : MonoBehaviour
                 Debug.Log("About to force a manual garbage collection...");
                 timeOfLastGC = Time.time;
 
+                float gcStart = Time.realtimeSinceStartup;
                 System.GC.Collect();
 
-                float timeTaken = Time.time - timeOfLastGC;
+                float timeTaken = Time.realtimeSinceStartup - gcStart;
                 Debug.Log("Garbage collected, took " + timeTaken + " secs");
             }
         }
