@@ -186,7 +186,7 @@ class GlobalGameState
         for (int i = PhotonNetwork.playerList.Length - 1; i >= 0; i--)
         {
             PhotonPlayer player = PhotonNetwork.playerList[i];
-            if (player.CustomProperties.ContainsKey(cTrailsGameplayStateKey) == false || (GameState)player.CustomProperties[cTrailsGameplayStateKey] != gameplayState)
+            if (player.CustomProperties.ContainsKey(cTrailsGameplayStateKey) == false || (GameState)player.CustomProperties[cTrailsGameplayStateKey] < gameplayState)
             {
                 Debug.Log("Forcibly disconnecting player with ID " + player.ID);
                 PhotonNetwork.CloseConnection(player);
