@@ -93,13 +93,14 @@ public class InputDeviceDisconnectedNotification : MonoBehaviour
 
     void Refresh()
     {
-        // Loading, the pre-race intro and the countdown always hide the prompt without updating
-        // the last-frame flag.
+        // Loading, the pre-race intro and the countdown always hide the prompt and clear the
+        // last-frame flag so the prompt can appear again afterwards.
         if(GlobalGameState.IsInAnyLoadingState ||
             GlobalGameState.current == GameState.RacingPreRaceIntro ||
             GlobalGameState.current == GameState.RacingCountdown)
         {
             canvas.enabled = false;
+            wasAnyPlayerDisconnectedLastFrame = false;
             return;
         }
 
