@@ -43,6 +43,7 @@ public class JoinRemoteSessionScreen : UIScreenBase {
 
         if(!PlatformService.networking.IsReceivingRemoteGameInvitesSupported || PlatformService.networking.RemoteInviteState == RemoteInviteState.NoInvitePending) {
             GlobalGameState.ChangeState(GameState.TitleScreen);
+            return;
         }
 
         PlatformService.networking.SetRemoteInviteState(RemoteInviteState.JoiningInvite);
@@ -101,7 +102,7 @@ public class JoinRemoteSessionScreen : UIScreenBase {
             }
         }
 
-        for(int i = 0; i < joinContainers.Length; i++) {
+        for(int i = 0; i < Mathf.Min(joinContainers.Length, joinedOnlineUserIds.Length); i++) {
             if(string.IsNullOrEmpty(joinedOnlineUserIds[i])) {
                 joinContainers[i].joinLabel.text = StringUtility.getLocalisedString("CharacterSelect_JoinPrompt").Replace(
                     "{A}", StringUtility.getStringCodeForInputButton(InputControlType.Action1)
@@ -224,7 +225,7 @@ public class JoinRemoteSessionScreen : UIScreenBase {
                 TrailsPlayerController playerController = TrailsPlayerController.localHumanPlayerControllers[i];
                 if(activeDevice == playerController.input.inputDevice) {
                     if(playerController.state.isGuest || playerController.state.onlineUserId != onlineUserId) {
-                        Destroy(playerController);
+                        Destroy(playerController.gameObject);
                         for(int j = 0; j < joinedInputDevices.Length; j++) {
                             if(activeDevice == joinedInputDevices[j]) {
                                 joinedInputDevices[j] = null;
