@@ -29,7 +29,7 @@ public class LevelUpScreen : UIScreenBase {
 	[System.NonSerialized]
 	public InputDevice controllingInputDevice;
 
-	uint currentLevelLastFrame;
+	uint[] currentLevelLastFrame;
 
 	float timeOfLastSFXTick;
 	float dialogueCharacterPointer;
@@ -155,6 +155,7 @@ public class LevelUpScreen : UIScreenBase {
 		
 		uint[] startingXP = new uint[playerControllers.Length];
 		uint[] endingXP = new uint[playerControllers.Length];
+		currentLevelLastFrame = new uint[playerControllers.Length];
 
 		bool[] isLosingXPPoints = new bool[playerControllers.Length];
 		bool shouldPlaySFX = false;
@@ -176,7 +177,7 @@ public class LevelUpScreen : UIScreenBase {
 		MinMaxRange fillRange = new MinMaxRange ();
 		fillRange.min = 0.0f;
 		fillRange.max = 0.96f;
-		for (float fillProgress = 0.0f; fillProgress < 1.0f; fillProgress += Time.deltaTime * TrailsSettings.ui.xpPointsCountupSpeed) {
+		for (float fillProgress = 0.0f; fillProgress <= 1.0f; fillProgress = (fillProgress >= 1.0f) ? 2.0f : Mathf.Min (1.0f, fillProgress + Time.deltaTime * TrailsSettings.ui.xpPointsCountupSpeed)) {
 
 			bool didLevelUp = false;
 
@@ -214,11 +215,11 @@ public class LevelUpScreen : UIScreenBase {
 				string increaseOrDecrease = numIncreaseOrDecrease >= 0 ? "+" : "-";
 				levelUpRows [i].xpAwardedInRaceLabel.text = StringUtility.getLocalisedString ("LevelUp_XPAwardedCount").Replace ("{NUMOFXP}", awardedXP).Replace ("+", increaseOrDecrease);
 
-				currentLevelLastFrame = currentLevel;
-				if (currentLevelLastFrame != currentLevel) {
+				if (currentLevelLastFrame [i] != currentLevel) {
 					// then the player levelled up
 					didLevelUp = true;
 				}
+				currentLevelLastFrame [i] = currentLevel;
 			}
 
 			if (isFirstFrame) {
