@@ -1265,7 +1265,10 @@ public class LoadingController : MonoBehaviour
             var loadRequest = bundle.LoadAssetWithSubAssetsAsync<T>(assetName);
             yield return loadRequest;
             UnityEngine.Object[] objsFromBundle = loadRequest.allAssets;
-            objFromBundle = objsFromBundle[0] as T;
+            if (objsFromBundle.Length > 0)
+            {
+                objFromBundle = objsFromBundle[0] as T;
+            }
         }
         else
         {
