@@ -59,6 +59,7 @@ public class LobbyScreen : UIScreenBase {
 
     private LobbyScreenState currentState;
     private float timeOfLastRefresh;
+    private Coroutine selectionCheckCoroutine;
 
     #endregion
 
@@ -161,7 +162,7 @@ public class LobbyScreen : UIScreenBase {
         updatePlayerInfoContainer(0);
 
         // Button selection is off, check it isn't in an invalid state
-        StartCoroutine(CheckLobbyButtonSelectionIsValid());
+        selectionCheckCoroutine = StartCoroutine(CheckLobbyButtonSelectionIsValid());
     }
 
     public override void OnDisable() {
@@ -176,7 +177,10 @@ public class LobbyScreen : UIScreenBase {
             LobbyController.OnLobbyCountdownStartTimeChanged.RemoveListener(doRefresh);
         }
 
-        StopCoroutine(CheckLobbyButtonSelectionIsValid());        
+        if (selectionCheckCoroutine != null) {
+            StopCoroutine(selectionCheckCoroutine);
+            selectionCheckCoroutine = null;
+        }
         base.OnDisable();
     }
 
@@ -284,6 +288,9 @@ public class LobbyScreen : UIScreenBase {
 
     private uint GetDigits(long number, int high, int length) {
         string text = number.ToString();
+        if (high >= text.Length || length <= 0) {
+            return 0;
+        }
         length = Mathf.Clamp(length, 0, text.Length - high);
         return uint.Parse(text.Substring(high, length));
     }
@@ -310,7 +317,7 @@ public class LobbyScreen : UIScreenBase {
                     }
                     if (digits[i] == digits[j]) {
                         digits[i]++;
-                        j = 0;
+                        j = -2;
                     }
                 }
             }
@@ -346,7 +353,7 @@ public class LobbyScreen : UIScreenBase {
             min = (float)TrailsSettings.networking.matchmakingLevelBoundaries[currentLevelIndex - 1];
         }
         float max;
-        if (currentLevelIndex < TrailsSettings.networking.matchmakingLevelBoundaries.Length - 2) {
+        if (currentLevelIndex < TrailsSettings.networking.matchmakingLevelBoundaries.Length - 1) {
             max = (float)TrailsSettings.networking.matchmakingLevelBoundaries[currentLevelIndex];
         }
         else {
@@ -751,7 +758,7 @@ public class LobbyScreen : UIScreenBase {
         bool isRemotePlayerOnAnotherPlatform = (selectedPlayer.state.isHuman && !selectedPlayer.hasAuthority && selectedPlayer.state.platformGUID != PlatformService.instance.GUID);
 
         
-        if (!isLocalPlayer && PlatformService.playerInfo.IsShowingPlatformInfoUISupported) {
+        if (!isLocalPlayer && (isRemotePlayerOnAnotherPlatform || PlatformService.playerInfo.IsShowingPlatformInfoUISupported)) {
             if (isRemotePlayerOnAnotherPlatform) {
                 // Players on another platform can't be shown in the platform UI,
                 // so this button toggles blocking them instead
