@@ -76,7 +76,7 @@ public class MainMenuScreen : UIScreenBase {
         if (crossPlatformPlayIsSupported) {
             var crossTexIconCodeForMultiplayerTab = "<sprite={ICONINDEX}>".Replace("{ICONINDEX}", StringUtility.GetFontSpriteIndexForCrossPlatformIcon().ToString());
 
-            var crossPlatformPlayType = (CrossPlatformPlayType)(int)playerControllerWithUIControl.saveData.saveGameData.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForCrossPlatformPlayType);
+            var crossPlatformPlayType = (playerControllerWithUIControl != null && playerControllerWithUIControl.saveData != null && playerControllerWithUIControl.saveData.saveGameData != null) ? (CrossPlatformPlayType)(int)playerControllerWithUIControl.saveData.saveGameData.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForCrossPlatformPlayType) : CrossPlatformPlayType.NoPreferenceSet;
             if (crossPlatformPlayType == CrossPlatformPlayType.EnabledAgainstPS4AndPCOnly) {
                 crossPlatformPromptText = $"{crossTexIconCodeForMultiplayerTab} {StringUtility.getLocalisedString("General_CrossPlatformPS4Enabled", CalneliaSystemLanguage.Unknown)}";
             } else {
