@@ -38,6 +38,7 @@ public class OptionsScreen : UIScreenBase
 	Resolution previousResolution;
 	bool previousFullscreen;
 	bool crossPlatformPreferenceSet;
+	Coroutine restoreDisplaySettingsCoroutine;
 	System.Collections.Generic.List<Resolution> selectableResolutions;
 	
 	protected override void setupLocalisation()
@@ -391,7 +392,6 @@ public class OptionsScreen : UIScreenBase
 			loadedData.screenResolutionWidth = (uint)resolutionChoice.width;
 			loadedData.screenResolutionHeight = (uint)resolutionChoice.height;
 			loadedData.screenRefreshRate = (uint)resolutionChoice.refreshRate;
-			loadedData.graphicsQuality = (uint)graphicsQualitySlider.currentlySelectedContentIndex;
 			
 			resolutionChanged = !(resolutionChoice.width == Screen.currentResolution.width
 				&& resolutionChoice.height == Screen.currentResolution.height
@@ -443,6 +443,7 @@ public class OptionsScreen : UIScreenBase
 		//apply standalone settings
 		if (PlatformService.hardware.IsChangingGraphicsQualityAllowed)
 		{
+			loadedData.graphicsQuality = (uint)graphicsQualitySlider.currentlySelectedContentIndex;
 			QualityManager.selectedStandaloneQualityLevel = (UserSelectedQualityLevel)loadedData.graphicsQuality;
 		}
 		
@@ -459,7 +460,7 @@ public class OptionsScreen : UIScreenBase
 			var refusedDisplaySettingsStr = StringUtility.getLocalisedString("General_No");
 			AlertScreen.showAlertScreen(alertMessageStr, acceptedDisplaySettingsStr, acceptedNewDisplaySettings, refusedDisplaySettingsStr, refusedNewDisplaySettings);
 			//10 second wait before we close the alert and restore the old resolution automatically
-			PersistentObjects.instance.StartCoroutine(waitThenRestoreOldDisplaySettings(10f));
+			restoreDisplaySettingsCoroutine = PersistentObjects.instance.StartCoroutine(waitThenRestoreOldDisplaySettings(10f));
 			return false;
 		}
 		return true;
@@ -612,13 +613,23 @@ public class OptionsScreen : UIScreenBase
 		return ConvertFromCloudRegionToRegionName(regionCode);
 	}
 	
+	void stopRestoreDisplaySettingsTimer()
+	{
+		if (restoreDisplaySettingsCoroutine != null)
+		{
+			PersistentObjects.instance.StopCoroutine(restoreDisplaySettingsCoroutine);
+			restoreDisplaySettingsCoroutine = null;
+		}
+	}
 	void acceptedNewDisplaySettings()
 	{
+		stopRestoreDisplaySettingsTimer();
 		GlobalGameState.ChangeState(GameState.MainMenu);
 	}
 	void refusedNewDisplaySettings()
 	{
 		//called when we don't want to keep the new display settings
+		stopRestoreDisplaySettingsTimer();
 		revertToPreviousDisplaySettings();
 		GlobalGameState.ChangeState(GameState.Options);
 	}
