@@ -315,7 +315,7 @@ public class PaintPuck : MonoBehaviour
                     {
                         // @CRASH PREVENTION: A crash report indicated it's possible to reach this condition.
                         // Even through we check "if (Physics.Raycast" before this, hit.collider can be null apparently if the raycast hits the edge of the collider (!)
-                        return;
+                        continue;
                     }
 
                     // Consistency check:
@@ -323,7 +323,7 @@ public class PaintPuck : MonoBehaviour
                     MeshRenderer surfaceMesh = newHit.collider.GetComponentInChildren<MeshRenderer>();
                     if (surfaceMesh == null)
                     {
-                        return;
+                        continue;
                     }
 
                     var hitSurfaceType = TrackSurfaceHexSection.GetCachedColliderTrackSurfaceType(newHit.collider);
