@@ -41,6 +41,9 @@ public class PaintRefillBox : MonoBehaviour
         if (Time.time - timeOfLastTrigger < TrailsSettings.interactiveTrackElement.paintRefillBoxRespawnTime)
             return;
 
+        if (other.transform.parent == null)
+            return;
+
         RaceCar raceCar = other.transform.parent.GetComponent<RaceCar>();
         if (raceCar && raceCar.painting && raceCar.painting.currentPaintRemaining < 1.0f)
         {
