@@ -76,6 +76,15 @@ public class PaintRefillSpawner : MonoBehaviour
 
     void OnDisable()
     {
+        if (paintRefillBoxes != null)
+        {
+            for (int i = 0; i < paintRefillBoxes.Count; i++)
+            {
+                if (paintRefillBoxes[i])
+                    Destroy(paintRefillBoxes[i].gameObject);
+            }
+            paintRefillBoxes.Clear();
+        }
         trackSurfaceVolumes.Clear();
     }
 
