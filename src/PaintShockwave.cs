@@ -137,7 +137,7 @@ public class PaintShockwave : MonoBehaviour
                     float distToPuck = Vector3.Distance(this.transform.position, testPuck.transform.position);
                     int testPuckTeam = testPuck.owner.playerController.state.teamIndex;
                     bool isEnemyTeam = (ownerTeam != testPuckTeam);
-                    bool pukTooClose = (distToPuck <= maxRadius);
+                    bool pukTooClose = (distToPuck <= transform.localScale.x);
                     if (pukTooClose && isEnemyTeam)
                     {
                         testPuck.killMe();
@@ -154,7 +154,7 @@ public class PaintShockwave : MonoBehaviour
         {
             return;
         }
-        if (!(carInteractionDisabled) && (other.transform.parent.gameObject != owner.gameObject) && (other.gameObject.layer == LayerMask.NameToLayer("RaceCar")))
+        if (!(carInteractionDisabled) && (other.gameObject.layer == LayerMask.NameToLayer("RaceCar")) && (other.transform.parent.gameObject != owner.gameObject))
         {
             // Hit a racecar - Do some clever magic to this hit racer...
             RaceCar otherCar = other.transform.parent.GetComponent<RaceCar>();
