@@ -104,9 +104,10 @@ internal static class PhysicsExtensions
         Vector3 n2 = normals[triangles[hit.triangleIndex * 3 + 2]];
 
         Vector3 retN = hit.normal;
+        Vector3 localN = hit.collider.transform.InverseTransformDirection(retN);
 
         // HACK: Retain faceted normals on edges which have both shared normals facing away from the faceted normal. Removes smoothing across those edges (a.k.a walls(usually))
-        bool isPlanarEdge = Vector3.Dot(retN, n0) < 0 || Vector3.Dot(retN, n1) < 0 || Vector3.Dot(retN, n2) < 0;
+        bool isPlanarEdge = Vector3.Dot(localN, n0) < 0 || Vector3.Dot(localN, n1) < 0 || Vector3.Dot(localN, n2) < 0;
 
         if (!isPlanarEdge)
         {
