@@ -129,6 +129,7 @@ public class PlatformNetworking : MonoBehaviour, IPlatformNetworking
             if (!IsConnectedToGame)
             {
                 Debug.LogWarning("Cannot check game lock state - we are not connected to a game");
+                return false;
             }
             return PhotonNetworkManager.instance.IsCurrentRoomLocked;
         }
