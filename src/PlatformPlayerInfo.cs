@@ -125,6 +125,10 @@ public class PlatformPlayerInfo : MonoBehaviour, IPlatformPlayerInfo
             playerController.OnPlayerSetupComplete.AddListener(OnPlayerSetupSucceeded);
             playerController.OnPlayerSetupFailed.AddListener(OnPlayerSetupFailed);
         }
+        else
+        {
+            completed(PlayerSetupResult.FailedBusy, "Already setting up another player", null);
+        }
     }
 
     public bool IsPlatformPlayerBlockingSupported()
