@@ -18,6 +18,14 @@ public class PostProcessingController : MonoBehaviour
         postProcessor = GetComponent<PostProcessingBehaviour>();
     }
 
+    private void OnDestroy()
+    {
+        if (profile)
+        {
+            Object.Destroy(profile);
+        }
+    }
+
     void Update()
     {
         RefreshProfile();
@@ -34,6 +42,11 @@ public class PostProcessingController : MonoBehaviour
         if (currentSourceProfile != sourceProfileAsset)
         {
             currentSourceProfile = sourceProfileAsset;
+
+            if (profile)
+            {
+                Object.Destroy(profile);
+            }
 
             if (currentSourceProfile)
             {
