@@ -668,6 +668,8 @@ public class QualityManager : MonoBehaviour
         qualitySettings = flag ? this.standaloneRunsTheBestQualitySplitscreen : this.standaloneRunsTheBestQualityFullscreen;
         break;
     }
+    if ((Object) this.debugOverrideQuality != (Object) null)
+      qualitySettings = this.debugOverrideQuality;
     if (!((Object) qualitySettings != (Object) QualityManager.currentQuality) && !force)
       return;
     QualityManager.currentQuality = qualitySettings;
