@@ -24,7 +24,7 @@ public class RaceCarDeadReckoning : MonoBehaviour, IRaceCarController, IPunObser
 
   private bool hasPlayerAuthority
   {
-    get { return  PlatformService.networking.IsConnectedToGame && raceCar.playerController != null && raceCar.playerController.state.networkSync.hasLocalAuthority; }
+    get { return  PlatformService.networking.IsConnectedToGame && raceCar != null && raceCar.playerController != null && raceCar.playerController.state.networkSync.hasLocalAuthority; }
   }
 
   private void Awake()
