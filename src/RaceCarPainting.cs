@@ -249,7 +249,7 @@ public class RaceCarPainting : RaceCarBehaviour, ILoadingEvents
 
 		if (GlobalGameState.IsInAnyRacingState) {
 			if (!isCurrentlyPainting) {
-				if (!owner.stagger.isCurrentlyStaggered && !isPaintingDisabled) {
+				if (!owner.stagger.isCurrentlyStaggered && !isPaintAttackingDisabled) {
 					PaintPuck.addNewPaintPuckAtPosition (owner, puckPower, origin, rotation, ownerSpeed, false);
 					currentPaintRemaining = 0;
 					rechargeTimerTotal = rechargeTimer = TrailsSettings.raceCarPainting.delayBeforePaintRechargeBeginsAfterFiringPuck;
