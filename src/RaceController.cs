@@ -32,12 +32,12 @@ public class RaceController : MonoBehaviour
   public static bool isRestartingRace = false;
   
   [NonSerialized]
-  public float fastestOverallLapTime = 0f;
+  public float fastestOverallLapTime = float.MaxValue;
   
   public UnityEvent OnRaceEndTimerStarted;
   public UnityEvent OnRaceEnded;
   [NonSerialized]
-  public float firstRaceCarFinishTime;
+  public float firstRaceCarFinishTime = -1f;
 
   public float timeBeforeRaceEnds
   {
@@ -235,7 +235,10 @@ public class RaceController : MonoBehaviour
           if(playerController1.state.totalBankedPoints > playerController2.state.totalBankedPoints)
           {
             // difference should be between 0 and 1, where 1 is 100% points of possible
-            float winPercentage = Mathf.Clamp01(TrailsSettings.networking.matchmakingXPWinFactorPerLevel[player1Level]);
+            float winPercentage = 1f;
+            if(player1Level < TrailsSettings.networking.matchmakingXPWinFactorPerLevel.Length)
+              winPercentage = TrailsSettings.networking.matchmakingXPWinFactorPerLevel[player1Level];
+            winPercentage = Mathf.Clamp01(winPercentage);
             
             float highestGainPossibleCoefficient = winPercentage;
 
@@ -265,7 +268,7 @@ public class RaceController : MonoBehaviour
         if(numOfOpponentsFound > 0)
         {
           // find the average XP against these human players
-          float averageXP = finalXpEarningsSum / numOfOpponentsFound;
+          float averageXP = (float)finalXpEarningsSum / numOfOpponentsFound;
           int averageFinalXP = Mathf.FloorToInt(averageXP);
           playerController1.state.matchmakingXPEarnedDuringRace = averageFinalXP;
 
