@@ -32,6 +32,7 @@ public class SavingNotification : MonoBehaviour {
 		if (isRegistered && PlatformService.savedData != null) {
 			PlatformService.savedData.OnLoadingStarted.RemoveListener(OnLoadingStarted);
 			PlatformService.savedData.OnWritingStarted.RemoveListener(OnWritingStarted);
+			isRegistered = false;
 		}
 	}
 
