@@ -105,7 +105,7 @@ public class SliderSelectControl : MonoBehaviour {
 				if (doInstantUpdate) {
 					content[i].localScale = scale;
 				} else {
-					content[i].localScale = Vector2.Lerp(content[i].localScale, scale, Time.deltaTime * scrollSpeed);
+					content[i].localScale = Vector3.Lerp(content[i].localScale, scale, Time.deltaTime * scrollSpeed);
 				}
 
 			}
