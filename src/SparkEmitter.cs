@@ -40,6 +40,8 @@ public class SparkEmitter : MonoBehaviour, ILoadingEvents
         numBars = TrailsSettings.sparks.numBars;
         maxSparks = TrailsSettings.sparks.maxSparksPerMesh;
 
+        if (material != null) DestroyImmediate(material);
+        if (mesh != null) DestroyImmediate(mesh);
         material = new Material(Shader.Find("Calnelia/sparks"));
         material.hideFlags = HideFlags.HideAndDontSave;
         meshRenderer.sharedMaterial = material;
