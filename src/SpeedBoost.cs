@@ -28,6 +28,8 @@ public class SpeedBoost : MonoBehaviour
     public float activatedIntensity;
     public float activatedAnimationLength; // length of time to differentate from the activation state to our default
 
+    MaterialPropertyBlock propertyBlock;
+
     void Update ()
     {
         Color padColour = defaultColor;
@@ -53,10 +55,15 @@ public class SpeedBoost : MonoBehaviour
         }
 
         // Update the force field material, colour and glow
-        padMesh.material.SetColor("_PixelColour", padColour);
-        glowMesh.material.SetColor("_TintColor", padColour);
-        glowMesh.material.SetFloat("_Intensity", glowIntensityTarget);
-        glowMesh.material.SetFloat("_Cutoff", glowCutoffTarget);
+        if (propertyBlock == null) propertyBlock = new MaterialPropertyBlock();
+        padMesh.GetPropertyBlock(propertyBlock);
+        propertyBlock.SetColor("_PixelColour", padColour);
+        padMesh.SetPropertyBlock(propertyBlock);
+        glowMesh.GetPropertyBlock(propertyBlock);
+        propertyBlock.SetColor("_TintColor", padColour);
+        propertyBlock.SetFloat("_Intensity", glowIntensityTarget);
+        propertyBlock.SetFloat("_Cutoff", glowCutoffTarget);
+        glowMesh.SetPropertyBlock(propertyBlock);
     }
 
     void OnTriggerEnter(Collider other)

@@ -109,8 +109,11 @@ public class TrackTests : GameTest
         var state = RaceController.instance.state;
         RaceController.instance.ApplyNewState(new RaceControllerState(state.numOfLaps, false, false, false, false, state.track,
             TrailsSettings.game.raceModes.Single(mode => mode.numOfTeams == 1), state.aiDifficulty));
-        speedPad.padMesh.material.SetColor("_PixelColour", Color.black);
+        var padProperties = new MaterialPropertyBlock();
+        padProperties.SetColor("_PixelColour", Color.black);
+        speedPad.padMesh.SetPropertyBlock(padProperties);
         Engine.Step();
-        Assert.Equal(speedPad.defaultColor, speedPad.padMesh.material.GetColor("_PixelColour"));
+        speedPad.padMesh.GetPropertyBlock(padProperties);
+        Assert.Equal(speedPad.defaultColor, padProperties.GetColor("_PixelColour"));
     }
 }

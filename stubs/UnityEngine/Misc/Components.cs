@@ -57,6 +57,11 @@ namespace UnityEngine
             set => sharedMaterials = value;
         }
 
+        // The renderer's own property values, drawn over its materials' values.
+        MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
+        public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(propertyBlock);
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => propertyBlock.CopyFrom(properties);
+
         Material Instance(int i)
         {
             if (instancedBy[i] == GetInstanceID() && shared[i]) return shared[i];

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's rendering assets (Shader, Material, textures, Sprite, TextAsset, AnimationClip) and the inert
+// Stand-in for UnityEngine's rendering assets (Shader, Material, MaterialPropertyBlock, textures, Sprite, TextAsset, AnimationClip) and the inert
 // drawing APIs (Gizmos, GL, Graphics), written for the .NET build. Nothing is drawn; every value set is kept.
 using System;
 using System.Collections.Generic;
@@ -88,6 +88,20 @@ namespace UnityEngine
         public static void EnableKeyword(string keyword) => globalKeywords.Add(keyword);
         public static void DisableKeyword(string keyword) => globalKeywords.Remove(keyword);
         public static bool IsKeywordEnabled(string keyword) => globalKeywords.Contains(keyword);
+    }
+
+    public sealed class MaterialPropertyBlock
+    {
+        readonly Dictionary<int, object> values = new Dictionary<int, object>();
+
+        public void SetColor(string name, Color value) => values[Shader.PropertyToID(name)] = value;
+        public void SetFloat(string name, float value) => values[Shader.PropertyToID(name)] = value;
+        public Color GetColor(string name) => values.TryGetValue(Shader.PropertyToID(name), out var v) && v is Color c ? c : default;
+        internal void CopyFrom(MaterialPropertyBlock other)
+        {
+            values.Clear();
+            foreach (var pair in other.values) values[pair.Key] = pair.Value;
+        }
     }
 
     public class Material : Object
