@@ -105,7 +105,10 @@ public class StoryDialogueScreen : UIScreenBase
                 }
             }
 
-            targetDialogues = reducedDialogues;
+            if (reducedDialogues.Count > 0)
+            {
+                targetDialogues = reducedDialogues;
+            }
 
             currentDialogueIndex = UnityEngine.Random.Range(0, targetDialogues.Count);
         }
