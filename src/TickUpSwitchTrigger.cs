@@ -92,7 +92,7 @@ public class TickUpSwitchTrigger : MonoBehaviour {
             if (transform.GetSiblingIndex() <= 0) {
                 alpha = 0.6f;
             }
-            Color temp = new Color(255, 255, 255, alpha);
+            Color temp = new Color(1f, 1f, 1f, alpha);
             transform.GetComponent<MeshRenderer>().material.color = temp;
         }
     }
