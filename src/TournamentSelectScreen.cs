@@ -172,6 +172,12 @@ public class TournamentSelectScreen : UIScreenBase
         base.OnDisable();
     }
 
+    public override void OnDestroy()
+    {
+        unlockAnimationRunning = false;
+        base.OnDestroy();
+    }
+
     #region TournamentUnlocking
     private bool isTournamentUnlocked(TournamentSettings tournamentToCheck)
     {
