@@ -14,7 +14,7 @@ public class TrackCaptureNode : TrackCaptureBrush
     public float nodeRadius;
     public bool updateContinuously;
     private bool isRegistered;
-    private Vector3 positionLastFrame;
+    private Vector3 positionLastFrame = Vector3.positiveInfinity;
 
     public override bool isValidBrush() { return hasDetectedTrack && isActiveAndEnabled; }
 
