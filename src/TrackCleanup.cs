@@ -176,7 +176,7 @@ public class TrackCleanup : MonoBehaviour
         foreach (Transform item in container.GetComponentsInChildren<Transform>())
         {
             // Skip our parent reference; Don't try to delete our base GO!
-            if (item == container)
+            if (item == null || item == container)
                 continue;
 
             GameObject.DestroyImmediate(item.gameObject);
