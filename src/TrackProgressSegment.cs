@@ -279,6 +279,9 @@ public class TrackProgressSegment : MonoBehaviour, ITrackProgressConnection
             }
         }
 
+        if (noofConnections == 0)
+            return reverseModeOn ? 1 - forwardsProgress : forwardsProgress;
+
         return result / noofConnections;
     }
 
