@@ -78,6 +78,8 @@ public class TrackSurfaceHexSection : MonoBehaviour {
     public void OnUnload()
     {
         enabled = false;
+        if (paintingTarget != null)
+            paintingTarget.Release();
         TrackSurfaceUtility.clearTrackSurfaceCaches();
 
         cachedColliderTrackSurfaceTypes.Clear();
