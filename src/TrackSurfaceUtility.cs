@@ -83,7 +83,7 @@ public class TrackSurfaceUtility : MonoBehaviour
             return null;
 
         List<BuildVolumeMesh> buildVolumeMeshes = curvyGenerator.FindModules<BuildVolumeMesh>(false);
-        if (buildVolumeMeshes == null)
+        if (buildVolumeMeshes == null || buildVolumeMeshes.Count == 0)
             return null;
 
         CGVolume volume = buildVolumeMeshes[0].InVolume.GetData<CGVolume>();
@@ -106,6 +106,8 @@ public class TrackSurfaceUtility : MonoBehaviour
         }
 
         MeshRenderer meshRenderer = getTrackSurfaceFromTrackSpline(trackSpline);
+        if (meshRenderer == null)
+            return null;
         CurvyGenerator curvyGenerator = getCurvyGeneratorFromTrackSurface(meshRenderer);
         if (!curvyGenerator)
             return null;
@@ -238,7 +240,8 @@ public class TrackSurfaceUtility : MonoBehaviour
         CurvyGenerator curvyGenerator = getCurvyGeneratorFromTrackSurface(trackSurface);
         if (curvyGenerator)
         {
-            InputSplineShape inputShape = curvyGenerator.FindModules<InputSplineShape>(true)[0];
+            List<InputSplineShape> inputShapes = curvyGenerator.FindModules<InputSplineShape>(true);
+            InputSplineShape inputShape = (inputShapes != null && inputShapes.Count > 0) ? inputShapes[0] : null;
             if (!inputShape)
                 return null;
 
