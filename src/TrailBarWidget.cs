@@ -64,7 +64,7 @@ public class TrailBarWidget : ChaseCameraWidgetBase
         }
         trailBarNotches.enabled = displayPaintingStats > 0;
 
-        lockIcon.enabled = parentPanel.targetRaceCar.painting.isPaintingDisabled;
+        lockIcon.enabled = painting != null && painting.isPaintingDisabled;
 
         // set bar label
         trailEnergyLabel.text = StringUtility.getLocalisedString("InGame_TrailEnergy");
