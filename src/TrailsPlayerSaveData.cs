@@ -174,8 +174,10 @@ public class TrailsPlayerSaveData : MonoBehaviour, TrailsPlayerController.IPlaye
         string me = saveGameData.crossPlatformBlockList;
         if (!string.IsNullOrEmpty(me)) {
             string toRemove = player.state.onlineUserId + cPlatformSeperator + player.state.platformGUID;
-            me = me.Replace(toRemove, string.Empty);
-            me = me.Replace(cPlayerSeperator.ToString() + cPlayerSeperator.ToString(), cPlayerSeperator.ToString());    // double-seperators are set when removing from between two others in the list
+            List<string> entries = new List<string>(me.Split(cPlayerSeperator));
+            entries.RemoveAll(entry => entry == toRemove);
+            me = string.Join(cPlayerSeperator.ToString(), entries.ToArray());
+            me = me.Replace(cPlayerSeperator.ToString() + cPlayerSeperator.ToString(), cPlayerSeperator.ToString());    // collapse any double-seperators left in the list
             
             saveGameData.crossPlatformBlockList = me;
         }
