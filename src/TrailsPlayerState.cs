@@ -373,7 +373,7 @@ public class TrailsPlayerState : MonoBehaviour {
             int outrank = 0;
             for (int i = 0; i < TrailsPlayerController.playerControllers.Count; i++) {
                 TrailsPlayerController toCheck = TrailsPlayerController.playerControllers[i];
-                if (this.teamIndex != toCheck.state.teamIndex || toCheck.state == this || !this.hasFinishedRace) {
+                if (this.teamIndex != toCheck.state.teamIndex || toCheck.state == this || !toCheck.state.hasFinishedRace) {
                     continue;
                 }
                 uint theirRacePos = toCheck.state.finishRacePosition;
