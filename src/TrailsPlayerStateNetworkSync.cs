@@ -69,6 +69,11 @@ public class TrailsPlayerStateNetworkSync : MonoBehaviour {
 		owner.OnRacePointsBanked.AddListener(OnRacePointsBanked);
 		GlobalGameState.OnStateChanged.AddListener(OnGlobalStateDidChange);
 
+		if(listenedRaceCar != null) {
+			listenedRaceCar.playerController.state.OnLapFinished.AddListener(OnLapFinished);
+			listenedRaceCar.playerController.state.OnRacePositionDidChange.AddListener(OnRacePositionDidChange);
+		}
+
 		BroadcastState(true);
 	}
 
@@ -82,6 +87,11 @@ public class TrailsPlayerStateNetworkSync : MonoBehaviour {
 		owner.OnRacePointsBanked.RemoveListener(OnRacePointsBanked);
 		TrailsPlayerController.OnPlayerControllersChanged.RemoveListener(OnPlayerControllersChanged);
 		GlobalGameState.OnStateChanged.RemoveListener(OnGlobalStateDidChange);
+
+		if(listenedRaceCar != null) {
+			listenedRaceCar.playerController.state.OnLapFinished.RemoveListener(OnLapFinished);
+			listenedRaceCar.playerController.state.OnRacePositionDidChange.RemoveListener(OnRacePositionDidChange);
+		}
 	}
 
 	void OnDestroy() {
@@ -95,7 +105,7 @@ public class TrailsPlayerStateNetworkSync : MonoBehaviour {
 
 		if(listenedRaceCar != owner.owner.raceCar) {
 			//unsubscribe old events
-			if(owner.owner.raceCar == null && listenedRaceCar != null) {
+			if(listenedRaceCar != null) {
 				listenedRaceCar.playerController.state.OnLapFinished.RemoveListener(OnLapFinished);
 				listenedRaceCar.playerController.state.OnRacePositionDidChange.RemoveListener(OnRacePositionDidChange);
 			}
