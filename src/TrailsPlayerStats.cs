@@ -441,8 +441,8 @@ public class TrailsPlayerStats : MonoBehaviour
             unlockAchievement(TrailsAchievementType.FinishARaceIn1stPlace);
         }
 
-        // Unlocks once the owner's count of activated paint gates in gate chase reaches 50.
-        if (!isAchievementUnlockedCache[TrailsAchievementType.Activate20PaintGatesInAnyGateChaseRace] && RaceController.instance.state.raceMode.GUID == "mode_gatechase" && owner.state.numOfActivatedPaintGates >= 50)
+        // Unlocks once the owner's count of activated paint gates in gate chase reaches 20.
+        if (!isAchievementUnlockedCache[TrailsAchievementType.Activate20PaintGatesInAnyGateChaseRace] && RaceController.instance.state.raceMode.GUID == "mode_gatechase" && owner.state.numOfActivatedPaintGates >= 20)
         {
             unlockAchievement(TrailsAchievementType.Activate20PaintGatesInAnyGateChaseRace);
         }
