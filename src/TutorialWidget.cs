@@ -58,6 +58,7 @@ public class TutorialWidget : ChaseCameraWidgetBase
     void paintAttackPerformed()
     {
         paintAttackActivationCount++;
+        timeOfLastPaintAttack = Time.time;
     }
 
     public override void updateUI()
