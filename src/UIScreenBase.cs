@@ -99,7 +99,10 @@ public abstract class UIScreenBase : MonoBehaviour {
 
         // pause all animations when calling Awake - we will just bring each animator back to their final state
         // this will give us consistency if the screen was deactivated at the start of it's animation
-        animator.Play(UIScreenManager.animateOutHash, 0, 1.0f);
+        if (animator)
+        {
+            animator.Play(UIScreenManager.animateOutHash, 0, 1.0f);
+        }
 
         activeChildren = new System.Collections.Generic.List<GameObject>();
         for (int i = 0; i < transform.childCount; i++)
@@ -201,7 +204,10 @@ public abstract class UIScreenBase : MonoBehaviour {
 
     public void enableAnimatorAndChildren()
     {
-        animator.enabled = true;
+        if (animator)
+        {
+            animator.enabled = true;
+        }
         for (int i = 0; i < activeChildren.Count; i++)
         {
             activeChildren[i].SetActive(true);
