@@ -56,6 +56,11 @@ public class UIScreenManager : MonoBehaviour
         GlobalGameState.OnStateChanged.AddListener(OnGlobalStateChanged);
     }
 
+    private void OnDisable()
+    {
+        GlobalGameState.OnStateChanged.RemoveListener(OnGlobalStateChanged);
+    }
+
     private void OnDestroy()
     {
         GlobalGameState.OnStateChanged.RemoveListener(OnGlobalStateChanged);
