@@ -299,7 +299,8 @@ public class UISettings : TrailsSettingsBase
               "effects", "fx_ui_token_gained_ingame", (result) => tournamentTokenGainedEffect = result));
     }
 
-    tournamentTokenGainedEffectPostRace = new EffectConfig[3];
+    if (tournamentTokenGainedEffectPostRace == null || tournamentTokenGainedEffectPostRace.Length < 3)
+      System.Array.Resize(ref tournamentTokenGainedEffectPostRace, 3);
 
     for (int i = 0; i < 3; i++)
     {
@@ -340,6 +341,9 @@ public class UISettings : TrailsSettingsBase
             LoadingController.instance.LoadAssetFromBundle<Sprite>(
               "uitextures/frontend", "MainMenu_Header_Japanese", (result) => headerBgJapanese = result));
     }
+
+    if (graphAddPointsEffects == null || graphAddPointsEffects.Length < 3)
+      System.Array.Resize(ref graphAddPointsEffects, 3);
 
     for (int i = 0; i < 3; i++)
     {
