@@ -145,7 +145,7 @@ public class TrailBarWidget : ChaseCameraWidgetBase
         if (TournamentController.instance.isTournamentActive)
         {
             RaceEvent currentRaceEvent = TournamentController.instance.currentRaceEvent;
-            if (currentRaceEvent.useCondensedMidRaceUI)
+            if (currentRaceEvent.useCondensedMidRaceUI && tutorialAnimator)
             {
                 bool isPromptVisible = (TournamentController.instance.playerController.state.totalPaintDuration < TrailsSettings.chaseCameraUI.timeBeforeTutorialPaintInfoDisappears);
                 tutorialAnimator.SetBool(UIScreenManager.isVisibleHash, isPromptVisible);
