@@ -318,6 +318,29 @@ public class OnlineTests : GameTest
         Assert.Equal(0, log.count);
     }
 
+    // The peer's car ends the race, but the game's player has banked far more points and wins XP: the level-up screen
+    // counts it up to the whole amount.
+    [Fact]
+    public void TheLevelUpScreenCountsTheEarnedXPUpToItsWholeAmount()
+    {
+        GoOnline();
+        TrailsSettings.networking.timeAfterFirstRaceCarFinishBeforeOnlineRaceAutoEnds = 1f;
+        TrailsSettings.ui.postRaceOrbitCameraDuration = TrailsSettings.networking.matchmakingRaceFinishScreenAutoCountdownDuration = 0f;
+        var peer = new Peer();
+        var car = RaceWithPeer(peer);
+        var state = car.playerController.state;
+        state.currentLapNum = state.highestLapNumRecorded = (int)RaceController.instance.state.numOfLaps - 1;
+        var local = Humans.Single(h => h.hasAuthority).state;
+        local.totalBankedRacePoints += 10000;
+        var grid = RaceCarService.Instance.raceCars.Single(c => c.playerController.hasAuthority && c.playerController.state.isHuman).transform;
+        peer.Send("ser", car.networkSync.photonView.viewID, Protocol.Serialize(new object[] { 0f, 1f, 0, grid.position + grid.right * 3f, grid.forward * 20f, grid.rotation, Vector3.zero }));
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LevelUpScreen, 20f));
+        int earned = local.matchmakingXPEarnedDuringRace;
+        Assert.True(earned > 0);
+        Engine.Run(TrailsSettings.ui.levelUpScreenDelayBeforeAnimationStarts + 2f / TrailsSettings.ui.xpPointsCountupSpeed);
+        Assert.Contains($"XpAwardedInRaceLabel: +<size=+70>{earned}</size> XP", Commands.VisibleTexts());
+    }
+
     // The owner reports its car's lap before the host's copy of the car has crossed: the host counts laps of cars it
     // does not own from their synced motion alone (the vote after the report shows it has been handled).
     [Fact]
