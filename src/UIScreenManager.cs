@@ -240,6 +240,7 @@ public class UIScreenManager : MonoBehaviour
             {
                 if (screens.ContainsKey(screenType) &&
                     !screens[screenType].enabled &&
+                    screens[screenType].animator &&
                     screens[screenType].animator.enabled &&
                     screens[screenType].elapsedUnscaledTimeSinceScreenBecameInactive > 0.5f)
                 {
