@@ -350,6 +350,23 @@ public class FrontendTests : GameTest
     }
 
     [Fact]
+    public void ANewResolutionConfirmedStaysWhenTheQuitAlertOpensBeforeTheTimeout()
+    {
+        ToOptions();
+        Tap(InputControlType.DPadLeft, 1);
+        Tap(InputControlType.Action2, 1);
+        Tap(InputControlType.DPadLeft, 1);
+        Tap(InputControlType.Action1, 1);
+        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+        Tap(InputControlType.DPadDown, 4);
+        Tap(InputControlType.Action1, 1);
+        Assert.True(Shows("Are you sure you want to quit?"));
+        Engine.Run(10f);
+        Assert.Equal(GameState.AlertFrontend, GlobalGameState.current);
+        Assert.True(ScreenIs(1600, 900));
+    }
+
+    [Fact]
     public void OptionsChangeTheGraphicsQualityAndKeepItInTheSave()
     {
         var options = ToOptions();
