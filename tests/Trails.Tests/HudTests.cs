@@ -310,6 +310,20 @@ public class HudTests : GameTest
         Assert.True(engineVolume < -70f);
     }
 
+    // The paint attack prompt shows after the idle time and an attack puts it off for that time again.
+    [Fact]
+    public void APaintAttackHidesThePaintAttackPromptForTheIdleTime()
+    {
+        ToRace(1);
+        var tutorial = Object.FindObjectOfType<TutorialWidget>();
+        Assert.True(Engine.RunUntil(() => tutorial.paintAttackPromptContainer.alpha > 0f, TrailsSettings.ui.idleTimeBeforePaintAttackTutorialPromptIsShown + 1f));
+        var car = Assert.Single(ChaseCamera.chaseCameras).targetRaceCar;
+        Tap(pad, InputControlType.Action4);
+        Assert.True(car.painting.currentPaintRemaining < 1f);
+        Assert.True(Engine.RunUntil(() => car.painting.currentPaintRemaining >= 1f, 15f));
+        Assert.False(Engine.RunUntil(() => tutorial.paintAttackPromptContainer.alpha > 0f, 2f));
+    }
+
     // At the lowest quality level the chase camera keeps bloom (its own flag is on) and drops motion blur.
     [Fact]
     public void TheChaseCameraSwitchesEachEffectByItsOwnQualityFlag()
