@@ -29,7 +29,7 @@ public class TrackNavigationProcessor : MonoBehaviour, ILoadingEvents
         processor = new PortalTrainingProcessor();
         processor.routeFilters = analyser.buildRouteFilters();
         processor.constructPriorityQueue(analyser.navigationPortals);
-        enabled = true;
+        enabled = processor.QueueLength > 0;
     }
 
     public void OnUnload()
