@@ -85,6 +85,15 @@ public class TrackTests : GameTest
     }
 
     [Fact]
+    public void AtATrackEndWithNoSegmentOnLapProgressIsTheSegmentsOwn()
+    {
+        var track = BootToTrack();
+        var segment = track.GetComponentsInChildren<TrackProgressSegment>()[4];
+        segment.primaryForwards = new TrackProgressSegment[0];
+        Assert.Equal(segment.forwardsProgress, segment.calculateProgressForwards(segment.position + segment.forward));
+    }
+
+    [Fact]
     public void ThePaintGateIsArmedAndTheRefillBoxesStandOnTheSurface()
     {
         var track = BootToTrack();
