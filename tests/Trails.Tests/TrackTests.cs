@@ -2,6 +2,7 @@
 // around the loop, team paint written to and sampled from its surface, the AI's trained navigation portals, and the
 // race mode's gate and refill boxes.
 using System.Linq;
+using Calnelia.Trails.Ai.TrackNavigationAnalysis;
 using FluffyUnderware.Curvy;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -91,6 +92,16 @@ public class TrackTests : GameTest
         var segment = track.GetComponentsInChildren<TrackProgressSegment>()[4];
         segment.primaryForwards = new TrackProgressSegment[0];
         Assert.Equal(segment.forwardsProgress, segment.calculateProgressForwards(segment.position + segment.forward));
+    }
+
+    [Fact]
+    public void AnEmptyPortalArrayIsConnectedAndQueuedForTrainingAsNothing()
+    {
+        var portals = new TrackNavigationPortal[0];
+        new BackwardConnector().processWholeGraph(portals);
+        var processor = new PortalTrainingProcessor();
+        processor.constructPriorityQueue(portals);
+        Assert.Equal(0, processor.QueueLength);
     }
 
     [Fact]
