@@ -68,6 +68,9 @@ public class SpeedBoost : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
+        if (other.transform.parent == null)
+            return;
+
         RaceCar raceCar = other.transform.parent.GetComponent<RaceCar>();
         triggerTeamIndex = raceCar.playerController.state.teamIndex;
         triggerTime = Time.time;
@@ -77,6 +80,9 @@ public class SpeedBoost : MonoBehaviour
 
     void OnTriggerStay(Collider other)
     {
+        if (other.transform.parent == null)
+            return;
+
         RaceCar raceCar = other.transform.parent.GetComponent<RaceCar>();
         triggerTeamIndex = raceCar.playerController.state.teamIndex;
         triggerTime = Time.time;
