@@ -4,6 +4,9 @@ public class PoweredJumpPlate : MonoBehaviour
 {
     void OnTriggerExit(Collider other)
     {
+        if (other.transform.parent == null)
+            return;
+
         // Drift onto the plate - then push the racecar up based on the speed it entered it with!
         RaceCar raceCar = other.transform.parent.GetComponent<RaceCar>();
         if (!raceCar)
