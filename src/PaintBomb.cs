@@ -120,6 +120,9 @@ public class PaintBomb : MonoBehaviour
         if (isExploding || isWaitingForRespawn)
             return;
 
+        if (other.transform.parent == null)
+            return;
+
         RaceCar raceCar = other.transform.parent.GetComponent<RaceCar>();
         if (raceCar)
         {
