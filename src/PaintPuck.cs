@@ -367,7 +367,7 @@ public class PaintPuck : MonoBehaviour
     private void OnTriggerEnter(Collider other)
     {
         // don't react if we've collided with the car that fired us
-        if (isActiveAndEnabled && other.transform.parent.gameObject != owner.gameObject && other.gameObject.layer == LayerMask.NameToLayer("RaceCar"))
+        if (isActiveAndEnabled && other.gameObject.layer == LayerMask.NameToLayer("RaceCar") && other.transform.parent.gameObject != owner.gameObject)
         {
             RaceCar otherCar = other.transform.GetComponentInParent<RaceCar>();
 
