@@ -169,4 +169,22 @@ public class CarTests : GameTest
         Assert.True(Engine.RunUntil(() => enemy.stagger.isCurrentlyStaggered, 2f));
         Assert.False(car.stagger.isCurrentlyStaggered);
     }
+
+    [Fact]
+    public void AShockwaveLeavesAnEnemyPuckBeyondItsRingAlone()
+    {
+        var car = SpawnHumanCar();
+        var enemy = parked.First(c => c.playerController.state.teamIndex != car.playerController.state.teamIndex);
+        enemy.gameObject.SetActive(true);
+        enemy.rigidbodyRef.isKinematic = true;
+        enemy.transform.SetPositionAndRotation(car.transform.position + car.transform.forward * 10f, car.transform.rotation);
+        Engine.Run(0.5f);
+
+        // The enemy's puck, 10 m off, lies inside the final radius of the shockwave that a hit by the car's puck lays, but
+        // far outside its ring on its first frame
+        var puck = PaintPuck.addNewPuck(enemy, false, 1f);
+        PaintShockwave.addNewShockwave(car, true, TrailsSettings.raceCarPainting.puckCollisionShockwaveRadiusMultiplier);
+        Engine.Step();
+        Assert.True(puck.isActiveAndEnabled);
+    }
 }
