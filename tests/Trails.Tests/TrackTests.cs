@@ -118,6 +118,17 @@ public class TrackTests : GameTest
             Assert.True(Physics.Raycast(box.transform.position + Vector3.up * 5f, Vector3.down, 10f, 1 << LayerMask.NameToLayer("TrackSurface")));
     }
 
+    [Fact]
+    public void TheRefillSpawnerEnabledAgainKeepsOneSetOfBoxes()
+    {
+        var track = BootToTrack();
+        var spawner = track.GetComponent<PaintRefillSpawner>();
+        spawner.enabled = false;
+        spawner.enabled = true;
+        Engine.Step();
+        Assert.Equal(8, track.GetComponentsInChildren<PaintRefillBox>().Length);
+    }
+
     // Lit by the second team's car, the speed pad goes on showing its colours once the track's next race has one team.
     [Fact]
     public void TheSpeedPadLitByTheSecondTeamGoesOnInARaceOfOneTeam()
