@@ -340,4 +340,15 @@ public class HudTests : GameTest
         Assert.False(world.GetComponent<UnityStandardAssets.ImageEffects.MotionBlur>().enabled);
         Assert.Equal(quality.farClipPlane, world.farClipPlane);
     }
+
+    // A quality forced from the debug methods is the one applied, over the level chosen in the options.
+    [Fact]
+    public void AForcedQualityIsAppliedOverTheChosenLevel()
+    {
+        SceneManager.LoadScene("Start");
+        Engine.Run(10f);
+        QualityManager.ForceStandaloneRunsTheBestFullscreenQuality();
+        Engine.Run(0.1f);
+        Assert.Equal("StandaloneRunsTheBestQualityFullscreen", QualityManager.currentQuality.name);
+    }
 }
