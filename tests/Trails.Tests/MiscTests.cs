@@ -221,6 +221,34 @@ public class MiscTests : GameTest
         Assert.Contains(logged.messages, m => m.StartsWith("Closing socket"));
     }
 
+    // The server hangs up on a client from its receive callback: both ends see the connection go and keep running.
+    [Fact]
+    public void TheDebugConnectionServerCanHangUpFromItsReceiveCallback()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+
+        var server = new BufferedTCP();
+        var client = new BufferedTCP();
+        BufferedTCP.Connection atClient = null;
+        bool serverSawItGo = false, clientSawItGo = false;
+        server.onReceive = (conn, id, bytes) => conn.Disconnect();
+        server.onDisconnect = conn => serverSawItGo = true;
+        client.onConnect = conn => atClient = conn;
+        client.onDisconnect = conn => clientSawItGo = true;
+
+        server.StartListening(port);
+        client.Connect(IPAddress.Loopback, port);
+        Pump(server, client, () => atClient != null);
+        atClient.Send(1, Encoding.UTF8.GetBytes("bye"));
+        var pumping = System.Threading.Tasks.Task.Run(() => Pump(server, client, () => serverSawItGo && clientSawItGo));
+        Assert.True(pumping.Wait(10000), "hung");
+        client.Close();
+        server.Close();
+    }
+
     // Runs both ends' queued callbacks until done, for at most five seconds.
     static void Pump(BufferedTCP a, BufferedTCP b, System.Func<bool> done)
     {
