@@ -125,14 +125,14 @@ public class OnlineTests : GameTest
         }
 
         // Joins with the game's own filter, reaches the lobby and spawns its players (view ids 2001...).
-        public void JoinAndSpawn(int players)
+        public void JoinAndSpawn(int players, string platform = "generic")
         {
             Send("joinRandom", 4, PhotonNetworkManager.photonRoomEloTypeName, PhotonNetworkManager.instance.GetSQLMatchmakingString(0, 0));
             Assert.Equal(PhotonNetwork.room.Name, Await("joined")[1]);
             Send("props", 2, new Hashtable { [GlobalGameState.cTrailsGameplayStateKey] = (int)GameState.LobbyWaitingForMinimumPlayers });
             var ids = Enumerable.Range(1, players);
             Rpc(2, "RpcSpawnPlayerControllersFromNetwork", true, 2, ids.Select(i => 2000 + i).ToArray(), ids.Select(i => "remote_" + i).ToArray(),
-                ids.Select(i => "Remote " + i).ToArray(), ids.Select(i => "generic").ToArray(), ids.Select(i => "GENERIC_DEVICE").ToArray());
+                ids.Select(i => "Remote " + i).ToArray(), ids.Select(i => platform).ToArray(), ids.Select(i => "GENERIC_DEVICE").ToArray());
         }
 
         public void Leave() => tcp.Close();
@@ -379,5 +379,25 @@ public class OnlineTests : GameTest
         var filter = PhotonNetworkManager.instance.GetSQLMatchmakingString(0, 1);
         Assert.Equal("C0 >= 0 AND C0 <= 3 AND C1 <= 3 AND C2 NOT LIKE '%rival_1|ps4%' AND C2 NOT LIKE '%rival_2|generic%'", filter);
         Assert.Equal("rival_1|ps4,rival_2|generic", save.crossPlatformBlockList);
+    }
+
+    // A lobby player of another platform is blocked by pressing its row and unblocked by pressing it again; the saved
+    // entry of a player whose id ends in the same letters stays whole.
+    [Fact]
+    public void ALobbyPlayerOfAnotherPlatformIsBlockedAndUnblockedLeavingOtherSavedEntriesWhole()
+    {
+        GoOnline();
+        var save = TrailsPlayerController.localHumanPlayerControllers[0].saveData.saveGameData;
+        save.crossPlatformBlockList = "old_remote_1|ps4";
+        var peer = new Peer();
+        peer.JoinAndSpawn(1, "ps4");
+        Assert.True(Engine.RunUntil(() => GlobalGameState.current == GameState.LobbyWaitingForFullGame, 3f));
+        Engine.Run(1f);
+        var lobby = UnityEngine.Object.FindObjectOfType<LobbyScreen>();
+        int row = Humans.FindIndex(h => !h.hasAuthority);
+        lobby.OnPlayerButtonPressed(row);
+        Assert.Equal("old_remote_1|ps4,remote_1|ps4", save.crossPlatformBlockList);
+        lobby.OnPlayerButtonPressed(row);
+        Assert.Equal("old_remote_1|ps4", save.crossPlatformBlockList);
     }
 }
