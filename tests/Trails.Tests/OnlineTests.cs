@@ -387,6 +387,7 @@ public class OnlineTests : GameTest
     public void ALobbyPlayerOfAnotherPlatformIsBlockedAndUnblockedLeavingOtherSavedEntriesWhole()
     {
         GoOnline();
+        TrailsSettings.networking.matchmakingLobbyCountdownDuration = 60f;
         var save = TrailsPlayerController.localHumanPlayerControllers[0].saveData.saveGameData;
         save.crossPlatformBlockList = "old_remote_1|ps4";
         var peer = new Peer();
