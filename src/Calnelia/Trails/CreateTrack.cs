@@ -638,8 +638,8 @@ namespace Calnelia.Trails
         private CGTrackSurfaceResource writeVTrackSurfaceToTrackSurface(ref CGVTrackSurface vtracksurface)
         {
             // Auto counts as Yes here; only No turns off normal or tangent generation.
-            bool convert = AddNormals != CGYesNoAuto.No;
-            bool convert2 = AddTangents != CGYesNoAuto.No;
+            bool generateNormals = AddNormals != CGYesNoAuto.No;
+            bool generateTangents = AddTangents != CGYesNoAuto.No;
             // create a new surface
             CGTrackSurfaceResource surface = getNewTrackSurface();
             // Prepare it
@@ -657,14 +657,14 @@ namespace Calnelia.Trails
 
             // Normals come from the input when present; otherwise they are recalculated from the
             // written mesh.
-            if (convert)
+            if (generateNormals)
             {
                 if (!vtracksurface.HasNormals)
                     mesh.RecalculateNormals();
             }
 
 
-            if (convert2)
+            if (generateTangents)
             {
                 if (!vtracksurface.HasTangents)
                     surface.Filter.CalculateTangents();
