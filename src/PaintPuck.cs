@@ -279,11 +279,11 @@ public class PaintPuck : MonoBehaviour
         RaycastHit hit;
         if (Physics.Raycast(origin, normal, out hit, 100f, mask))
         {
-            Vector3 vector = Vector3.Cross(hit.normal, transform.forward);
-            Vector3 vector2 = Vector3.Cross(vector, hit.normal);
+            Vector3 surfaceRight = Vector3.Cross(hit.normal, transform.forward);
+            Vector3 surfaceForward = Vector3.Cross(surfaceRight, hit.normal);
             finalPosition = hit.point + (hit.normal * (TrailsSettings.raceCarPainting.puckHeightAboveGround));
 
-            transform.rotation = Quaternion.LookRotation(vector2, hit.normal);
+            transform.rotation = Quaternion.LookRotation(surfaceForward, hit.normal);
             transform.position = finalPosition;
 
             if(TrailsSettings.raceCarPainting.raycastDebuggingEnabled){
