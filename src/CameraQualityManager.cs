@@ -10,7 +10,7 @@ using Calnelia.ScreenEffects;
 public class CameraQualityManager : BaseQualitySelector {
 	void setEffect<ty>(bool enabled) where ty : MonoBehaviour
 	{
-		MonoBehaviour b = GetComponent<ty>() as MonoBehaviour;
+		MonoBehaviour b = GetComponent<ty>();
 		if(b) {
 			b.enabled = enabled;
 		}

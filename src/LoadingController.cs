@@ -919,7 +919,7 @@ public class LoadingController : MonoBehaviour
                 {
                     GameObject existingPlayerControllerPrefab = TrailsSettings.networking.playerControllerPrefab.gameObject;
                     existingPlayerControllerPrefab.SetActive(false);
-                    GameObject playerControllerInstance = Instantiate(existingPlayerControllerPrefab) as GameObject;
+                    GameObject playerControllerInstance = Instantiate(existingPlayerControllerPrefab);
                     existingPlayerControllerPrefab.SetActive(true);
 
                     TrailsPlayerController playerController = playerControllerInstance.GetComponent<TrailsPlayerController>();
@@ -978,7 +978,7 @@ public class LoadingController : MonoBehaviour
             {
                 GameObject existingPlayerControllerPrefab = TrailsSettings.networking.playerControllerPrefab.gameObject;
                 existingPlayerControllerPrefab.SetActive(false);
-                GameObject playerControllerInstance = Instantiate(existingPlayerControllerPrefab) as GameObject;
+                GameObject playerControllerInstance = Instantiate(existingPlayerControllerPrefab);
                 existingPlayerControllerPrefab.SetActive(true);
 
                 TrailsPlayerController playerController = playerControllerInstance.GetComponent<TrailsPlayerController>();
@@ -1038,7 +1038,7 @@ public class LoadingController : MonoBehaviour
 
             GameObject raceCarPrefab = TrailsSettings.networking.raceCarPrefab.gameObject;
             raceCarPrefab.SetActive(false);
-            GameObject raceCarInstance = Instantiate(raceCarPrefab) as GameObject;
+            GameObject raceCarInstance = Instantiate(raceCarPrefab);
             raceCarPrefab.SetActive(true);
 
             RaceCar raceCar = raceCarInstance.GetComponent<RaceCar>();

@@ -154,7 +154,7 @@ public class LobbyControllerNetworkSync : MonoBehaviour {
         changedPropertiesHashtable[cTrackNumOfLapsVotingOption0Key] = (int)owner.trackNumOfLapsVotingOption0;
       }
     if (owner.trackRaceModeVotingOption0 != null && (!onlyBroadcastChanges || !lastSyncedState.ContainsKey(cRaceModeVotingOption0Key) || (string)lastSyncedState[cRaceModeVotingOption0Key] != owner.trackRaceModeVotingOption0.GUID)) {
-        changedPropertiesHashtable[cRaceModeVotingOption0Key] = (string)owner.trackRaceModeVotingOption0.GUID;
+        changedPropertiesHashtable[cRaceModeVotingOption0Key] = owner.trackRaceModeVotingOption0.GUID;
       }
 
     if (!onlyBroadcastChanges || !lastSyncedState.ContainsKey(cTrackIdVotingOption1Key) || (string)lastSyncedState[cTrackIdVotingOption1Key] != owner.trackIdVotingOption1) {

@@ -72,7 +72,7 @@ public class PaintPuck : MonoBehaviour
         // enable asset again in case we need to it in future
         assetGO.SetActive(true);
 
-        PaintPuck puck = obj.GetComponent<PaintPuck>() as PaintPuck;
+        PaintPuck puck = obj.GetComponent<PaintPuck>();
 
         UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(obj, (LoadingController.dynamicObjectsScene));
 
@@ -113,7 +113,7 @@ public class PaintPuck : MonoBehaviour
         // enable asset again in case we need to it in future
         assetGO.SetActive(true);
 
-        PaintPuck puck = obj.GetComponent<PaintPuck>() as PaintPuck;
+        PaintPuck puck = obj.GetComponent<PaintPuck>();
 
         UnityEngine.SceneManagement.SceneManager.MoveGameObjectToScene(obj, (LoadingController.dynamicObjectsScene));
 

@@ -64,7 +64,7 @@ public class PaintRefillSpawner : MonoBehaviour
         paintRefillBoxes = new List<VolumeController>();
         for (int i = 0; i < maxNumOfPaintRefillsInCache; i++)
         {
-            GameObject newRefillObj = Instantiate(paintRefillPrefab.gameObject) as GameObject;
+            GameObject newRefillObj = Instantiate(paintRefillPrefab.gameObject);
             newRefillObj.name = paintRefillPrefab.name + " " + i;
             newRefillObj.transform.parent = container;
             VolumeController newRefill = newRefillObj.GetComponent<VolumeController>();

@@ -197,7 +197,7 @@ public class PhotonNetworkManager : Photon.PunBehaviour
 		{
 			// The preference is read from the save of the player holding UI control.
 			TrailsPlayerController localPlayer = TrailsPlayerController.GetPlayerControllerWithUIControl();
-			SavedData saveData = (SavedData)localPlayer.saveData.saveGameData;
+			SavedData saveData = localPlayer.saveData.saveGameData;
 
 			CrossPlatformPlayType crossPlatformPlayType = (CrossPlatformPlayType)saveData.getSavedDataForKeyAsUInt( TrailsSettings.saveGame.keyForCrossPlatformPlayType );
 			if( crossPlatformPlayType == CrossPlatformPlayType.EnabledAgainstPS4AndPCOnly )
@@ -245,7 +245,7 @@ public class PhotonNetworkManager : Photon.PunBehaviour
 
 		// Needed for the stored matchmaking region read below.
 		TrailsPlayerController localPlayer = TrailsPlayerController.GetPlayerControllerWithUIControl();
-		SavedData saveData = (SavedData)localPlayer.saveData.saveGameData;
+		SavedData saveData = localPlayer.saveData.saveGameData;
 
 		
 		// we do not auto-join a lobby, we want to get the best region first

@@ -534,9 +534,9 @@ namespace Calnelia.Trails
             }
             else
             {
-                MeshFilter filter = (MeshFilter)Components[0].GetComponent<MeshFilter>();
+                MeshFilter filter = Components[0].GetComponent<MeshFilter>();
                 // A single result is duplicated straight under parent, without a container.
-                GameObject trackSurface = ((Component)Components[0]).gameObject.DuplicateGameObject(parent, false);
+                GameObject trackSurface = Components[0].gameObject.DuplicateGameObject(parent, false);
                 trackSurface.name = Components[0].name;
                 trackSurface.GetComponent<CGMeshResource>().Destroy();
                 trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.sharedMesh) as Mesh;
