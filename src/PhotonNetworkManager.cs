@@ -629,7 +629,7 @@ public class PhotonNetworkManager : Photon.PunBehaviour
 			// these are the properties that will be visible to the lobby users, they will not
 			// see room properties that are not listed here.
 
-			roomOptions.CustomRoomPropertiesForLobby = new string[] { "C0", "C1", "C2" };
+			roomOptions.CustomRoomPropertiesForLobby = new string[] { LobbyControllerNetworkSync.cPhotonRoomEloProperty, LobbyControllerNetworkSync.cPhotonRoomPlayerCountProperty, LobbyControllerNetworkSync.cPhotonRoomPlayerListProperty };
 			Debug.Log( "No random room found to join, creating a new room..." );
 			roomOptions.MaxPlayers = (byte)TrailsSettings.networking.matchmakingMaximumPlayerCount;
 
