@@ -115,7 +115,7 @@ public class StringUtility : MonoBehaviour
 
 	public static string getLocalisedString(string stringToLocalise, CalneliaSystemLanguage languageToForce = CalneliaSystemLanguage.Unknown)
 	{
-		CalneliaSystemLanguage calneliaSystemLanguage = ((languageToForce != 0) ? languageToForce : PlatformService.hardware.CurrentSystemLanguage);
+		CalneliaSystemLanguage calneliaSystemLanguage = ((languageToForce != CalneliaSystemLanguage.Unknown) ? languageToForce : PlatformService.hardware.CurrentSystemLanguage);
 		string text = ConvertCalneliaSystemLanguageToI2LanguageCode(calneliaSystemLanguage);
 		string languageFromCode = LocalizationManager.GetLanguageFromCode(text);
 		if (LocalizationManager.CurrentLanguage != languageFromCode && LocalizationManager.HasLanguage(languageFromCode))
@@ -180,26 +180,26 @@ public class StringUtility : MonoBehaviour
 			switch (button)
 			{
 			case InputControlType.Action1:
-				num = 8;
+				num = ps4CrossButtonIndex;
 				break;
 			case InputControlType.Action2:
-				num = 7;
+				num = ps4CircleButtonIndex;
 				break;
 			case InputControlType.Action3:
-				num = 11;
+				num = ps4SquareButtonIndex;
 				break;
 			case InputControlType.Action4:
-				num = 12;
+				num = ps4TriangleButtonIndex;
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
 			case InputControlType.MoveX:
-				num = 9;
+				num = ps4DPadLeftRightIndex;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
 			case InputControlType.DPadY:
-				num = 10;
+				num = ps4DPadUpDownIndex;
 				break;
 			default:
 				Debug.LogError("Uncaught button type (Playstation): " + button);
@@ -211,26 +211,26 @@ public class StringUtility : MonoBehaviour
 			switch (button)
 			{
 			case InputControlType.Action1:
-				num = 30;
+				num = xboxOneAButtonIndex;
 				break;
 			case InputControlType.Action2:
-				num = 31;
+				num = xboxOneBButtonIndex;
 				break;
 			case InputControlType.Action3:
-				num = 35;
+				num = xboxOneXButtonIndex;
 				break;
 			case InputControlType.Action4:
-				num = 36;
+				num = xboxOneYButtonIndex;
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
 			case InputControlType.MoveX:
-				num = 32;
+				num = xboxOneDPadLeftRightIndex;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
 			case InputControlType.DPadY:
-				num = 33;
+				num = xboxOneDPadUpDownIndex;
 				break;
 			default:
 				Debug.LogError("Uncaught button type (Xbox): " + button);
@@ -242,26 +242,26 @@ public class StringUtility : MonoBehaviour
 			switch (button)
 			{
 			case InputControlType.Action1:
-				num = 1;
+				num = genericAButtonIndex;
 				break;
 			case InputControlType.Action2:
-				num = 2;
+				num = genericBButtonIndex;
 				break;
 			case InputControlType.Action3:
-				num = 5;
+				num = genericXButtonIndex;
 				break;
 			case InputControlType.Action4:
-				num = 6;
+				num = genericYButtonIndex;
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
 			case InputControlType.MoveX:
-				num = 3;
+				num = genericDPadLeftRightIndex;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
 			case InputControlType.DPadY:
-				num = 4;
+				num = genericDPadUpDownIndex;
 				break;
 			default:
 				Debug.LogError("Uncaught button type (generic): " + button);
@@ -273,12 +273,12 @@ public class StringUtility : MonoBehaviour
 
 	public static int GetFontSpriteIndexForCrossPlatformIcon()
 	{
-		return 0;
+		return crossPlatformIconIndex;
 	}
 
 	public static int GetFontSpriteIndexForLocalPlayerIcon()
 	{
-		return 15;
+		return localPlayerIconIndex;
 	}
 
 	public static string getFormattedTime(float timeInSeconds)
@@ -363,7 +363,7 @@ public class StringUtility : MonoBehaviour
 
 	public static string getFormattedSpeed(float speedInMetresPerSecond, bool useMetric)
 	{
-		float num = (useMetric ? 3.6f : 2.2369363f) * speedInMetresPerSecond;
+		float num = (useMetric ? metresPerSecondToKilometresPerHour : metresPerSecondToMilesPerHour) * speedInMetresPerSecond;
 		string text = (useMetric ? "kph" : "mph");
 		int num2 = Mathf.FloorToInt(num);
 		int num3 = (int)(num * 100f);
