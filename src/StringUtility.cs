@@ -116,8 +116,8 @@ public class StringUtility : MonoBehaviour
 	public static string getLocalisedString(string stringToLocalise, CalneliaSystemLanguage languageToForce = CalneliaSystemLanguage.Unknown)
 	{
 		CalneliaSystemLanguage calneliaSystemLanguage = ((languageToForce != CalneliaSystemLanguage.Unknown) ? languageToForce : PlatformService.hardware.CurrentSystemLanguage);
-		string text = ConvertCalneliaSystemLanguageToI2LanguageCode(calneliaSystemLanguage);
-		string languageFromCode = LocalizationManager.GetLanguageFromCode(text);
+		string languageCode = ConvertCalneliaSystemLanguageToI2LanguageCode(calneliaSystemLanguage);
+		string languageFromCode = LocalizationManager.GetLanguageFromCode(languageCode);
 		if (LocalizationManager.CurrentLanguage != languageFromCode && LocalizationManager.HasLanguage(languageFromCode))
 		{
 			LocalizationManager.CurrentLanguage = languageFromCode;
@@ -162,7 +162,7 @@ public class StringUtility : MonoBehaviour
 
 	public static string getStringCodeForInputButton(InputControlType button, InputDevice inputDevice = null)
 	{
-		int num = -1;
+		int spriteIndex = -1;
 		RuntimePlatform platformButtonsForDevice = GetPlatformButtonsForDevice(inputDevice);
 		if (PlatformService.hardware.ShouldSwapSubmitAndCancelButtonsInUI)
 		{
@@ -180,26 +180,26 @@ public class StringUtility : MonoBehaviour
 			switch (button)
 			{
 			case InputControlType.Action1:
-				num = ps4CrossButtonIndex;
+				spriteIndex = ps4CrossButtonIndex;
 				break;
 			case InputControlType.Action2:
-				num = ps4CircleButtonIndex;
+				spriteIndex = ps4CircleButtonIndex;
 				break;
 			case InputControlType.Action3:
-				num = ps4SquareButtonIndex;
+				spriteIndex = ps4SquareButtonIndex;
 				break;
 			case InputControlType.Action4:
-				num = ps4TriangleButtonIndex;
+				spriteIndex = ps4TriangleButtonIndex;
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
 			case InputControlType.MoveX:
-				num = ps4DPadLeftRightIndex;
+				spriteIndex = ps4DPadLeftRightIndex;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
 			case InputControlType.DPadY:
-				num = ps4DPadUpDownIndex;
+				spriteIndex = ps4DPadUpDownIndex;
 				break;
 			default:
 				Debug.LogError("Uncaught button type (Playstation): " + button);
@@ -211,26 +211,26 @@ public class StringUtility : MonoBehaviour
 			switch (button)
 			{
 			case InputControlType.Action1:
-				num = xboxOneAButtonIndex;
+				spriteIndex = xboxOneAButtonIndex;
 				break;
 			case InputControlType.Action2:
-				num = xboxOneBButtonIndex;
+				spriteIndex = xboxOneBButtonIndex;
 				break;
 			case InputControlType.Action3:
-				num = xboxOneXButtonIndex;
+				spriteIndex = xboxOneXButtonIndex;
 				break;
 			case InputControlType.Action4:
-				num = xboxOneYButtonIndex;
+				spriteIndex = xboxOneYButtonIndex;
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
 			case InputControlType.MoveX:
-				num = xboxOneDPadLeftRightIndex;
+				spriteIndex = xboxOneDPadLeftRightIndex;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
 			case InputControlType.DPadY:
-				num = xboxOneDPadUpDownIndex;
+				spriteIndex = xboxOneDPadUpDownIndex;
 				break;
 			default:
 				Debug.LogError("Uncaught button type (Xbox): " + button);
@@ -242,33 +242,33 @@ public class StringUtility : MonoBehaviour
 			switch (button)
 			{
 			case InputControlType.Action1:
-				num = genericAButtonIndex;
+				spriteIndex = genericAButtonIndex;
 				break;
 			case InputControlType.Action2:
-				num = genericBButtonIndex;
+				spriteIndex = genericBButtonIndex;
 				break;
 			case InputControlType.Action3:
-				num = genericXButtonIndex;
+				spriteIndex = genericXButtonIndex;
 				break;
 			case InputControlType.Action4:
-				num = genericYButtonIndex;
+				spriteIndex = genericYButtonIndex;
 				break;
 			case InputControlType.DPadLeft:
 			case InputControlType.DPadRight:
 			case InputControlType.MoveX:
-				num = genericDPadLeftRightIndex;
+				spriteIndex = genericDPadLeftRightIndex;
 				break;
 			case InputControlType.DPadUp:
 			case InputControlType.DPadDown:
 			case InputControlType.DPadY:
-				num = genericDPadUpDownIndex;
+				spriteIndex = genericDPadUpDownIndex;
 				break;
 			default:
 				Debug.LogError("Uncaught button type (generic): " + button);
 				return string.Empty;
 			}
 		}
-		return "<sprite=" + num + ">";
+		return "<sprite=" + spriteIndex + ">";
 	}
 
 	public static int GetFontSpriteIndexForCrossPlatformIcon()
@@ -284,103 +284,103 @@ public class StringUtility : MonoBehaviour
 	public static string getFormattedTime(float timeInSeconds)
 	{
 		timeInSeconds = Mathf.Clamp(timeInSeconds, 0f, 599940f);
-		int num = (int)(timeInSeconds * 100f);
-		int num2 = num / 6000;
-		int num3 = num % 6000 / 100;
-		int num4 = num % 100;
+		int hundredthsTotal = (int)(timeInSeconds * 100f);
+		int minutes = hundredthsTotal / 6000;
+		int seconds = hundredthsTotal % 6000 / 100;
+		int hundredths = hundredthsTotal % 100;
 		if (formattedTimeStringBuilder == null)
 		{
 			formattedTimeStringBuilder = new StringBuilder(12, 12);
 		}
 		formattedTimeStringBuilder.Length = 0;
-		if (num2 < 10)
+		if (minutes < 10)
 		{
 			formattedTimeStringBuilder.Append("0");
 		}
-		formattedTimeStringBuilder.Append(num2.ToString());
+		formattedTimeStringBuilder.Append(minutes.ToString());
 		formattedTimeStringBuilder.Append(":");
-		if (num3 < 10)
+		if (seconds < 10)
 		{
 			formattedTimeStringBuilder.Append("0");
 		}
-		formattedTimeStringBuilder.Append(num3.ToString());
+		formattedTimeStringBuilder.Append(seconds.ToString());
 		formattedTimeStringBuilder.Append(".");
-		if (num4 < 10)
+		if (hundredths < 10)
 		{
 			formattedTimeStringBuilder.Append("0");
 		}
-		formattedTimeStringBuilder.Append(num4.ToString());
+		formattedTimeStringBuilder.Append(hundredths.ToString());
 		return formattedTimeStringBuilder.ToString();
 	}
 
 	public static string getFormattedTimeNoMinutes(float timeInSeconds)
 	{
-		int num = (int)(timeInSeconds * 100f);
-		int num2 = num % 6000 / 100;
-		int num3 = num % 100;
+		int hundredthsTotal = (int)(timeInSeconds * 100f);
+		int seconds = hundredthsTotal % 6000 / 100;
+		int hundredths = hundredthsTotal % 100;
 		if (formattedTimeNoMinutesStringBuilder == null)
 		{
 			formattedTimeNoMinutesStringBuilder = new StringBuilder(6, 6);
 		}
 		formattedTimeNoMinutesStringBuilder.Length = 0;
-		if (num2 < 10)
+		if (seconds < 10)
 		{
 			formattedTimeNoMinutesStringBuilder.Append("0");
 		}
-		formattedTimeNoMinutesStringBuilder.Append(num2.ToString());
+		formattedTimeNoMinutesStringBuilder.Append(seconds.ToString());
 		formattedTimeNoMinutesStringBuilder.Append(".");
-		if (num3 < 10)
+		if (hundredths < 10)
 		{
 			formattedTimeNoMinutesStringBuilder.Append("0");
 		}
-		formattedTimeNoMinutesStringBuilder.Append(num3.ToString());
+		formattedTimeNoMinutesStringBuilder.Append(hundredths.ToString());
 		return formattedTimeNoMinutesStringBuilder.ToString();
 	}
 
 	public static string getFormattedTimeNoMilliseconds(float timeInSeconds)
 	{
-		int num = (int)(timeInSeconds * 100f);
-		int num2 = num / 6000;
-		int num3 = num % 6000 / 100;
+		int hundredthsTotal = (int)(timeInSeconds * 100f);
+		int minutes = hundredthsTotal / 6000;
+		int seconds = hundredthsTotal % 6000 / 100;
 		if (formattedTimeStringBuilder == null)
 		{
 			formattedTimeStringBuilder = new StringBuilder(12, 12);
 		}
 		formattedTimeStringBuilder.Length = 0;
-		if (num2 < 10)
+		if (minutes < 10)
 		{
 			formattedTimeStringBuilder.Append("0");
 		}
-		formattedTimeStringBuilder.Append(num2.ToString());
+		formattedTimeStringBuilder.Append(minutes.ToString());
 		formattedTimeStringBuilder.Append(":");
-		if (num3 < 10)
+		if (seconds < 10)
 		{
 			formattedTimeStringBuilder.Append("0");
 		}
-		formattedTimeStringBuilder.Append(num3.ToString());
+		formattedTimeStringBuilder.Append(seconds.ToString());
 		return formattedTimeStringBuilder.ToString();
 	}
 
 	public static string getFormattedSpeed(float speedInMetresPerSecond, bool useMetric)
 	{
-		float num = (useMetric ? metresPerSecondToKilometresPerHour : metresPerSecondToMilesPerHour) * speedInMetresPerSecond;
-		string text = (useMetric ? "kph" : "mph");
-		int num2 = Mathf.FloorToInt(num);
-		int num3 = (int)(num * 100f);
-		int num4 = num3 % 100;
+		float speed = (useMetric ? metresPerSecondToKilometresPerHour : metresPerSecondToMilesPerHour) * speedInMetresPerSecond;
+		string unit = (useMetric ? "kph" : "mph");
+		int wholeSpeed = Mathf.FloorToInt(speed);
+		int speedInHundredths = (int)(speed * 100f);
+		int hundredths = speedInHundredths % 100;
 		if (formattedSpeedStringBuilder == null)
 		{
 			formattedSpeedStringBuilder = new StringBuilder(12, 12);
 		}
 		formattedSpeedStringBuilder.Length = 0;
-		formattedSpeedStringBuilder.Append(num2.ToString());
+		formattedSpeedStringBuilder.Append(wholeSpeed.ToString());
 		formattedSpeedStringBuilder.Append(".");
-		if (num4 >= 0 && num4 < 10)
+		if (hundredths >= 0 && hundredths < 10)
 		{
 			formattedSpeedStringBuilder.Append("0");
 		}
-		formattedSpeedStringBuilder.Append(num4.ToString());
-		formattedSpeedStringBuilder.Append(text);
+		formattedSpeedStringBuilder.Append(hundredths.ToString());
+		formattedSpeedStringBuilder.Append(unit);
 		return formattedSpeedStringBuilder.ToString();
 	}
 
@@ -435,19 +435,19 @@ public class StringUtility : MonoBehaviour
 
 	public static char GetHexCharFromInt(int num)
 	{
-		string text = "0123456789ABCDEF";
-		num = Mathf.Clamp(num, 0, text.Length - 1);
-		return text[num];
+		string hexDigits = "0123456789ABCDEF";
+		num = Mathf.Clamp(num, 0, hexDigits.Length - 1);
+		return hexDigits[num];
 	}
 
 	public static string GetHexCodeFromColour(Color32 colour)
 	{
-		char hexCharFromInt = GetHexCharFromInt(Mathf.FloorToInt(colour.r / 16));
-		char hexCharFromInt2 = GetHexCharFromInt(Mathf.RoundToInt(colour.r % 16));
-		char hexCharFromInt3 = GetHexCharFromInt(Mathf.FloorToInt(colour.g / 16));
-		char hexCharFromInt4 = GetHexCharFromInt(Mathf.RoundToInt(colour.g % 16));
-		char hexCharFromInt5 = GetHexCharFromInt(Mathf.FloorToInt(colour.b / 16));
-		char hexCharFromInt6 = GetHexCharFromInt(Mathf.RoundToInt(colour.b % 16));
-		return new string(new char[6] { hexCharFromInt, hexCharFromInt2, hexCharFromInt3, hexCharFromInt4, hexCharFromInt5, hexCharFromInt6 });
+		char redHigh = GetHexCharFromInt(Mathf.FloorToInt(colour.r / 16));
+		char redLow = GetHexCharFromInt(Mathf.RoundToInt(colour.r % 16));
+		char greenHigh = GetHexCharFromInt(Mathf.FloorToInt(colour.g / 16));
+		char greenLow = GetHexCharFromInt(Mathf.RoundToInt(colour.g % 16));
+		char blueHigh = GetHexCharFromInt(Mathf.FloorToInt(colour.b / 16));
+		char blueLow = GetHexCharFromInt(Mathf.RoundToInt(colour.b % 16));
+		return new string(new char[6] { redHigh, redLow, greenHigh, greenLow, blueHigh, blueLow });
 	}
 }
