@@ -4,10 +4,10 @@ public static class TransformUtility
 {
 	public static void FindChildComponent<T>(this Transform transform, string childName, out T reference) where T : Component
 	{
-		Transform transform2 = transform.Find(childName);
-		if (transform2 != null)
+		Transform child = transform.Find(childName);
+		if (child != null)
 		{
-			reference = transform2.GetComponent<T>();
+			reference = child.GetComponent<T>();
 		}
 		else
 		{
@@ -17,27 +17,27 @@ public static class TransformUtility
 
 	public static T FindChildComponent<T>(this Transform transform, string childName) where T : Component
 	{
-		Transform transform2 = transform.Find(childName);
-		if (transform2 != null)
+		Transform child = transform.Find(childName);
+		if (child != null)
 		{
-			return transform2.GetComponent<T>();
+			return child.GetComponent<T>();
 		}
 		return null;
 	}
 
 	public static string ToSceneString(this Transform transform, bool includeParentPath = true)
 	{
-		Transform transform2 = transform.parent;
-		string text = transform.gameObject.name + "." + transform.gameObject.scene.name;
-		if (!includeParentPath || transform2 == null)
+		Transform ancestor = transform.parent;
+		string nameInScene = transform.gameObject.name + "." + transform.gameObject.scene.name;
+		if (!includeParentPath || ancestor == null)
 		{
-			return text;
+			return nameInScene;
 		}
-		string text2 = transform2.gameObject.name + ".";
-		for (transform2 = transform2.parent; transform2 != null; transform2 = transform2.parent)
+		string parentPath = ancestor.gameObject.name + ".";
+		for (ancestor = ancestor.parent; ancestor != null; ancestor = ancestor.parent)
 		{
-			text2 = transform2.gameObject.name + "." + text2;
+			parentPath = ancestor.gameObject.name + "." + parentPath;
 		}
-		return text2 + text;
+		return parentPath + nameInScene;
 	}
 }
