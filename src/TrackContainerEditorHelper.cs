@@ -28,9 +28,9 @@ public class TrackContainerEditorHelper : MonoBehaviour
     /// </summary>
     private void Reset()
     {
-        int x = 19;
-        targetTrackExtrusionPathResolution = x;
-        targetTrackExtrusionCrossResolution = x;
+        int defaultResolution = 19;
+        targetTrackExtrusionPathResolution = defaultResolution;
+        targetTrackExtrusionCrossResolution = defaultResolution;
         shouldOptimisePath = shouldOptimiseCross = true;
     }
 }
