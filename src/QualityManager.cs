@@ -271,15 +271,15 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.cosmeticsDisabled = !QualityManager.cosmeticsDisabled;
     Debug.Log((object) ("Cosmetic scenes disabled: " + (object) QualityManager.cosmeticsDisabled));
-    using (List<string>.Enumerator enumerator1 = TrackContainer.instance.trackSettings.cosmeticScenes.ToList().GetEnumerator())
+    using (List<string>.Enumerator sceneNameEnumerator = TrackContainer.instance.trackSettings.cosmeticScenes.ToList().GetEnumerator())
     {
-      while (enumerator1.MoveNext())
+      while (sceneNameEnumerator.MoveNext())
       {
-        Scene sceneByName = SceneManager.GetSceneByName(enumerator1.Current);
-        using (IEnumerator<GameObject> enumerator2 = sceneByName.GetRootGameObjects().AsEnumerable<GameObject>().GetEnumerator())
+        Scene sceneByName = SceneManager.GetSceneByName(sceneNameEnumerator.Current);
+        using (IEnumerator<GameObject> rootObjectEnumerator = sceneByName.GetRootGameObjects().AsEnumerable<GameObject>().GetEnumerator())
         {
-          while (enumerator2.MoveNext())
-            enumerator2.Current.SetActive(!QualityManager.cosmeticsDisabled);
+          while (rootObjectEnumerator.MoveNext())
+            rootObjectEnumerator.Current.SetActive(!QualityManager.cosmeticsDisabled);
         }
       }
     }
@@ -289,18 +289,18 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.uiDisabled = !QualityManager.uiDisabled;
     Debug.Log((object) ("UI disabled: " + (object) QualityManager.uiDisabled));
-    GameObject gameObject1 = GameObject.Find("FrontendUICanvas");
-    if ((Object) gameObject1)
-      gameObject1.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
-    GameObject gameObject2 = GameObject.Find("InGameUICanvas");
-    if ((Object) gameObject2)
-      gameObject2.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
-    GameObject gameObject3 = GameObject.Find("LoadingUICanvas");
-    if ((Object) gameObject3)
-      gameObject3.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
-    GameObject gameObject4 = GameObject.Find("SharedUICanvas");
-    if ((Object) gameObject4)
-      gameObject4.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
+    GameObject frontendUICanvas = GameObject.Find("FrontendUICanvas");
+    if ((Object) frontendUICanvas)
+      frontendUICanvas.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
+    GameObject inGameUICanvas = GameObject.Find("InGameUICanvas");
+    if ((Object) inGameUICanvas)
+      inGameUICanvas.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
+    GameObject loadingUICanvas = GameObject.Find("LoadingUICanvas");
+    if ((Object) loadingUICanvas)
+      loadingUICanvas.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
+    GameObject sharedUICanvas = GameObject.Find("SharedUICanvas");
+    if ((Object) sharedUICanvas)
+      sharedUICanvas.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
     foreach (ChaseCameraUI chaseCameraUi in Object.FindObjectsOfType<ChaseCameraUI>())
       ((Behaviour) chaseCameraUi.canvas).enabled = !QualityManager.uiDisabled;
   }
@@ -341,7 +341,7 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.allBarriersDisabled = !QualityManager.allBarriersDisabled;
     Debug.Log((object) ("Barriers disabled: " + (object) QualityManager.allBarriersDisabled));
-    string[] strArray = new string[5]
+    string[] namePatterns = new string[5]
     {
       "CosmeticsBarriers",
       "CosmeticBarriers",
@@ -353,9 +353,9 @@ public class QualityManager : MonoBehaviour
     {
       if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
       {
-        foreach (string str in strArray)
+        foreach (string namePattern in namePatterns)
         {
-          if (resource.gameObject.name.Contains(str))
+          if (resource.gameObject.name.Contains(namePattern))
           {
             resource.gameObject.SetActive(!QualityManager.allBarriersDisabled);
             break;
@@ -369,7 +369,7 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.holoBarriersDisabled = !QualityManager.holoBarriersDisabled;
     Debug.Log((object) ("Holo barriers disabled: " + (object) QualityManager.holoBarriersDisabled));
-    string[] strArray = new string[3]
+    string[] namePatterns = new string[3]
     {
       "BarriersHolo",
       "HoloWall",
@@ -379,9 +379,9 @@ public class QualityManager : MonoBehaviour
     {
       if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
       {
-        foreach (string str in strArray)
+        foreach (string namePattern in namePatterns)
         {
-          if (resource.gameObject.name.Contains(str))
+          if (resource.gameObject.name.Contains(namePattern))
           {
             resource.gameObject.SetActive(!QualityManager.holoBarriersDisabled);
             break;
@@ -395,7 +395,7 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.smallSceneryObjectsDisabled = !QualityManager.smallSceneryObjectsDisabled;
     Debug.Log((object) ("Small scenery objects disabled: " + (object) QualityManager.smallSceneryObjectsDisabled));
-    string[] strArray = new string[19]
+    string[] namePatterns = new string[19]
     {
       "Rocks",
       "Boulders",
@@ -421,9 +421,9 @@ public class QualityManager : MonoBehaviour
     {
       if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
       {
-        foreach (string str in strArray)
+        foreach (string namePattern in namePatterns)
         {
-          if (resource.gameObject.name.Contains(str))
+          if (resource.gameObject.name.Contains(namePattern))
           {
             resource.gameObject.SetActive(!QualityManager.smallSceneryObjectsDisabled);
             break;
@@ -437,7 +437,7 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.bigSceneryObjectsDisabled = !QualityManager.bigSceneryObjectsDisabled;
     Debug.Log((object) ("Big scenery objects disabled: " + (object) QualityManager.bigSceneryObjectsDisabled));
-    string[] strArray = new string[23]
+    string[] namePatterns = new string[23]
     {
       "Goliath",
       "Cogs",
@@ -467,9 +467,9 @@ public class QualityManager : MonoBehaviour
     {
       if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
       {
-        foreach (string str in strArray)
+        foreach (string namePattern in namePatterns)
         {
-          if (resource.gameObject.name.Contains(str))
+          if (resource.gameObject.name.Contains(namePattern))
           {
             resource.gameObject.SetActive(!QualityManager.bigSceneryObjectsDisabled);
             break;
@@ -485,8 +485,8 @@ public class QualityManager : MonoBehaviour
     Debug.Log((object) ("Paint gates disabled: " + (object) QualityManager.paintGatesDisabled));
     foreach (PaintGate paintGate in Object.FindObjectsOfType<PaintGate>())
     {
-      foreach (Renderer componentsInChild in paintGate.GetComponentsInChildren<MeshRenderer>())
-        componentsInChild.enabled = !QualityManager.paintGatesDisabled;
+      foreach (Renderer meshRenderer in paintGate.GetComponentsInChildren<MeshRenderer>())
+        meshRenderer.enabled = !QualityManager.paintGatesDisabled;
     }
   }
 
@@ -502,14 +502,14 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.terrainDisabled = !QualityManager.terrainDisabled;
     Debug.Log((object) ("Terrain disabled: " + (object) QualityManager.terrainDisabled));
-    string[] strArray = new string[1]{ "Terrain" };
+    string[] namePatterns = new string[1]{ "Terrain" };
     foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
     {
       if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
       {
-        foreach (string str in strArray)
+        foreach (string namePattern in namePatterns)
         {
-          if (resource.gameObject.name.Contains(str))
+          if (resource.gameObject.name.Contains(namePattern))
           {
             resource.gameObject.SetActive(!QualityManager.terrainDisabled);
             break;
@@ -523,14 +523,14 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.flagsDisabled = !QualityManager.flagsDisabled;
     Debug.Log((object) ("Flags disabled: " + (object) QualityManager.flagsDisabled));
-    string[] strArray = new string[1]{ "Flags" };
+    string[] namePatterns = new string[1]{ "Flags" };
     foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
     {
       if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded)
       {
-        foreach (string str in strArray)
+        foreach (string namePattern in namePatterns)
         {
-          if (resource.gameObject.name.Contains(str))
+          if (resource.gameObject.name.Contains(namePattern))
           {
             resource.gameObject.SetActive(!QualityManager.flagsDisabled);
             break;
@@ -543,8 +543,8 @@ public class QualityManager : MonoBehaviour
   public static void ToggleTrackSurface()
   {
     QualityManager.trackSurfaceDisabled = !QualityManager.trackSurfaceDisabled;
-    foreach (Renderer componentsInChild in Object.FindObjectOfType<TrackSurfaceHexManager>().transform.GetComponentsInChildren<MeshRenderer>())
-      componentsInChild.enabled = !QualityManager.trackSurfaceDisabled;
+    foreach (Renderer meshRenderer in Object.FindObjectOfType<TrackSurfaceHexManager>().transform.GetComponentsInChildren<MeshRenderer>())
+      meshRenderer.enabled = !QualityManager.trackSurfaceDisabled;
   }
 
   public static void ToggleSplineControllers()
@@ -562,10 +562,10 @@ public class QualityManager : MonoBehaviour
       Debug.Log((object) ("Enabling all objects with a name that contains: " + args.objectSearchPattern));
     else
       Debug.Log((object) ("Disabling all objects with a name that contains: " + args.objectSearchPattern));
-    string lower = args.objectSearchPattern.ToLower();
+    string lowerSearchPattern = args.objectSearchPattern.ToLower();
     foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
     {
-      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded && resource.gameObject.name.ToLower().Contains(lower))
+      if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded && resource.gameObject.name.ToLower().Contains(lowerSearchPattern))
       {
         Debug.Log((object) ((args.isEnabled ? "Enabling " : "Disabling ") + resource.gameObject.name));
         resource.gameObject.SetActive(args.isEnabled);
@@ -587,10 +587,10 @@ public class QualityManager : MonoBehaviour
       {
         foreach (Behaviour component in resource.gameObject.GetComponents<Behaviour>())
         {
-          string str = component.GetType().ToString();
-          if (str.Contains(args.componentSearchPattern))
+          string typeName = component.GetType().ToString();
+          if (typeName.Contains(args.componentSearchPattern))
           {
-            Debug.Log((object) ((args.isEnabled ? "Enabling " : "Disabling ") + str + " on " + resource.gameObject.name));
+            Debug.Log((object) ((args.isEnabled ? "Enabling " : "Disabling ") + typeName + " on " + resource.gameObject.name));
             component.enabled = args.isEnabled;
           }
         }
@@ -619,19 +619,19 @@ public class QualityManager : MonoBehaviour
   {
     this.UpdateFrameRate();
     this.RefreshQuality();
-    int index1 = 0;
-    int index2 = 0;
-    for (; index1 < QualityManager.qualitySelectors.Count; ++index1)
+    int readIndex = 0;
+    int writeIndex = 0;
+    for (; readIndex < QualityManager.qualitySelectors.Count; ++readIndex)
     {
-      if ((Object) QualityManager.qualitySelectors[index1] != (Object) null)
+      if ((Object) QualityManager.qualitySelectors[readIndex] != (Object) null)
       {
-        QualityManager.qualitySelectors[index2] = QualityManager.qualitySelectors[index1];
-        ++index2;
+        QualityManager.qualitySelectors[writeIndex] = QualityManager.qualitySelectors[readIndex];
+        ++writeIndex;
       }
     }
-    if (index2 == QualityManager.qualitySelectors.Count)
+    if (writeIndex == QualityManager.qualitySelectors.Count)
       return;
-    QualityManager.qualitySelectors.RemoveRange(index2, QualityManager.qualitySelectors.Count - index2);
+    QualityManager.qualitySelectors.RemoveRange(writeIndex, QualityManager.qualitySelectors.Count - writeIndex);
   }
 
   private void OnGUI()
@@ -654,18 +654,18 @@ public class QualityManager : MonoBehaviour
   private void RefreshQuality(bool force = false)
   {
     TrailsQualitySettings qualitySettings;
-    bool flag = ChaseCamera.chaseCameras != null && ChaseCamera.chaseCameras.Count > 1;
+    bool isSplitscreen = ChaseCamera.chaseCameras != null && ChaseCamera.chaseCameras.Count > 1;
     switch (QualityManager.selectedStandaloneQualityLevel)
     {
       case UserSelectedQualityLevel.LooksTheBest:
       default:
-        qualitySettings = flag ? this.standaloneLooksTheBestQualitySplitscreen : this.standaloneLooksTheBestQualityFullscreen;
+        qualitySettings = isSplitscreen ? this.standaloneLooksTheBestQualitySplitscreen : this.standaloneLooksTheBestQualityFullscreen;
         break;
       case UserSelectedQualityLevel.Balanced:
-        qualitySettings = flag ? this.standaloneBalancedQualitySplitscreen : this.standaloneBalancedQualityFullscreen;
+        qualitySettings = isSplitscreen ? this.standaloneBalancedQualitySplitscreen : this.standaloneBalancedQualityFullscreen;
         break;
       case UserSelectedQualityLevel.RunsTheBest:
-        qualitySettings = flag ? this.standaloneRunsTheBestQualitySplitscreen : this.standaloneRunsTheBestQualityFullscreen;
+        qualitySettings = isSplitscreen ? this.standaloneRunsTheBestQualitySplitscreen : this.standaloneRunsTheBestQualityFullscreen;
         break;
     }
     if ((Object) this.debugOverrideQuality != (Object) null)
