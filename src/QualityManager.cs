@@ -48,7 +48,7 @@ public class QualityManager : MonoBehaviour
   private int nextFrameTimeSlot;
   private float[] frameTimes = new float[30];
   private static List<BaseQualitySelector> qualitySelectors = new List<BaseQualitySelector>();
-  public static TrailsQualitySettings currentQuality = (TrailsQualitySettings) null;
+  public static TrailsQualitySettings currentQuality = null;
   public static UserSelectedQualityLevel selectedStandaloneQualityLevel = UserSelectedQualityLevel.LooksTheBest;
   private static bool cosmeticsDisabled = false;
   private static bool uiDisabled = false;
@@ -71,7 +71,7 @@ public class QualityManager : MonoBehaviour
   {
     get
     {
-      return (float) (1000.0 * this.sumFrameTime / (double) this.frameTimes.Length);
+      return (float) (1000.0 * this.sumFrameTime / this.frameTimes.Length);
     }
   }
 
@@ -79,7 +79,7 @@ public class QualityManager : MonoBehaviour
   {
     get
     {
-      return (float) this.frameTimes.Length / this.sumFrameTime;
+      return this.frameTimes.Length / this.sumFrameTime;
     }
   }
 
@@ -87,7 +87,7 @@ public class QualityManager : MonoBehaviour
   {
     QualityManager.qualitySelectors.Add(selector);
     selector.OnQualityRegistered();
-    if (!((Object) QualityManager.currentQuality != (Object) null))
+    if (!(QualityManager.currentQuality != null))
       return;
     selector.OnQualityChanged();
   }
@@ -99,7 +99,7 @@ public class QualityManager : MonoBehaviour
 
   public static void SetToFPS15()
   {
-    Debug.Log((object) "Setting to FPS15");
+    Debug.Log("Setting to FPS15");
     QualitySettings.vSyncCount = 0;
     Application.targetFrameRate = 15;
     Time.fixedDeltaTime = 0.0333333351f;
@@ -107,7 +107,7 @@ public class QualityManager : MonoBehaviour
 
   public static void SetToFPS30()
   {
-    Debug.Log((object) "Setting to FPS30");
+    Debug.Log("Setting to FPS30");
     QualitySettings.vSyncCount = 0;
     Application.targetFrameRate = 30;
     Time.fixedDeltaTime = 0.0333333351f;
@@ -115,7 +115,7 @@ public class QualityManager : MonoBehaviour
 
   public static void SetToFPS60()
   {
-    Debug.Log((object) "Setting to FPS60");
+    Debug.Log("Setting to FPS60");
     QualitySettings.vSyncCount = 0;
     Application.targetFrameRate = 60;
     Time.fixedDeltaTime = 1f / 60f;
@@ -123,7 +123,7 @@ public class QualityManager : MonoBehaviour
 
   public static void SetToFPSFree()
   {
-    Debug.Log((object) "Setting to free FPS");
+    Debug.Log("Setting to free FPS");
     QualitySettings.vSyncCount = 0;
     Application.targetFrameRate = 0;
     Time.fixedDeltaTime = 1f / 60f;
@@ -131,116 +131,116 @@ public class QualityManager : MonoBehaviour
 
   public static void SetToVSync0()
   {
-    Debug.Log((object) "Setting to vSync 0");
+    Debug.Log("Setting to vSync 0");
     QualitySettings.vSyncCount = 0;
   }
 
   public static void SetToVSync1()
   {
-    Debug.Log((object) "Setting to vSync 1");
+    Debug.Log("Setting to vSync 1");
     QualitySettings.vSyncCount = 1;
   }
 
   public static void SetToVSync2()
   {
-    Debug.Log((object) "Setting to vSync 2");
+    Debug.Log("Setting to vSync 2");
     QualitySettings.vSyncCount = 2;
   }
 
   public static void ForceStandaloneLooksTheBestFullscreenQuality()
   {
-    Debug.Log((object) "Switching to Standalone Looks The Best Fullscreen quality");
+    Debug.Log("Switching to Standalone Looks The Best Fullscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneLooksTheBestQualityFullscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceStandaloneLooksTheBestSplitscreenQuality()
   {
-    Debug.Log((object) "Switching to Standalone Looks The Best Splitscreen quality");
+    Debug.Log("Switching to Standalone Looks The Best Splitscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneLooksTheBestQualitySplitscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceStandaloneBalancedFullscreenQuality()
   {
-    Debug.Log((object) "Switching to Standalone Balanced Fullscreen quality settings");
+    Debug.Log("Switching to Standalone Balanced Fullscreen quality settings");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneBalancedQualityFullscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceStandaloneBalancedSplitscreenQuality()
   {
-    Debug.Log((object) "Switching to Standalone Balanced Splitscreen quality settings");
+    Debug.Log("Switching to Standalone Balanced Splitscreen quality settings");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneBalancedQualitySplitscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceStandaloneRunsTheBestFullscreenQuality()
   {
-    Debug.Log((object) "Switching to Standalone Runs The Best Fullscreen quality");
+    Debug.Log("Switching to Standalone Runs The Best Fullscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneRunsTheBestQualityFullscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceStandaloneRunsTheBestSplitscreenQuality()
   {
-    Debug.Log((object) "Switching to Standalone Runs The Best Splitscreen quality");
+    Debug.Log("Switching to Standalone Runs The Best Splitscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.standaloneRunsTheBestQualitySplitscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceSwitchDockedFullscreenSettings()
   {
-    Debug.Log((object) "Switching to Switch Docked Fullscreen quality");
+    Debug.Log("Switching to Switch Docked Fullscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.switchDockedQualityFullscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceSwitchDockedSplitscreenSettings()
   {
-    Debug.Log((object) "Switching to Switch Docked Splitscreen quality");
+    Debug.Log("Switching to Switch Docked Splitscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.switchDockedQualitySplitscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceSwitchHandheldFullscreenSettings()
   {
-    Debug.Log((object) "Switching to Switch Handheld Fullscreen quality");
+    Debug.Log("Switching to Switch Handheld Fullscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.switchHandheldQualityFullscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceSwitchHandheldSplitscreenSettings()
   {
-    Debug.Log((object) "Switching to Switch Handheld Splitscreen quality");
+    Debug.Log("Switching to Switch Handheld Splitscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.switchHandheldQualitySplitscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForcePS4FullscreenSettings()
   {
-    Debug.Log((object) "Switching to PS4 Fullscreen quality");
+    Debug.Log("Switching to PS4 Fullscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.ps4QualityFullscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForcePS4SplitscreenSettings()
   {
-    Debug.Log((object) "Switching to PS4 Splitscreen quality");
+    Debug.Log("Switching to PS4 Splitscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.ps4QualitySplitscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceXboxOneFullscreenSettings()
   {
-    Debug.Log((object) "Switching to Xbox One Fullscreen quality");
+    Debug.Log("Switching to Xbox One Fullscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.xboxOneQualityFullscreen;
     QualityManager.ForceRefresh();
   }
 
   public static void ForceXboxOneSplitscreenSettings()
   {
-    Debug.Log((object) "Switching to Xbox One Splitscreen quality");
+    Debug.Log("Switching to Xbox One Splitscreen quality");
     QualityManager.instance.debugOverrideQuality = QualityManager.instance.xboxOneQualitySplitscreen;
     QualityManager.ForceRefresh();
   }
@@ -263,14 +263,14 @@ public class QualityManager : MonoBehaviour
       AntialiasingModel.Settings settings = processingController.sourceProfileAsset.antialiasing.settings;
       settings.method = settings.method != AntialiasingModel.Method.Fxaa ? AntialiasingModel.Method.Fxaa : AntialiasingModel.Method.Taa;
       processingController.sourceProfileAsset.antialiasing.settings = settings;
-      Debug.Log((object) ("Changed anti-aliasing method to " + processingController.sourceProfileAsset.antialiasing.settings.method.ToString()));
+      Debug.Log("Changed anti-aliasing method to " + processingController.sourceProfileAsset.antialiasing.settings.method.ToString());
     }
   }
 
   public static void ToggleCosmeticsScenes()
   {
     QualityManager.cosmeticsDisabled = !QualityManager.cosmeticsDisabled;
-    Debug.Log((object) ("Cosmetic scenes disabled: " + (object) QualityManager.cosmeticsDisabled));
+    Debug.Log("Cosmetic scenes disabled: " + QualityManager.cosmeticsDisabled);
     using (List<string>.Enumerator sceneNameEnumerator = TrackContainer.instance.trackSettings.cosmeticScenes.ToList().GetEnumerator())
     {
       while (sceneNameEnumerator.MoveNext())
@@ -288,27 +288,27 @@ public class QualityManager : MonoBehaviour
   public static void ToggleUI()
   {
     QualityManager.uiDisabled = !QualityManager.uiDisabled;
-    Debug.Log((object) ("UI disabled: " + (object) QualityManager.uiDisabled));
+    Debug.Log("UI disabled: " + QualityManager.uiDisabled);
     GameObject frontendUICanvas = GameObject.Find("FrontendUICanvas");
-    if ((Object) frontendUICanvas)
+    if (frontendUICanvas)
       frontendUICanvas.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
     GameObject inGameUICanvas = GameObject.Find("InGameUICanvas");
-    if ((Object) inGameUICanvas)
+    if (inGameUICanvas)
       inGameUICanvas.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
     GameObject loadingUICanvas = GameObject.Find("LoadingUICanvas");
-    if ((Object) loadingUICanvas)
+    if (loadingUICanvas)
       loadingUICanvas.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
     GameObject sharedUICanvas = GameObject.Find("SharedUICanvas");
-    if ((Object) sharedUICanvas)
+    if (sharedUICanvas)
       sharedUICanvas.GetComponent<Canvas>().enabled = !QualityManager.uiDisabled;
     foreach (ChaseCameraUI chaseCameraUi in Object.FindObjectsOfType<ChaseCameraUI>())
-      ((Behaviour) chaseCameraUi.canvas).enabled = !QualityManager.uiDisabled;
+      chaseCameraUi.canvas.enabled = !QualityManager.uiDisabled;
   }
 
   public static void ToggleAllAnimators()
   {
     QualityManager.animatorsDisabled = !QualityManager.animatorsDisabled;
-    Debug.Log((object) ("Animators disabled: " + (object) QualityManager.animatorsDisabled));
+    Debug.Log("Animators disabled: " + QualityManager.animatorsDisabled);
     foreach (Behaviour behaviour in Object.FindObjectsOfType<Animator>())
       behaviour.enabled = !QualityManager.animatorsDisabled;
   }
@@ -316,7 +316,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleRaceCarCosmetics()
   {
     QualityManager.raceCarCosmeticsDisabled = !QualityManager.raceCarCosmeticsDisabled;
-    Debug.Log((object) ("RaceCar cosmetics disabled: " + (object) QualityManager.raceCarCosmeticsDisabled));
+    Debug.Log("RaceCar cosmetics disabled: " + QualityManager.raceCarCosmeticsDisabled);
     foreach (RaceCar raceCar in RaceCarService.Instance.raceCars)
       raceCar.raceCarCosmetics.gameObject.SetActive(!QualityManager.raceCarCosmeticsDisabled);
   }
@@ -324,7 +324,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleRaceCarCosmeticsMagnets()
   {
     QualityManager.raceCarCosmeticsMagnetsDisabled = !QualityManager.raceCarCosmeticsMagnetsDisabled;
-    Debug.Log((object) ("RaceCar magnets disabled: " + (object) QualityManager.raceCarCosmeticsMagnetsDisabled));
+    Debug.Log("RaceCar magnets disabled: " + QualityManager.raceCarCosmeticsMagnetsDisabled);
     foreach (RaceCar raceCar in RaceCarService.Instance.raceCars)
       raceCar.raceCarCosmetics.transform.Find("Magnets").gameObject.SetActive(!QualityManager.raceCarCosmeticsMagnetsDisabled);
   }
@@ -332,7 +332,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleRaceCarCosmeticsJets()
   {
     QualityManager.raceCarCosmeticsJetsDisabled = !QualityManager.raceCarCosmeticsJetsDisabled;
-    Debug.Log((object) ("RaceCar jets disabled: " + (object) QualityManager.raceCarCosmeticsJetsDisabled));
+    Debug.Log("RaceCar jets disabled: " + QualityManager.raceCarCosmeticsJetsDisabled);
     foreach (RaceCar raceCar in RaceCarService.Instance.raceCars)
       raceCar.raceCarCosmetics.transform.Find("RaceCarJets").gameObject.SetActive(!QualityManager.raceCarCosmeticsJetsDisabled);
   }
@@ -340,7 +340,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleAllBarriers()
   {
     QualityManager.allBarriersDisabled = !QualityManager.allBarriersDisabled;
-    Debug.Log((object) ("Barriers disabled: " + (object) QualityManager.allBarriersDisabled));
+    Debug.Log("Barriers disabled: " + QualityManager.allBarriersDisabled);
     string[] namePatterns = new string[5]
     {
       "CosmeticsBarriers",
@@ -368,7 +368,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleHoloBarriers()
   {
     QualityManager.holoBarriersDisabled = !QualityManager.holoBarriersDisabled;
-    Debug.Log((object) ("Holo barriers disabled: " + (object) QualityManager.holoBarriersDisabled));
+    Debug.Log("Holo barriers disabled: " + QualityManager.holoBarriersDisabled);
     string[] namePatterns = new string[3]
     {
       "BarriersHolo",
@@ -394,7 +394,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleSmallSceneryObjects()
   {
     QualityManager.smallSceneryObjectsDisabled = !QualityManager.smallSceneryObjectsDisabled;
-    Debug.Log((object) ("Small scenery objects disabled: " + (object) QualityManager.smallSceneryObjectsDisabled));
+    Debug.Log("Small scenery objects disabled: " + QualityManager.smallSceneryObjectsDisabled);
     string[] namePatterns = new string[19]
     {
       "Rocks",
@@ -436,7 +436,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleBigSceneryObjects()
   {
     QualityManager.bigSceneryObjectsDisabled = !QualityManager.bigSceneryObjectsDisabled;
-    Debug.Log((object) ("Big scenery objects disabled: " + (object) QualityManager.bigSceneryObjectsDisabled));
+    Debug.Log("Big scenery objects disabled: " + QualityManager.bigSceneryObjectsDisabled);
     string[] namePatterns = new string[23]
     {
       "Goliath",
@@ -482,7 +482,7 @@ public class QualityManager : MonoBehaviour
   public static void TogglePaintGates()
   {
     QualityManager.paintGatesDisabled = !QualityManager.paintGatesDisabled;
-    Debug.Log((object) ("Paint gates disabled: " + (object) QualityManager.paintGatesDisabled));
+    Debug.Log("Paint gates disabled: " + QualityManager.paintGatesDisabled);
     foreach (PaintGate paintGate in Object.FindObjectsOfType<PaintGate>())
     {
       foreach (Renderer meshRenderer in paintGate.GetComponentsInChildren<MeshRenderer>())
@@ -493,7 +493,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleLights()
   {
     QualityManager.lightsDisabled = !QualityManager.lightsDisabled;
-    Debug.Log((object) ("Lights disabled: " + (object) QualityManager.lightsDisabled));
+    Debug.Log("Lights disabled: " + QualityManager.lightsDisabled);
     foreach (Behaviour behaviour in Object.FindObjectsOfType<Light>())
       behaviour.enabled = !QualityManager.lightsDisabled;
   }
@@ -501,7 +501,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleTerrain()
   {
     QualityManager.terrainDisabled = !QualityManager.terrainDisabled;
-    Debug.Log((object) ("Terrain disabled: " + (object) QualityManager.terrainDisabled));
+    Debug.Log("Terrain disabled: " + QualityManager.terrainDisabled);
     string[] namePatterns = new string[1]{ "Terrain" };
     foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
     {
@@ -522,7 +522,7 @@ public class QualityManager : MonoBehaviour
   public static void ToggleFlags()
   {
     QualityManager.flagsDisabled = !QualityManager.flagsDisabled;
-    Debug.Log((object) ("Flags disabled: " + (object) QualityManager.flagsDisabled));
+    Debug.Log("Flags disabled: " + QualityManager.flagsDisabled);
     string[] namePatterns = new string[1]{ "Flags" };
     foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
     {
@@ -559,15 +559,15 @@ public class QualityManager : MonoBehaviour
     if (args == null || string.IsNullOrEmpty(args.objectSearchPattern))
       return;
     if (args.isEnabled)
-      Debug.Log((object) ("Enabling all objects with a name that contains: " + args.objectSearchPattern));
+      Debug.Log("Enabling all objects with a name that contains: " + args.objectSearchPattern);
     else
-      Debug.Log((object) ("Disabling all objects with a name that contains: " + args.objectSearchPattern));
+      Debug.Log("Disabling all objects with a name that contains: " + args.objectSearchPattern);
     string lowerSearchPattern = args.objectSearchPattern.ToLower();
     foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
     {
       if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded && resource.gameObject.name.ToLower().Contains(lowerSearchPattern))
       {
-        Debug.Log((object) ((args.isEnabled ? "Enabling " : "Disabling ") + resource.gameObject.name));
+        Debug.Log((args.isEnabled ? "Enabling " : "Disabling ") + resource.gameObject.name);
         resource.gameObject.SetActive(args.isEnabled);
       }
     }
@@ -578,9 +578,9 @@ public class QualityManager : MonoBehaviour
     if (args == null || string.IsNullOrEmpty(args.componentSearchPattern))
       return;
     if (args.isEnabled)
-      Debug.Log((object) ("Enabling all components with a name that contains: " + args.componentSearchPattern));
+      Debug.Log("Enabling all components with a name that contains: " + args.componentSearchPattern);
     else
-      Debug.Log((object) ("Disabling all components with a name that contains: " + args.componentSearchPattern));
+      Debug.Log("Disabling all components with a name that contains: " + args.componentSearchPattern);
     foreach (Transform resource in Resources.FindObjectsOfTypeAll(typeof (Transform)))
     {
       if (resource.gameObject.scene.IsValid() && resource.gameObject.scene.isLoaded && (string.IsNullOrEmpty(args.objectSearchPattern) || resource.gameObject.name.Contains(args.objectSearchPattern)))
@@ -590,7 +590,7 @@ public class QualityManager : MonoBehaviour
           string typeName = component.GetType().ToString();
           if (typeName.Contains(args.componentSearchPattern))
           {
-            Debug.Log((object) ((args.isEnabled ? "Enabling " : "Disabling ") + typeName + " on " + resource.gameObject.name));
+            Debug.Log((args.isEnabled ? "Enabling " : "Disabling ") + typeName + " on " + resource.gameObject.name);
             component.enabled = args.isEnabled;
           }
         }
@@ -623,7 +623,7 @@ public class QualityManager : MonoBehaviour
     int writeIndex = 0;
     for (; readIndex < QualityManager.qualitySelectors.Count; ++readIndex)
     {
-      if ((Object) QualityManager.qualitySelectors[readIndex] != (Object) null)
+      if (QualityManager.qualitySelectors[readIndex] != null)
       {
         QualityManager.qualitySelectors[writeIndex] = QualityManager.qualitySelectors[readIndex];
         ++writeIndex;
@@ -670,7 +670,7 @@ public class QualityManager : MonoBehaviour
     }
     if ((Object) this.debugOverrideQuality != (Object) null)
       qualitySettings = this.debugOverrideQuality;
-    if (!((Object) qualitySettings != (Object) QualityManager.currentQuality) && !force)
+    if (!(qualitySettings != QualityManager.currentQuality) && !force)
       return;
     QualityManager.currentQuality = qualitySettings;
     this.ApplyNewQuality();
@@ -678,13 +678,13 @@ public class QualityManager : MonoBehaviour
 
   private void ApplyNewQuality()
   {
-    Debug.LogFormat("Updating quality level to {0} (name={1}, tier={2}, lod={3})", (object) QualityManager.currentQuality.name, (object) QualitySettings.names[QualitySettings.GetQualityLevel()], (object) Graphics.activeTier, (object) Shader.globalMaximumLOD);
+    Debug.LogFormat("Updating quality level to {0} (name={1}, tier={2}, lod={3})", QualityManager.currentQuality.name, QualitySettings.names[QualitySettings.GetQualityLevel()], Graphics.activeTier, Shader.globalMaximumLOD);
     Graphics.activeTier = QualityManager.currentQuality.graphicsTier;
     Shader.globalMaximumLOD = QualityManager.currentQuality.shaderLod;
     this.SetUnityQuality(QualityManager.currentQuality.qualityName);
     for (int index = 0; index < QualityManager.qualitySelectors.Count; ++index)
     {
-      if ((Object) QualityManager.qualitySelectors[index] != (Object) null)
+      if (QualityManager.qualitySelectors[index] != null)
         QualityManager.qualitySelectors[index].OnQualityChanged();
     }
   }
