@@ -255,10 +255,10 @@ public class TrackProgressSegment : MonoBehaviour, ITrackProgressConnection
             for (int i = 0; i < primaryBackwards.Length; i++)
             {
                 noofConnections++;
-                TrackProgressSegment connection2 = primaryBackwards[i];
+                TrackProgressSegment connection = primaryBackwards[i];
 
                 float f1 = forwardsProgress;
-                float f2 = connection2.forwardsProgress;
+                float f2 = connection.forwardsProgress;
 
                 //NOTE: do not switch f1 and f2 for one way tracks
                 if (!reverseModeOn && f1 == 0)
@@ -272,8 +272,8 @@ public class TrackProgressSegment : MonoBehaviour, ITrackProgressConnection
                     f2 = 1 - f2;
                 }
 
-                Vector3 closestBackPosition2 = connection2.closestPointWithinBounds(currentPosition);
-                float rat = Vectorx.calculateSegmentTween(closestBackPosition, closestBackPosition2, currentPosition);
+                Vector3 closestFromPosition = connection.closestPointWithinBounds(currentPosition);
+                float rat = Vectorx.calculateSegmentTween(closestBackPosition, closestFromPosition, currentPosition);
                 float p = Mathf.Lerp(f1, f2, rat);
                 result += p;
             }
@@ -390,16 +390,16 @@ public class TrackProgressSegment : MonoBehaviour, ITrackProgressConnection
         if ((left <= 0) == (right <= 0))
             return result;
 
-        float f = left;
-        Vector3 f3 = leftPlane.normal;
+        float sideDistance = left;
+        Vector3 sideNormal = leftPlane.normal;
 
         if (right > 0)
         {
-            f = right;
-            f3 = rightPlane.normal;
+            sideDistance = right;
+            sideNormal = rightPlane.normal;
         }
 
-        result -= f * f3;
+        result -= sideDistance * sideNormal;
 
         return result;
     }
