@@ -194,11 +194,11 @@ public class TrailsPlayerSaveData : MonoBehaviour, TrailsPlayerController.IPlaye
 
         string me = saveGameData.crossPlatformBlockList;
         if (!string.IsNullOrEmpty(me)) {
-            string[] split1 = me.Split(cPlayerSeperator);
-            for (int i = 0; i < split1.Length; i++) {
-                string[] split2 = split1[i].Split(cPlatformSeperator);
-                if (split2 != null && split2.Length == 2) {
-                    if (player.state.onlineUserId == split2[0] && player.state.platformGUID == split2[1]) {
+            string[] entries = me.Split(cPlayerSeperator);
+            for (int i = 0; i < entries.Length; i++) {
+                string[] idAndPlatform = entries[i].Split(cPlatformSeperator);
+                if (idAndPlatform != null && idAndPlatform.Length == 2) {
+                    if (player.state.onlineUserId == idAndPlatform[0] && player.state.platformGUID == idAndPlatform[1]) {
                         return true;
                     }
                 }
@@ -224,12 +224,12 @@ public class TrailsPlayerSaveData : MonoBehaviour, TrailsPlayerController.IPlaye
             List<string> onlineUserIdsList = new List<string>();
             List<string> platformGUIDsList = new List<string>();
 
-            string[] split1 = me.Split(cPlayerSeperator);
-            for (int i = 0; i < split1.Length; i++) {
-                string[] split2 = split1[i].Split(cPlatformSeperator);
-                if (split2 != null && split2.Length == 2) {
-                    onlineUserIdsList.Add(split2[0]);
-                    platformGUIDsList.Add(split2[1]);
+            string[] entries = me.Split(cPlayerSeperator);
+            for (int i = 0; i < entries.Length; i++) {
+                string[] idAndPlatform = entries[i].Split(cPlatformSeperator);
+                if (idAndPlatform != null && idAndPlatform.Length == 2) {
+                    onlineUserIdsList.Add(idAndPlatform[0]);
+                    platformGUIDsList.Add(idAndPlatform[1]);
                 }
             }
 
