@@ -117,7 +117,7 @@ public class TrackSurfaceAnimation : MonoBehaviour
         // parented and scaled; the prefab's own active state is then restored.
         var wasActive = advertPrefab.gameObject.activeSelf;
         advertPrefab.gameObject.SetActive(false);
-        advertAnimator = Instantiate(advertPrefab) as Animator;
+        advertAnimator = Instantiate(advertPrefab);
         advertPrefab.gameObject.SetActive(wasActive);
         advertAnimator.transform.SetParent(transform, false);
         advertAnimator.transform.SetSiblingIndex(0);

@@ -64,7 +64,7 @@ public class TrailsPlayerController : MonoBehaviour
 		GameObject playerControllerPrefab = TrailsSettings.networking.playerControllerPrefab.gameObject;
         playerControllerPrefab.SetActive(false);
 
-        GameObject newPlayerControllerGameObject = MonoBehaviour.Instantiate( playerControllerPrefab ) as GameObject;
+        GameObject newPlayerControllerGameObject = MonoBehaviour.Instantiate( playerControllerPrefab );
         playerControllerPrefab.SetActive(true);
 
 		TrailsPlayerController newPlayerController = newPlayerControllerGameObject.GetComponent< TrailsPlayerController >();
