@@ -668,7 +668,7 @@ public class QualityManager : MonoBehaviour
         qualitySettings = isSplitscreen ? this.standaloneRunsTheBestQualitySplitscreen : this.standaloneRunsTheBestQualityFullscreen;
         break;
     }
-    if ((Object) this.debugOverrideQuality != (Object) null)
+    if (this.debugOverrideQuality != null)
       qualitySettings = this.debugOverrideQuality;
     if (!(qualitySettings != QualityManager.currentQuality) && !force)
       return;

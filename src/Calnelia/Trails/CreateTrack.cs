@@ -528,7 +528,7 @@ namespace Calnelia.Trails
                     // The copy loses its generator resource component and gets its own instance of
                     // the mesh, so it no longer shares the pooled mesh.
                     trackSurface.GetComponent<CGMeshResource>().Destroy();
-                    trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.sharedMesh) as Mesh;
+                    trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.sharedMesh);
                 }
                 return container.gameObject;
             }
@@ -539,7 +539,7 @@ namespace Calnelia.Trails
                 GameObject trackSurface = Components[0].gameObject.DuplicateGameObject(parent, false);
                 trackSurface.name = Components[0].name;
                 trackSurface.GetComponent<CGMeshResource>().Destroy();
-                trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.sharedMesh) as Mesh;
+                trackSurface.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate(filter.sharedMesh);
                 return trackSurface;
             }
         }
