@@ -68,6 +68,9 @@ public class MainMenuScreen : UIScreenBase {
 
         var playerControllerWithUIControl = TrailsPlayerController.GetPlayerControllerWithUIControl();
 
+        // Matchmaking data is available in the global save
+        var globalSaveDataIsAvailable = playerControllerWithUIControl != null && playerControllerWithUIControl.saveData != null && playerControllerWithUIControl.saveData.saveGameData != null;
+
         // Cross platform play label
 
         var crossPlatformPromptText = string.Empty;
@@ -76,7 +79,7 @@ public class MainMenuScreen : UIScreenBase {
         if (crossPlatformPlayIsSupported) {
             var crossTexIconCodeForMultiplayerTab = "<sprite={ICONINDEX}>".Replace("{ICONINDEX}", StringUtility.GetFontSpriteIndexForCrossPlatformIcon().ToString());
 
-            var crossPlatformPlayType = (playerControllerWithUIControl != null && playerControllerWithUIControl.saveData != null && playerControllerWithUIControl.saveData.saveGameData != null) ? (CrossPlatformPlayType)(int)playerControllerWithUIControl.saveData.saveGameData.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForCrossPlatformPlayType) : CrossPlatformPlayType.NoPreferenceSet;
+            var crossPlatformPlayType = globalSaveDataIsAvailable ? (CrossPlatformPlayType)(int)playerControllerWithUIControl.saveData.saveGameData.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForCrossPlatformPlayType) : CrossPlatformPlayType.NoPreferenceSet;
             if (crossPlatformPlayType == CrossPlatformPlayType.EnabledAgainstPS4AndPCOnly) {
                 crossPlatformPromptText = $"{crossTexIconCodeForMultiplayerTab} {StringUtility.getLocalisedString("General_CrossPlatformPS4Enabled", CalneliaSystemLanguage.Unknown)}";
             } else {
@@ -84,8 +87,6 @@ public class MainMenuScreen : UIScreenBase {
             }
         }
 
-        // Matchmaking data is available in the global save
-        var globalSaveDataIsAvailable = playerControllerWithUIControl != null && playerControllerWithUIControl.saveData != null && playerControllerWithUIControl.saveData.saveGameData != null;
         if (globalSaveDataIsAvailable) {
             var cloudRegionCodeKeyForPlayerOne = playerControllerWithUIControl.saveData.saveGameData;
             var regionCode = (CloudRegionCode)(int)cloudRegionCodeKeyForPlayerOne.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForMatchmakingRegion, (uint)CloudRegionCode.none);
