@@ -50,6 +50,16 @@ public class CarTests : GameTest
         return car;
     }
 
+    // Brings back one parked car of another team, held still the given distance ahead of the car.
+    RaceCar ParkEnemyAhead(RaceCar car, float distance)
+    {
+        var enemy = parked.First(c => c.playerController.state.teamIndex != car.playerController.state.teamIndex);
+        enemy.gameObject.SetActive(true);
+        enemy.rigidbodyRef.isKinematic = true;
+        enemy.transform.SetPositionAndRotation(car.transform.position + car.transform.forward * distance, car.transform.rotation);
+        return enemy;
+    }
+
     // Holds the throttle and steers with the stick toward a point on the track ahead, frame by frame, until done says so
     // or the time runs out; false if it ran out.
     bool Drive(RaceCar car, float seconds, System.Func<bool> done = null, float lookAhead = 15f)
@@ -154,10 +164,7 @@ public class CarTests : GameTest
     public void APuckFiredAtAnEnemyCarStaggersIt()
     {
         var car = SpawnHumanCar();
-        var enemy = parked.First(c => c.playerController.state.teamIndex != car.playerController.state.teamIndex);
-        enemy.gameObject.SetActive(true);
-        enemy.rigidbodyRef.isKinematic = true;
-        enemy.transform.SetPositionAndRotation(car.transform.position + car.transform.forward * 30f, car.transform.rotation);
+        var enemy = ParkEnemyAhead(car, 30f);
         Engine.Run(0.5f);
         Assert.Equal(1f, car.painting.currentPaintRemaining);
         Assert.False(enemy.stagger.isCurrentlyStaggered);
@@ -174,10 +181,7 @@ public class CarTests : GameTest
     public void AShockwaveLeavesAnEnemyPuckBeyondItsRingAlone()
     {
         var car = SpawnHumanCar();
-        var enemy = parked.First(c => c.playerController.state.teamIndex != car.playerController.state.teamIndex);
-        enemy.gameObject.SetActive(true);
-        enemy.rigidbodyRef.isKinematic = true;
-        enemy.transform.SetPositionAndRotation(car.transform.position + car.transform.forward * 10f, car.transform.rotation);
+        var enemy = ParkEnemyAhead(car, 10f);
         Engine.Run(0.5f);
 
         // The enemy's puck, 10 m off, lies inside the final radius of the shockwave that a hit by the car's puck lays, but

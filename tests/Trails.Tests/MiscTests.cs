@@ -169,10 +169,7 @@ public class MiscTests : GameTest
     [Fact]
     public void TheDebugConnectionCarriesFramedMessagesBothWaysOverLoopback()
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        int port = FreePort();
 
         var server = new BufferedTCP();
         var client = new BufferedTCP();
@@ -225,10 +222,7 @@ public class MiscTests : GameTest
     [Fact]
     public void TheDebugConnectionServerCanHangUpFromItsReceiveCallback()
     {
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
+        int port = FreePort();
 
         var server = new BufferedTCP();
         var client = new BufferedTCP();
@@ -247,6 +241,16 @@ public class MiscTests : GameTest
         Assert.True(pumping.Wait(10000), "hung");
         client.Close();
         server.Close();
+    }
+
+    // A loopback port that nothing listens on.
+    static int FreePort()
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        return port;
     }
 
     // Runs both ends' queued callbacks until done, for at most five seconds.
