@@ -332,7 +332,12 @@ public class FrontendTests : GameTest
         Tap(InputControlType.DPadLeft, 1);
         Tap(InputControlType.Action1, 1);
         Assert.Equal(GameState.MainMenu, GlobalGameState.current);
+        // The answered prompt's timer is stopped: the quit alert opened before it runs out stays, as does the resolution.
+        Tap(InputControlType.DPadDown, 4);
+        Tap(InputControlType.Action1, 1);
+        Assert.True(Shows("Are you sure you want to quit?"));
         Engine.Run(11f);
+        Assert.Equal(GameState.AlertFrontend, GlobalGameState.current);
         Assert.True(ScreenIs(1600, 900));
         var save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
         Assert.Equal(1600u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionWidth, 0));
@@ -347,23 +352,6 @@ public class FrontendTests : GameTest
         Assert.True(ScreenIs(1600, 900));
         save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
         Assert.Equal(1600u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForScreenResolutionWidth, 0));
-    }
-
-    [Fact]
-    public void ANewResolutionConfirmedStaysWhenTheQuitAlertOpensBeforeTheTimeout()
-    {
-        ToOptions();
-        Tap(InputControlType.DPadLeft, 1);
-        Tap(InputControlType.Action2, 1);
-        Tap(InputControlType.DPadLeft, 1);
-        Tap(InputControlType.Action1, 1);
-        Assert.Equal(GameState.MainMenu, GlobalGameState.current);
-        Tap(InputControlType.DPadDown, 4);
-        Tap(InputControlType.Action1, 1);
-        Assert.True(Shows("Are you sure you want to quit?"));
-        Engine.Run(10f);
-        Assert.Equal(GameState.AlertFrontend, GlobalGameState.current);
-        Assert.True(ScreenIs(1600, 900));
     }
 
     [Fact]
