@@ -49,7 +49,7 @@ namespace Calnelia {
 			return Mathf.Sign(first) == Mathf.Sign(second);
 		}
 
-		public static void ClampEuler(Vector3 angles) {
+		public static void ClampEuler(ref Vector3 angles) {
 			if(angles.x > 180) {
 				angles.x -= 360;
 			}
