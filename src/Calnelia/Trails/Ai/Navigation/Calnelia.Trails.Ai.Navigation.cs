@@ -64,7 +64,7 @@ namespace Calnelia.Trails.Ai.Navigation {
 				return choice.portal.annotations[choice.index].team;
 			float tween = Vectorx.calculateSegmentTween(choice.portal.Left, choice.portal.Right, target);
 			var annotations = choice.portal.annotations;
-			var annotation = annotations[0];
+			var annotation = annotations.Count > 0 ? annotations[0] : new TrackNavigationPortal.Annotation { team = -1 };
 			if (tween <= annotation.tmax || annotations.Count == 0)
 				return annotation.team;
 			for (int i = 1; i < annotations.Count - 1; i++) {
