@@ -152,6 +152,11 @@ public class CalneliaGraph : MonoBehaviour
 
 		for (int i = 0; i < graphData.Length; i++)
 		{
+			if (currentStackIndex >= graphData[i].Length)
+			{
+				continue;
+			}
+
 			float barAnimationLength = barDurationOffsets[i];
 
 			float normalizedTime = Mathf.Clamp01(elapsedTime / barAnimationLength);

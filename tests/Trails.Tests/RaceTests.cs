@@ -201,10 +201,12 @@ public class RaceTests : GameTest
             row.bars = new[] { 0, 1, 2 }.Select(j => new GameObject("Bar" + j).AddComponent<Image>()).ToArray();
             row.dataLabel = row.gameObject.AddComponent<TextMeshProUGUI>();
         }
-        graph.setGraphData(Enumerable.Range(0, 6).Select(i => new[] { 100, 50 + i, 30 }).ToArray(), Enumerable.Repeat(Color.white, 6).ToArray());
+        // The last row is a stack short, and stops where its data does
+        graph.setGraphData(Enumerable.Range(0, 6).Select(i => i < 5 ? new[] { 100, 50 + i, 30 } : new[] { 100, 55 }).ToArray(), Enumerable.Repeat(Color.white, 6).ToArray());
         graph.DoSetup();
         graph.StartAnimation();
         Assert.True(Engine.RunUntil(() => { graph.DoUpdate(); return !graph.graphEnabled; }, 10f));
-        for (int i = 0; i < graph.rows.Length; i++) Assert.Equal((180 + i).ToString(), graph.rows[i].dataLabel.text);
+        for (int i = 0; i < 5; i++) Assert.Equal((180 + i).ToString(), graph.rows[i].dataLabel.text);
+        Assert.Equal("155", graph.rows[5].dataLabel.text);
     }
 }
