@@ -14,10 +14,9 @@ public class CharacterIconWidget : ChaseCameraWidgetBase {
     }
 
     public override void reloadUI(bool isHidden = false) {
-        this.characterIcon.sprite = this.parentPanel.targetRaceCar.playerController.state.characterProfile.iconIdle;
-        this.characterIconFg.color = this.parentPanel.targetRaceCar.state.uiColour;
-
         if (this.parentPanel.targetRaceCar != null) {
+            this.characterIcon.sprite = this.parentPanel.targetRaceCar.playerController.state.characterProfile.iconIdle;
+            this.characterIconFg.color = this.parentPanel.targetRaceCar.state.uiColour;
         	this.parentPanel.targetRaceCar.stagger.onStagger.AddListener(OnPlayerDidStagger);
 		}
     }
