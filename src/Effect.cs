@@ -274,6 +274,7 @@ public class Effect : MonoBehaviour
 	public void OnEffectAlloc()
 	{
 		hasStartedPlaying = false;
+		destroyWhenFinished = false;
 
 		_volume = 1;
 		_pitch = 1;

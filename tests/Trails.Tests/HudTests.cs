@@ -303,6 +303,14 @@ public class HudTests : GameTest
         car.boosting.doForcedBoost(BoostLevel.Level3, 1f);
         var played = Object.FindObjectsOfType<Effect>().Single(e => e.config == max && e.isPlaying);
         Assert.Equal(0.3f, played.GetComponent<AudioSource>().volume, 3);
+        // Once that one-shot is over and back in its pool, the same effect made again for a caller to stop stays the caller's.
+        Assert.True(Engine.RunUntil(() => !played.isAllocated, 10f));
+        var again = Effect.Create(max, null, Vector3.zero, Quaternion.identity, car);
+        Assert.Same(played, again.effect);
+        again.Play();
+        again.Stop();
+        Engine.Run(0.5f);
+        Assert.True(again.IsValid());
 
         GlobalGameState.ChangeState(GameState.RacingPaused);
         Engine.Run(2f);
