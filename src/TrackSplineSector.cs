@@ -374,6 +374,11 @@ public class TrackSplineSector : MonoBehaviour
                 return false;
             }
 
+            if (current.forwards == null)
+            {
+                return walking;
+            }
+
             foreach (TrackSplineSector sector in current.forwards)
             {
                 if (visited.Contains(sector))
@@ -462,6 +467,11 @@ public class TrackSplineSector : MonoBehaviour
             if (!expansion(current))
             {
                 return false;
+            }
+
+            if (current.forwards == null)
+            {
+                return walking;
             }
 
             foreach (TrackSplineSector sector in current.forwards)
@@ -873,7 +883,8 @@ public class TrackSplineSector : MonoBehaviour
                     {
                         dead.Add(front);
 
-                        for (int i = 0; i < front.backwards.Length; ++i)
+                        int numberOfBackwards = front.backwards != null ? front.backwards.Length : 0;
+                        for (int i = 0; i < numberOfBackwards; ++i)
                         {
                             TrackSplineSector back_sector = front.backwards[i];
                             dying.Push(back_sector);

@@ -175,8 +175,12 @@ public class EditorToolTests : GameTest
 
         var breadthFirst = new TrackSplineSector.BreadthFirstWalker(lap);
         var order = new System.Collections.Generic.List<TrackSplineSector>();
-        while (breadthFirst.Walk(s => { order.Add(s); return s.forwards != null; })) { }
+        while (breadthFirst.Walk(s => { order.Add(s); return true; })) { }
         Assert.Equal(new[] { lap, around, cut, after, deadEnd }, order);
+        var depthFirst = new TrackSplineSector.DepthFirstWalker(lap);
+        order.Clear();
+        while (depthFirst.Walk(s => { order.Add(s); return true; })) { }
+        Assert.Equal(new[] { lap, cut, after, deadEnd, around }, order);
 
         // From the lap sector back to the one after the join, the shortcut is the cheaper way
         var finder = new TrackSplineSector.HeuristicPathFinder(sectors, lap.index, after.index);
@@ -186,6 +190,11 @@ public class EditorToolTests : GameTest
         var deadEnds = new TrackSplineSector.DeadEndFinder(lap);
         while (deadEnds.Walk()) { }
         Assert.Equal(new[] { deadEnd }, deadEnds.Dead);
+        deadEnds.Reset(lap);
+        while (deadEnds.Walk()) { }
+        Assert.Equal(new[] { deadEnd }, deadEnds.Dead);
+        // A dead end with no backward connections is dead all the same
+        deadEnd.backwards = null;
         deadEnds.Reset(lap);
         while (deadEnds.Walk()) { }
         Assert.Equal(new[] { deadEnd }, deadEnds.Dead);
