@@ -421,7 +421,7 @@ public class OptionsScreen : UIScreenBase
 		//apply network changes
 		if (PlatformService.networking.IsMatchmakingSupported && PlatformService.networking.IsCrossPlatformPlaySupported)
 		{
-			if (crossPlatformPreferenceSet)
+			if (crossPlatformPreferenceSet || crossPlatformPlayTypeSlider.currentlySelectedContentIndex != 0)
 			{
 				loadedData.crossPlatformPlayType = (CrossPlatformPlayType)(crossPlatformPlayTypeSlider.currentlySelectedContentIndex + 1); //offset by 1 to not include NoPreferenceSet
 			}

@@ -108,10 +108,14 @@ public class FrontendTests : GameTest
         Tap(InputControlType.DPadRight, 2);
         Assert.Equal(7, options.musicVolumeSlider.currentlySelectedContentIndex);
         Assert.Equal(0.7f, MusicController.instance.musicVolume, 3);
+        // One row down, cross-platform play, not yet set, is turned on for all platforms.
+        Tap(InputControlType.DPadDown, 1);
+        Tap(InputControlType.DPadRight, 1);
 
         Tap(InputControlType.Action2, 1);
         Assert.Equal(GameState.MainMenu, GlobalGameState.current);
         var save = TrailsPlayerController.GetPlayerControllerWithUIControl().saveData.saveGameData;
+        Assert.Equal((uint)CrossPlatformPlayType.EnabledAgainstAll, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForCrossPlatformPlayType, 0));
         Assert.Equal(7u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForMusicVolume, 0));
         Assert.Equal(5u, save.getSavedDataForKeyAsUInt(TrailsSettings.saveGame.keyForSfxVolume, 0));
     }
