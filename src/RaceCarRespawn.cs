@@ -42,10 +42,10 @@ public class RaceCarRespawn : RaceCarBehaviour, ILoadingEvents
     /// </summary>
     public void OnUnload()
     {
+        GlobalGameState.OnStateChanged.RemoveListener(OnGlobalStateChanged);
+
         if (!gameObject.activeSelf)
             return;
-
-        GlobalGameState.OnStateChanged.RemoveListener(OnGlobalStateChanged);
 
         enabled = false;
     }
