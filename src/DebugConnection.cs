@@ -58,6 +58,7 @@ public class AsyncTCPClient
 			Log("Connection failed with {0}", e);
 			socket.Close();
 			socket = null;
+			throw;
 		}
 	}
 

@@ -187,6 +187,8 @@ public class MiscTests : GameTest
 
         try
         {
+            // Nothing listens yet: the refused connection is the caller's to see
+            Assert.Throws<SocketException>(() => client.Connect(IPAddress.Loopback, port));
             server.StartListening(port);
             client.Connect(IPAddress.Loopback, port);
             Pump(server, client, () => atServer != null && atClient != null);
